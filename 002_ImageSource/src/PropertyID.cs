@@ -1,0 +1,61 @@
+namespace ImageSource
+{
+    /// <summary>
+    /// Identifies a whole property; values follow declaration order from 0, so new members belong
+    /// at the end to keep stored values valid.
+    /// </summary>
+    public enum PropertyID
+    {
+        CRACorrection,
+        Stacking,
+        GPU,
+        DebugOverlay,
+        WarpPerspective,
+        Equalize,
+        Vingetting,
+        PerspectiveCorrection,
+        BinningSkipping,
+        VideoFormat,
+        Framerate,
+        InputChannel,
+        VideoNorm,
+        MultiFrameOutputMode,
+        Hue,
+        Saturation,
+        WhiteBalance,
+        Brightness,
+        Contrast,
+        Gain,
+        Exposure,
+        Focus,
+        Gamma,
+        Sharpness ,
+        Denoise ,
+        BacklightCompensation ,
+        Highlightreduction ,
+        ColorEnable ,
+        ColorEnhancement ,
+        GPIO ,
+        IRCutFilter ,
+        PartialScanOffset ,
+        Pan ,
+        Iris ,
+        MultiSlope ,
+        Roll ,
+        SignalDetected ,
+        Strobe ,
+        TestPattern ,
+        Tilt ,
+        TriggerMode ,
+        VCRCompatibilityMode ,
+        Zoom ,
+        HDR ,
+        HDR2 ,
+        ImageStabilization ,
+        NoiseReduction ,
+        FaceDetection ,
+        WDR ,
+        ToneMapping ,
+        ImageAverage
+    }
+}
