@@ -363,7 +363,8 @@ namespace BRARERIX.Image
                 ushort* ptr = (ushort*)(dstPtr + dest_data.Stride * (dest_data.Height - y - 1));
                 for (int x = 0; x < src_data.Width; x++)
                 {
-                    ColorYUV yuv = new ColorYUV { Y = (byte)(yLine[x]), U = (byte)(uLine[x]), V = (byte)(vLine[x]) };
+                    // The 16-bit samples are used whole, as conv_to_rgb64 expects 16-bit values.
+                    ColorYUV yuv = new ColorYUV { Y = yLine[x], U = uLine[x], V = vLine[x] };
                     Algorithm.conv_to_rgb64(yuv).Store(ptr + x * 4);
                 }
             }

@@ -1,0 +1,639 @@
+/*
+ * NativeFilterImpl: the native functions that the managed code calls through
+ * [DllImport("NativeFilterImpl.dll")] (Mono loads libNativeFilterImpl.so for that name).
+ *
+ * Callers: BRARERIX.Image ColorConvertImpl (the 13 converters, reached through the converter
+ * selector), ImageSource BitmapImageSource (GetCPUFeatures) and PluginAviCapture AviThread
+ * (fillBuffer). Every converter gives the same bytes as its managed twin in ColorConvertImpl.cs,
+ * including the row order (which twin flips the rows and which does not) and the bytes it leaves
+ * untouched, so the optimisation level the selector picks never changes the output.
+ *
+ * The colour arithmetic is the one of BRARERIX.Image.Algorithm: full-range BT.601 in 8.8 fixed
+ * point with arithmetic right shifts, clipped to the component range.
+ *
+ * Build: gcc -O2 -shared -fPIC -o libNativeFilterImpl.so NativeFilterImpl.c. On x86 the SSE2 and
+ * SSE4.1 paths use intrinsics in functions with target attributes, so the file needs no -m flags
+ * and the plain paths run on any x86-64 CPU; on other CPUs only the plain C paths are compiled.
+ */
+
+#include <stdint.h>
+#include <stddef.h>
+#include <string.h>
+
+#if defined(__x86_64__) || defined(__i386__)
+#define NFI_X86 1
+#include <cpuid.h>
+#include <emmintrin.h>
+#include <smmintrin.h>
+#define SSE2_FN __attribute__((target("sse2")))
+#define SSE41_FN __attribute__((target("sse4.1")))
+#else
+#define NFI_X86 0
+#endif
+
+#define EXPORT __attribute__((visibility("default")))
+
+/* GetCPUFeatures bits; 0x3f = all of them, the value ColorConvertImpl passes as cpu_features. */
+#define CPU_SSE    0x01
+#define CPU_SSE2   0x02
+#define CPU_SSE3   0x04
+#define CPU_SSSE3  0x08
+#define CPU_SSE4_1 0x10
+#define CPU_SSE4_2 0x20
+
+/*
+ * An image buffer, passed by value. Same layout as BRARERIX.Image.img_descriptor (sequential:
+ * IntPtr data, int width, int height, int pitch, int type, int size).
+ */
+typedef struct img_descriptor
+{
+    void* data;     /* first byte of row 0 */
+    int width;      /* pixels per row */
+    int height;     /* rows */
+    int pitch;      /* bytes from one row to the next (may be negative) */
+    int type;       /* BRARERIX.Image.ImageType value */
+    int size;       /* bytes of the whole buffer */
+} img_descriptor;
+
+static inline uint8_t* row_ptr(void* base, int pitch, int y)
+{
+    return (uint8_t*)base + (ptrdiff_t)pitch * y;
+}
+
+static inline int clip(int value, int min, int max)
+{
+    return value < min ? min : (value > max ? max : value);
+}
+
+/* Algorithm.conv_to_yuv: 8-bit R, G, B to Y 0..255 and U, V around 128. */
+static inline void rgb_to_yuv(int r, int g, int b, int* y, int* u, int* v)
+{
+    *y = clip((77 * r + 150 * g + 29 * b + 128) >> 8, 0, 255);
+    *u = clip(((-43 * r - 85 * g + 128 * b + 128) >> 8) + 128, 0, 255);
+    *v = clip(((128 * r - 107 * g - 21 * b + 128) >> 8) + 128, 0, 255);
+}
+
+/* Algorithm.conv_to_rgb: the inverse of rgb_to_yuv, 0..255. */
+static inline void yuv_to_rgb(int y, int u, int v, int* r, int* g, int* b)
+{
+    int d = u - 128, e = v - 128;
+    *r = clip(y + ((359 * e + 128) >> 8), 0, 255);
+    *g = clip(y + ((-88 * d - 183 * e + 128) >> 8), 0, 255);
+    *b = clip(y + ((454 * d + 128) >> 8), 0, 255);
+}
+
+/* Algorithm.conv_to_rgb64: the same on 16-bit values, U and V around 32768, 0..65535. */
+static inline void yuv_to_rgb64(int y, int u, int v, int* r, int* g, int* b)
+{
+    int d = u - 32768, e = v - 32768;
+    *r = clip(y + ((359 * e + 128) >> 8), 0, 65535);
+    *g = clip(y + ((-88 * d - 183 * e + 128) >> 8), 0, 65535);
+    *b = clip(y + ((454 * d + 128) >> 8), 0, 65535);
+}
+
+/* ---------------------------------------------------------------------------------------------
+ * Plain row functions. Each converts pixels x0..w-1 of one row; the SIMD row functions below
+ * convert a multiple of their block size and leave the rest of the row to these.
+ * ------------------------------------------------------------------------------------------- */
+
+/* YUV32 (Y,U,V,x) to RGB32 (B,G,R,255), as ColorYUV.FromYUV + conv_to_rgb + ColorRGB.Store. */
+static void row_yuv32_to_rgb32(uint8_t* d, const uint8_t* s, int x0, int w)
+{
+    for (int x = x0; x < w; x++)
+    {
+        int r, g, b;
+        yuv_to_rgb(s[x * 4], s[x * 4 + 1], s[x * 4 + 2], &r, &g, &b);
+        d[x * 4] = (uint8_t)b;
+        d[x * 4 + 1] = (uint8_t)g;
+        d[x * 4 + 2] = (uint8_t)r;
+        d[x * 4 + 3] = 255;
+    }
+}
+
+/* RGB32 to YUV32 (Y,U,V,0), as conv_to_yuv + ColorYUV.Store. */
+static void row_rgb32_to_yuv32(uint8_t* d, const uint8_t* s, int x0, int w)
+{
+    for (int x = x0; x < w; x++)
+    {
+        int y, u, v;
+        rgb_to_yuv(s[x * 4 + 2], s[x * 4 + 1], s[x * 4], &y, &u, &v);
+        d[x * 4] = (uint8_t)y;
+        d[x * 4 + 1] = (uint8_t)u;
+        d[x * 4 + 2] = (uint8_t)v;
+        d[x * 4 + 3] = 0;
+    }
+}
+
+/* RGB32 to one row of each of the three 8-bit planes. */
+static void row_rgb32_to_planes8(uint8_t* yp, uint8_t* up, uint8_t* vp, const uint8_t* s, int x0, int w)
+{
+    for (int x = x0; x < w; x++)
+    {
+        int y, u, v;
+        rgb_to_yuv(s[x * 4 + 2], s[x * 4 + 1], s[x * 4], &y, &u, &v);
+        yp[x] = (uint8_t)y;
+        up[x] = (uint8_t)u;
+        vp[x] = (uint8_t)v;
+    }
+}
+
+/* One row of each 8-bit plane to RGB32 (B,G,R,255). */
+static void row_planes8_to_rgb32(uint8_t* d, const uint8_t* yp, const uint8_t* up, const uint8_t* vp, int x0, int w)
+{
+    for (int x = x0; x < w; x++)
+    {
+        int r, g, b;
+        yuv_to_rgb(yp[x], up[x], vp[x], &r, &g, &b);
+        d[x * 4] = (uint8_t)b;
+        d[x * 4 + 1] = (uint8_t)g;
+        d[x * 4 + 2] = (uint8_t)r;
+        d[x * 4 + 3] = 255;
+    }
+}
+
+/* One row of each 16-bit plane, reduced to 8 bits (sample / 256), to B,G,R[,255]. */
+static void row_planes16_to_rgb8(uint8_t* d, int bytes_per_pixel, const uint16_t* yp, const uint16_t* up, const uint16_t* vp, int x0, int w)
+{
+    for (int x = x0; x < w; x++)
+    {
+        int r, g, b;
+        uint8_t* p = d + x * bytes_per_pixel;
+        yuv_to_rgb(yp[x] >> 8, up[x] >> 8, vp[x] >> 8, &r, &g, &b);
+        p[0] = (uint8_t)b;
+        p[1] = (uint8_t)g;
+        p[2] = (uint8_t)r;
+        if (bytes_per_pixel == 4)
+            p[3] = 255;
+    }
+}
+
+/* One row of each 16-bit plane to RGB64 (B,G,R,65535 as ushort). */
+static void row_planes16_to_rgb64(uint16_t* d, const uint16_t* yp, const uint16_t* up, const uint16_t* vp, int x0, int w)
+{
+    for (int x = x0; x < w; x++)
+    {
+        int r, g, b;
+        yuv_to_rgb64(yp[x], up[x], vp[x], &r, &g, &b);
+        d[x * 4] = (uint16_t)b;
+        d[x * 4 + 1] = (uint16_t)g;
+        d[x * 4 + 2] = (uint16_t)r;
+        d[x * 4 + 3] = 65535;
+    }
+}
+
+#if NFI_X86
+/* ---------------------------------------------------------------------------------------------
+ * SIMD row functions. Each returns how many pixels it converted.
+ * ------------------------------------------------------------------------------------------- */
+
+/* Two 16-bit coefficients for _mm_madd_epi16: a multiplies the low word (d), b the high word (e). */
+#define COEF_PAIR(a, b) _mm_set1_epi32((int)(((uint32_t)(uint16_t)(int16_t)(b) << 16) | (uint16_t)(int16_t)(a)))
+
+/*
+ * 8 pixels of 8-bit Y, U, V (one per 16-bit lane) to 8 RGB32 pixels (B,G,R,255). The sums are
+ * those of yuv_to_rgb; the saturating pack to bytes is its clip to 0..255.
+ */
+SSE2_FN static inline void yuv_to_rgb32_8px(__m128i y, __m128i u, __m128i v, __m128i* lo, __m128i* hi)
+{
+    const __m128i c128 = _mm_set1_epi16(128);
+    const __m128i rnd = _mm_set1_epi32(128);
+    __m128i d = _mm_sub_epi16(u, c128);
+    __m128i e = _mm_sub_epi16(v, c128);
+    __m128i de_lo = _mm_unpacklo_epi16(d, e);
+    __m128i de_hi = _mm_unpackhi_epi16(d, e);
+    __m128i kr = COEF_PAIR(0, 359), kg = COEF_PAIR(-88, -183), kb = COEF_PAIR(454, 0);
+
+    __m128i r = _mm_packs_epi32(_mm_srai_epi32(_mm_add_epi32(_mm_madd_epi16(de_lo, kr), rnd), 8),
+                                _mm_srai_epi32(_mm_add_epi32(_mm_madd_epi16(de_hi, kr), rnd), 8));
+    __m128i g = _mm_packs_epi32(_mm_srai_epi32(_mm_add_epi32(_mm_madd_epi16(de_lo, kg), rnd), 8),
+                                _mm_srai_epi32(_mm_add_epi32(_mm_madd_epi16(de_hi, kg), rnd), 8));
+    __m128i b = _mm_packs_epi32(_mm_srai_epi32(_mm_add_epi32(_mm_madd_epi16(de_lo, kb), rnd), 8),
+                                _mm_srai_epi32(_mm_add_epi32(_mm_madd_epi16(de_hi, kb), rnd), 8));
+    __m128i r8 = _mm_packus_epi16(_mm_add_epi16(r, y), _mm_setzero_si128());
+    __m128i g8 = _mm_packus_epi16(_mm_add_epi16(g, y), _mm_setzero_si128());
+    __m128i b8 = _mm_packus_epi16(_mm_add_epi16(b, y), _mm_setzero_si128());
+    __m128i bg = _mm_unpacklo_epi8(b8, g8);
+    __m128i ra = _mm_unpacklo_epi8(r8, _mm_set1_epi8((char)0xFF));
+    *lo = _mm_unpacklo_epi16(bg, ra);
+    *hi = _mm_unpackhi_epi16(bg, ra);
+}
+
+/* 4 RGB32 pixels to Y, U, V (one per 32-bit lane), as rgb_to_yuv. */
+SSE41_FN static inline void rgb32_to_yuv_4px(__m128i px, __m128i* y, __m128i* u, __m128i* v)
+{
+    const __m128i m = _mm_set1_epi32(0xFF);
+    const __m128i rnd = _mm_set1_epi32(128);
+    const __m128i zero = _mm_setzero_si128();
+    __m128i b = _mm_and_si128(px, m);
+    __m128i g = _mm_and_si128(_mm_srli_epi32(px, 8), m);
+    __m128i r = _mm_and_si128(_mm_srli_epi32(px, 16), m);
+    __m128i ty = _mm_add_epi32(_mm_add_epi32(_mm_mullo_epi32(r, _mm_set1_epi32(77)), _mm_mullo_epi32(g, _mm_set1_epi32(150))),
+                               _mm_add_epi32(_mm_mullo_epi32(b, _mm_set1_epi32(29)), rnd));
+    __m128i tu = _mm_add_epi32(_mm_add_epi32(_mm_mullo_epi32(r, _mm_set1_epi32(-43)), _mm_mullo_epi32(g, _mm_set1_epi32(-85))),
+                               _mm_add_epi32(_mm_mullo_epi32(b, _mm_set1_epi32(128)), rnd));
+    __m128i tv = _mm_add_epi32(_mm_add_epi32(_mm_mullo_epi32(r, _mm_set1_epi32(128)), _mm_mullo_epi32(g, _mm_set1_epi32(-107))),
+                               _mm_add_epi32(_mm_mullo_epi32(b, _mm_set1_epi32(-21)), rnd));
+    *y = _mm_min_epi32(_mm_max_epi32(_mm_srai_epi32(ty, 8), zero), m);
+    *u = _mm_min_epi32(_mm_max_epi32(_mm_add_epi32(_mm_srai_epi32(tu, 8), rnd), zero), m);
+    *v = _mm_min_epi32(_mm_max_epi32(_mm_add_epi32(_mm_srai_epi32(tv, 8), rnd), zero), m);
+}
+
+/* Y800 to Y16: each byte becomes the high byte of a sample (interleaving with zero = << 8). */
+SSE2_FN static int row_y800_to_y16_sse2(uint16_t* d, const uint8_t* s, int w)
+{
+    const __m128i zero = _mm_setzero_si128();
+    int x = 0;
+    for (; x + 16 <= w; x += 16)
+    {
+        __m128i p = _mm_loadu_si128((const __m128i*)(s + x));
+        _mm_storeu_si128((__m128i*)(d + x), _mm_unpacklo_epi8(zero, p));
+        _mm_storeu_si128((__m128i*)(d + x + 8), _mm_unpackhi_epi8(zero, p));
+    }
+    return x;
+}
+
+/* RGB64 to RGB32: high byte of B, G, R; the destination's fourth byte is kept, as in the twin. */
+SSE2_FN static int row_rgb64_to_rgb32_sse2(uint8_t* d, const uint16_t* s, int w)
+{
+    const __m128i keep = _mm_set1_epi32((int)0xFF000000u);
+    int x = 0;
+    for (; x + 4 <= w; x += 4)
+    {
+        __m128i a = _mm_srli_epi16(_mm_loadu_si128((const __m128i*)(s + x * 4)), 8);
+        __m128i b = _mm_srli_epi16(_mm_loadu_si128((const __m128i*)(s + x * 4 + 8)), 8);
+        __m128i px = _mm_packus_epi16(a, b);
+        __m128i old = _mm_loadu_si128((const __m128i*)(d + x * 4));
+        _mm_storeu_si128((__m128i*)(d + x * 4), _mm_or_si128(_mm_andnot_si128(keep, px), _mm_and_si128(keep, old)));
+    }
+    return x;
+}
+
+SSE41_FN static int row_yuv32_to_rgb32_sse41(uint8_t* d, const uint8_t* s, int w)
+{
+    const __m128i m = _mm_set1_epi32(0xFF);
+    int x = 0;
+    for (; x + 8 <= w; x += 8)
+    {
+        __m128i a = _mm_loadu_si128((const __m128i*)(s + x * 4));
+        __m128i b = _mm_loadu_si128((const __m128i*)(s + x * 4 + 16));
+        __m128i y = _mm_packus_epi32(_mm_and_si128(a, m), _mm_and_si128(b, m));
+        __m128i u = _mm_packus_epi32(_mm_and_si128(_mm_srli_epi32(a, 8), m), _mm_and_si128(_mm_srli_epi32(b, 8), m));
+        __m128i v = _mm_packus_epi32(_mm_and_si128(_mm_srli_epi32(a, 16), m), _mm_and_si128(_mm_srli_epi32(b, 16), m));
+        __m128i lo, hi;
+        yuv_to_rgb32_8px(y, u, v, &lo, &hi);
+        _mm_storeu_si128((__m128i*)(d + x * 4), lo);
+        _mm_storeu_si128((__m128i*)(d + x * 4 + 16), hi);
+    }
+    return x;
+}
+
+SSE41_FN static int row_rgb32_to_yuv32_sse41(uint8_t* d, const uint8_t* s, int w)
+{
+    int x = 0;
+    for (; x + 4 <= w; x += 4)
+    {
+        __m128i y, u, v;
+        rgb32_to_yuv_4px(_mm_loadu_si128((const __m128i*)(s + x * 4)), &y, &u, &v);
+        __m128i px = _mm_or_si128(y, _mm_or_si128(_mm_slli_epi32(u, 8), _mm_slli_epi32(v, 16)));
+        _mm_storeu_si128((__m128i*)(d + x * 4), px);
+    }
+    return x;
+}
+
+/* The low byte of each 32-bit lane (values 0..255), as 4 consecutive bytes. */
+SSE41_FN static inline uint32_t lanes_to_bytes(__m128i v)
+{
+    return (uint32_t)_mm_cvtsi128_si32(_mm_packus_epi16(_mm_packus_epi32(v, v), v));
+}
+
+SSE41_FN static int row_rgb32_to_planes8_sse41(uint8_t* yp, uint8_t* up, uint8_t* vp, const uint8_t* s, int w)
+{
+    int x = 0;
+    for (; x + 4 <= w; x += 4)
+    {
+        __m128i y, u, v;
+        uint32_t t;
+        rgb32_to_yuv_4px(_mm_loadu_si128((const __m128i*)(s + x * 4)), &y, &u, &v);
+        t = lanes_to_bytes(y); memcpy(yp + x, &t, 4);
+        t = lanes_to_bytes(u); memcpy(up + x, &t, 4);
+        t = lanes_to_bytes(v); memcpy(vp + x, &t, 4);
+    }
+    return x;
+}
+
+SSE2_FN static int row_planes8_to_rgb32_sse2(uint8_t* d, const uint8_t* yp, const uint8_t* up, const uint8_t* vp, int w)
+{
+    const __m128i zero = _mm_setzero_si128();
+    int x = 0;
+    for (; x + 8 <= w; x += 8)
+    {
+        __m128i y = _mm_unpacklo_epi8(_mm_loadl_epi64((const __m128i*)(yp + x)), zero);
+        __m128i u = _mm_unpacklo_epi8(_mm_loadl_epi64((const __m128i*)(up + x)), zero);
+        __m128i v = _mm_unpacklo_epi8(_mm_loadl_epi64((const __m128i*)(vp + x)), zero);
+        __m128i lo, hi;
+        yuv_to_rgb32_8px(y, u, v, &lo, &hi);
+        _mm_storeu_si128((__m128i*)(d + x * 4), lo);
+        _mm_storeu_si128((__m128i*)(d + x * 4 + 16), hi);
+    }
+    return x;
+}
+
+/* 16-bit planes to RGB32 (bytes_per_pixel 4) or RGB24 (3), samples reduced to 8 bits first. */
+SSE41_FN static int row_planes16_to_rgb8_sse41(uint8_t* d, int bytes_per_pixel, const uint16_t* yp, const uint16_t* up, const uint16_t* vp, int w)
+{
+    int x = 0;
+    for (; x + 8 <= w; x += 8)
+    {
+        __m128i y = _mm_srli_epi16(_mm_loadu_si128((const __m128i*)(yp + x)), 8);
+        __m128i u = _mm_srli_epi16(_mm_loadu_si128((const __m128i*)(up + x)), 8);
+        __m128i v = _mm_srli_epi16(_mm_loadu_si128((const __m128i*)(vp + x)), 8);
+        __m128i lo, hi;
+        yuv_to_rgb32_8px(y, u, v, &lo, &hi);
+        if (bytes_per_pixel == 4)
+        {
+            _mm_storeu_si128((__m128i*)(d + x * 4), lo);
+            _mm_storeu_si128((__m128i*)(d + x * 4 + 16), hi);
+        }
+        else
+        {
+            uint8_t tmp[32];
+            _mm_storeu_si128((__m128i*)tmp, lo);
+            _mm_storeu_si128((__m128i*)(tmp + 16), hi);
+            for (int k = 0; k < 8; k++)
+                memcpy(d + (x + k) * 3, tmp + k * 4, 3);
+        }
+    }
+    return x;
+}
+
+SSE41_FN static int row_planes16_to_rgb64_sse41(uint16_t* d, const uint16_t* yp, const uint16_t* up, const uint16_t* vp, int w)
+{
+    const __m128i rnd = _mm_set1_epi32(128);
+    const __m128i c32768 = _mm_set1_epi32(32768);
+    const __m128i zero = _mm_setzero_si128();
+    const __m128i max = _mm_set1_epi32(65535);
+    int x = 0;
+    for (; x + 4 <= w; x += 4)
+    {
+        __m128i y = _mm_cvtepu16_epi32(_mm_loadl_epi64((const __m128i*)(yp + x)));
+        __m128i dd = _mm_sub_epi32(_mm_cvtepu16_epi32(_mm_loadl_epi64((const __m128i*)(up + x))), c32768);
+        __m128i e = _mm_sub_epi32(_mm_cvtepu16_epi32(_mm_loadl_epi64((const __m128i*)(vp + x))), c32768);
+        __m128i r = _mm_add_epi32(y, _mm_srai_epi32(_mm_add_epi32(_mm_mullo_epi32(e, _mm_set1_epi32(359)), rnd), 8));
+        __m128i g = _mm_add_epi32(y, _mm_srai_epi32(_mm_add_epi32(_mm_add_epi32(_mm_mullo_epi32(dd, _mm_set1_epi32(-88)),
+                                                                                _mm_mullo_epi32(e, _mm_set1_epi32(-183))), rnd), 8));
+        __m128i b = _mm_add_epi32(y, _mm_srai_epi32(_mm_add_epi32(_mm_mullo_epi32(dd, _mm_set1_epi32(454)), rnd), 8));
+        r = _mm_min_epi32(_mm_max_epi32(r, zero), max);
+        g = _mm_min_epi32(_mm_max_epi32(g, zero), max);
+        b = _mm_min_epi32(_mm_max_epi32(b, zero), max);
+        __m128i bg = _mm_unpacklo_epi16(_mm_packus_epi32(b, b), _mm_packus_epi32(g, g));
+        __m128i ra = _mm_unpacklo_epi16(_mm_packus_epi32(r, r), _mm_set1_epi16((short)0xFFFF));
+        _mm_storeu_si128((__m128i*)(d + x * 4), _mm_unpacklo_epi32(bg, ra));
+        _mm_storeu_si128((__m128i*)(d + x * 4 + 8), _mm_unpackhi_epi32(bg, ra));
+    }
+    return x;
+}
+#endif
+
+/* ---------------------------------------------------------------------------------------------
+ * Exported functions.
+ * ------------------------------------------------------------------------------------------- */
+
+/* The SIMD extensions this CPU has: bit0 SSE, 1 SSE2, 2 SSE3, 3 SSSE3, 4 SSE4.1, 5 SSE4.2. */
+EXPORT unsigned int GetCPUFeatures(void)
+{
+    unsigned int features = 0;
+#if NFI_X86
+    unsigned int a, b, c, d;
+    if (!__get_cpuid(1, &a, &b, &c, &d))
+        return 0;
+    if (d & bit_SSE) features |= CPU_SSE;
+    if (d & bit_SSE2) features |= CPU_SSE2;
+    if (c & bit_SSE3) features |= CPU_SSE3;
+    if (c & bit_SSSE3) features |= CPU_SSSE3;
+    if (c & bit_SSE4_1) features |= CPU_SSE4_1;
+    if (c & bit_SSE4_2) features |= CPU_SSE4_2;
+#endif
+    return features;
+}
+
+/* Copies height rows from src to dst, the smaller of the two strides in bytes each. */
+EXPORT void fillBuffer(uint8_t* src, uint8_t* dst, int width, int height, int srcStride, int dstStride)
+{
+    int bytes = srcStride < dstStride ? srcStride : dstStride;
+    for (int y = 0; y < height; y++)
+        memcpy(row_ptr(dst, dstStride, y), row_ptr(src, srcStride, y), (size_t)bytes);
+}
+
+/* Twin: Convert_Y800_to_Y16_csharp. dst = src << 8, rows in order. */
+EXPORT void transform_Y800_to_Y16_sse2(img_descriptor dst, img_descriptor src)
+{
+    for (int y = 0; y < src.height; y++)
+    {
+        const uint8_t* s = row_ptr(src.data, src.pitch, y);
+        uint16_t* d = (uint16_t*)row_ptr(dst.data, dst.pitch, y);
+        int x = 0;
+#if NFI_X86
+        x = row_y800_to_y16_sse2(d, s, src.width);
+#endif
+        for (; x < src.width; x++)
+            d[x] = (uint16_t)(s[x] << 8);
+    }
+}
+
+/* Twin: Convert_RGB64_to_RGB32_csharp. High byte of B, G, R; rows in order; 4th byte untouched. */
+EXPORT void transform_RGB64_to_RGB32_sse2(img_descriptor dst, img_descriptor src)
+{
+    for (int y = 0; y < src.height; y++)
+    {
+        const uint16_t* s = (const uint16_t*)row_ptr(src.data, src.pitch, y);
+        uint8_t* d = row_ptr(dst.data, dst.pitch, y);
+        int x = 0;
+#if NFI_X86
+        x = row_rgb64_to_rgb32_sse2(d, s, src.width);
+#endif
+        for (; x < src.width; x++)
+        {
+            d[x * 4] = (uint8_t)(s[x * 4] >> 8);
+            d[x * 4 + 1] = (uint8_t)(s[x * 4 + 1] >> 8);
+            d[x * 4 + 2] = (uint8_t)(s[x * 4 + 2] >> 8);
+        }
+    }
+}
+
+/* Twin: Convert_RGB32_to_Y800_csharp. Luma; destination row i from source row height-1-i. */
+EXPORT void transform_RGB32to_y800_c(img_descriptor dst, img_descriptor src)
+{
+    for (int i = 0; i < src.height; i++)
+    {
+        const uint8_t* s = row_ptr(src.data, src.pitch, src.height - 1 - i);
+        uint8_t* d = row_ptr(dst.data, dst.pitch, i);
+        for (int x = 0; x < src.width; x++)
+            d[x] = (uint8_t)clip((77 * s[x * 4 + 2] + 150 * s[x * 4 + 1] + 29 * s[x * 4] + 128) >> 8, 0, 255);
+    }
+}
+
+/* Twin: Convert_YUV32_to_RGB32_csharp. Source row i to destination row lines-1-i. */
+EXPORT void transform_YUV32_to_RGB32_c0(void* dest_ptr, int dest_pitch, void* src_ptr, int src_pitch, int pixel_per_line, int lines)
+{
+    for (int i = 0; i < lines; i++)
+        row_yuv32_to_rgb32(row_ptr(dest_ptr, dest_pitch, lines - 1 - i), row_ptr(src_ptr, src_pitch, i), 0, pixel_per_line);
+}
+
+/* Twin: Convert_RGB32_to_YUV_csharp. Source row i to destination row lines-1-i. */
+EXPORT void transform_RGB32_to_YUV32_c0(void* dest_ptr, int dest_pitch, void* src_ptr, int src_pitch, int pixel_per_line, int lines)
+{
+    for (int i = 0; i < lines; i++)
+        row_rgb32_to_yuv32(row_ptr(dest_ptr, dest_pitch, lines - 1 - i), row_ptr(src_ptr, src_pitch, i), 0, pixel_per_line);
+}
+
+EXPORT void transform_RGB32_to_YUV32_sse4_1(void* dest_ptr, int dest_pitch, void* src_ptr, int src_pitch, int pixel_per_line, int lines)
+{
+    for (int i = 0; i < lines; i++)
+    {
+        uint8_t* d = row_ptr(dest_ptr, dest_pitch, lines - 1 - i);
+        const uint8_t* s = row_ptr(src_ptr, src_pitch, i);
+        int x = 0;
+#if NFI_X86
+        x = row_rgb32_to_yuv32_sse41(d, s, pixel_per_line);
+#endif
+        row_rgb32_to_yuv32(d, s, x, pixel_per_line);
+    }
+}
+
+EXPORT void transform_YUV32_to_RGB32_sse4_1(void* dest_ptr, int dest_pitch, void* src_ptr, int src_pitch, int pixel_per_line, int lines)
+{
+    for (int i = 0; i < lines; i++)
+    {
+        uint8_t* d = row_ptr(dest_ptr, dest_pitch, lines - 1 - i);
+        const uint8_t* s = row_ptr(src_ptr, src_pitch, i);
+        int x = 0;
+#if NFI_X86
+        x = row_yuv32_to_rgb32_sse41(d, s, pixel_per_line);
+#endif
+        row_yuv32_to_rgb32(d, s, x, pixel_per_line);
+    }
+}
+
+/*
+ * Twin: Convert_YUV8planar_to_RGB32_csharp. Planes of pixel_per_line * lines bytes back to back;
+ * plane row y to destination row lines-1-y.
+ */
+EXPORT void transform_YUV8planar_to_RGB32_sse2(void* dest_ptr, int dest_pitch, void* src_ptr, int pixel_per_line, int lines)
+{
+    size_t plane = (size_t)pixel_per_line * lines;
+    const uint8_t* yp = (const uint8_t*)src_ptr;
+    for (int y = 0; y < lines; y++)
+    {
+        const uint8_t* yl = yp + (size_t)pixel_per_line * y;
+        const uint8_t* ul = yl + plane;
+        const uint8_t* vl = ul + plane;
+        uint8_t* d = row_ptr(dest_ptr, dest_pitch, lines - 1 - y);
+        int x = 0;
+#if NFI_X86
+        x = row_planes8_to_rgb32_sse2(d, yl, ul, vl, pixel_per_line);
+#endif
+        row_planes8_to_rgb32(d, yl, ul, vl, x, pixel_per_line);
+    }
+}
+
+/*
+ * Twin: Convert_RGB32_to_YUV8planar_csharp. The source pitch is pixel_per_line * 4, read from the
+ * bottom row up; the planes are packed (pixel_per_line per row), so dest_pitch is not needed.
+ */
+EXPORT void transform_RGB32_to_YUV8planar_sse4(void* dest_ptr, int dest_pitch, void* src_ptr, int pixel_per_line, int lines)
+{
+    size_t plane = (size_t)pixel_per_line * lines;
+    for (int y = 0; y < lines; y++)
+    {
+        const uint8_t* s = row_ptr(src_ptr, pixel_per_line * 4, lines - 1 - y);
+        uint8_t* yl = (uint8_t*)dest_ptr + (size_t)pixel_per_line * y;
+        uint8_t* ul = yl + plane;
+        uint8_t* vl = ul + plane;
+        int x = 0;
+#if NFI_X86
+        x = row_rgb32_to_planes8_sse41(yl, ul, vl, s, pixel_per_line);
+#endif
+        row_rgb32_to_planes8(yl, ul, vl, s, x, pixel_per_line);
+    }
+}
+
+/* Twin: Convert_RGB32_to_YUV8planar_csharp. */
+EXPORT void transform_RGB32_to_YUV8planar_c(img_descriptor dst, img_descriptor src)
+{
+    size_t plane = (size_t)dst.width * dst.height;
+    for (int y = 0; y < src.height; y++)
+    {
+        const uint8_t* s = row_ptr(src.data, src.pitch, src.height - 1 - y);
+        uint8_t* yl = (uint8_t*)dst.data + (size_t)dst.width * y;
+        row_rgb32_to_planes8(yl, yl + plane, yl + 2 * plane, s, 0, src.width);
+    }
+}
+
+/*
+ * The three 16-bit planes of src (width * height samples each, rows of width samples), and the
+ * plane rows of image row y.
+ */
+static inline void planes16(const img_descriptor* src, int y, const uint16_t** yl, const uint16_t** ul, const uint16_t** vl)
+{
+    size_t plane = (size_t)src->width * src->height;
+    *yl = (const uint16_t*)src->data + (size_t)src->width * y;
+    *ul = *yl + plane;
+    *vl = *ul + plane;
+}
+
+/*
+ * Twin: Convert_YUV16planar_to_RGB32_csharp. Samples / 256, plane row y to destination row
+ * height-1-y. cpu_features with the SSE4.1 bit takes the SIMD path, 0 the plain one.
+ */
+EXPORT void transform_YUV16planar_to_RGB32(img_descriptor dst, img_descriptor src, int cpu_features)
+{
+    for (int y = 0; y < src.height; y++)
+    {
+        const uint16_t *yl, *ul, *vl;
+        uint8_t* d = row_ptr(dst.data, dst.pitch, dst.height - 1 - y);
+        int x = 0;
+        planes16(&src, y, &yl, &ul, &vl);
+#if NFI_X86
+        if (cpu_features & CPU_SSE4_1)
+            x = row_planes16_to_rgb8_sse41(d, 4, yl, ul, vl, src.width);
+#endif
+        row_planes16_to_rgb8(d, 4, yl, ul, vl, x, src.width);
+    }
+}
+
+/*
+ * No managed twin: the RGB32 version with 3-byte B,G,R pixels. RGB24, like the planes, is stored
+ * top-down (the RGB32 to RGB24 twin flips), so plane row y goes to destination row y.
+ */
+EXPORT void transform_YUV16planar_to_RGB24(img_descriptor dst, img_descriptor src, int cpu_features)
+{
+    for (int y = 0; y < src.height; y++)
+    {
+        const uint16_t *yl, *ul, *vl;
+        uint8_t* d = row_ptr(dst.data, dst.pitch, y);
+        int x = 0;
+        planes16(&src, y, &yl, &ul, &vl);
+#if NFI_X86
+        if (cpu_features & CPU_SSE4_1)
+            x = row_planes16_to_rgb8_sse41(d, 3, yl, ul, vl, src.width);
+#endif
+        row_planes16_to_rgb8(d, 3, yl, ul, vl, x, src.width);
+    }
+}
+
+/* Twin: Convert_YUV16planar_to_RGB64_csharp. 16-bit arithmetic, row y to row height-1-y. */
+EXPORT void transform_YUV16planar_to_RGB64(img_descriptor dst, img_descriptor src, int cpu_features)
+{
+    for (int y = 0; y < src.height; y++)
+    {
+        const uint16_t *yl, *ul, *vl;
+        uint16_t* d = (uint16_t*)row_ptr(dst.data, dst.pitch, dst.height - 1 - y);
+        int x = 0;
+        planes16(&src, y, &yl, &ul, &vl);
+#if NFI_X86
+        if (cpu_features & CPU_SSE4_1)
+            x = row_planes16_to_rgb64_sse41(d, yl, ul, vl, src.width);
+#endif
+        row_planes16_to_rgb64(d, yl, ul, vl, x, src.width);
+    }
+}
