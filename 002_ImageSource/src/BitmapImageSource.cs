@@ -44,9 +44,6 @@ namespace ImageSource
             _eventContext.OnDevicePrepare();
 
             Bitmap loadedImage = new Bitmap(name);
-            // Flips the image vertically (180° rotation plus horizontal flip), matching the row
-            // order the image descriptor expects.
-            loadedImage.RotateFlip(RotateFlipType.Rotate180FlipX);
             _img = new ImageDescriptor(loadedImage);
 
             _eventContext.OnDevicePrepared();

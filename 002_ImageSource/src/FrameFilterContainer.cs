@@ -105,9 +105,9 @@ namespace ImageSource
                 srcDesc.ID = id;
                 if (srcDesc.Type == ImageType.Y16)
                 {
-                    // Only Y16 frames are converted to RGBA32. The cache is a static field, so all
+                    // Only Y16 frames are converted to RGB32. The cache is a static field, so all
                     // filter instances share it.
-                    ImageDescriptor destDesc = ImageDescriptor.CreateCopy(ImageType.RGBA32, srcDesc, ref _cachedInstance, true);
+                    ImageDescriptor destDesc = ImageDescriptor.CreateCopy(ImageType.RGB32, srcDesc, ref _cachedInstance, true);
                     destDesc.ID = id;
                     ImageAvailable(this, new ImageReadyEventArgs(destDesc));
                 }

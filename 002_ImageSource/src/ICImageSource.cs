@@ -129,7 +129,7 @@ namespace ImageSource
         private void UpdateBayerFormat(BRARERIXDriverInfoPropertySet driverInfo, CameraInfo.ICameraInformation camInfo)
         {
             // A monochrome device is MONO whatever the colour value says.
-            if (camInfo.DeviceType == DeviceType.Monochrome)
+            if (camInfo.DeviceType == CameraInfo.DeviceType.Monochrome)
             {
                 BayerFormat = BayerFormat.MONO;
                 return;
@@ -379,7 +379,6 @@ namespace ImageSource
                     // A full collection and finalizer run releases the native device resources
                     // before another source can open the same camera.
                     System.GC.Collect();
-                    System.GC.WaitForFullGCComplete();
                     System.GC.WaitForPendingFinalizers();
                 }
             }

@@ -262,6 +262,7 @@ namespace ImageSource
 
             // The stacking property is added with no range reset.
             properties.Add(new ICStackingProperty(source));
+            properties.Add(new ICSImageAverageProperty(source));
 
             properties.Add(new ICHueProperty(source));
             SetRangeDefault(source.IC, VCDIDs.VCDID_Hue);
@@ -440,7 +441,7 @@ namespace ImageSource
                     // A grey format with a known Bayer pattern counts as colour, because it can be
                     // demosaiced. This check runs before the plain grey rule below.
                     if (videoFormat.Value.Contains("Y16") || videoFormat.Value.Contains("800"))
-                        return ((ImageSource)s).BayerFormat != Bayer.ColorFormat.Undefined;
+                        return ((ImageSource)s).BayerFormat != BayerFormat.MONO;
                 }
 
                 if (videoFormat != null)

@@ -1,4 +1,4 @@
-using CAMERAINFO;
+using CameraInfo;
 
 namespace ImageSource
 {
@@ -108,6 +108,19 @@ namespace ImageSource
         ToneMappingContrast,
         ToneMappingIntensity,
         ToneMapping16Bit,
+        Range,
+        Tone_mapping_mode,
+        Master_strengh,
+        Black_sun_suppresion,
+        Result_shift,
+        Fovx,
+        Fovy,
+        OffsetZ,
+        transformation_matrix_mode,
+        Input00,
+        Input01,
+        Input02,
+        Input10,
         /// <summary>
         /// Kept last so adding a member before it leaves earlier values unchanged.
         /// </summary>

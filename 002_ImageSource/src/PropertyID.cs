@@ -56,6 +56,7 @@ namespace ImageSource
         FaceDetection ,
         WDR ,
         ToneMapping ,
-        ImageAverage
+        ImageAverage,
+        SensorPixBitdepth
     }
 }

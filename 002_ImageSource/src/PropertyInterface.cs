@@ -1,5 +1,5 @@
 using System;
-using CAMERAINFO;
+using CameraInfo;
 
 
 namespace ImageSource
