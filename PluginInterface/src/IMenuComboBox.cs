@@ -1,0 +1,7 @@
+namespace PluginInterface
+{
+    /// <summary> A menu item with a combo box. </summary>
+    public interface IMenuComboBox
+    {
+    }
+}
