@@ -117,6 +117,13 @@ namespace PluginAviCapture
         {
             var dlg = new RecordingSettingsDialog(this, new RecordingSettings());
             dlg.ShowDialog();
+            // The dialog's file and codec become the ones recorded with; the codec list calls SetCodec.
+            if (dlg.DialogResult == DialogResult.OK)
+            {
+                _filename = dlg.Settings.VideoFileName;
+                _lstCodecs.SelectedItem = dlg.Settings.Codec;
+                UpdateInfo();
+            }
         }
 
         /// <summary>
@@ -494,6 +501,9 @@ namespace PluginAviCapture
             // Cleared first so the live view callback stops queuing frames before the writer
             // thread is stopped.
             _isRunning = false;
+            // Stopping while paused must not leave the next recording paused (it would stay empty).
+            _isPaused = false;
+            _cmdPause.Checked = false;
 
             if (_thread != null)
             {
@@ -597,6 +607,7 @@ namespace PluginAviCapture
                 _cmdFilename = Context.AddMenuButton(MENU.Tab, MENU.Codec, "Filename");
                 _cmdFilename.Image = new Bitmap(GetType(), "images.filename.png");
                 _cmdFilename.Click += _cmdFilename_Click;
+                Context.AddMenuButton(MENU.Tab, MENU.Dialog, "RecordingSettings").Click += _cmdRecordingSettings_Click;
 
                 _lblFilename = Context.AddMenuLabel(MENU.Tab, MENU.Info, "lblFilename");
                 _lblCodecName = Context.AddMenuLabel(MENU.Tab, MENU.Info, "lblCodecName");

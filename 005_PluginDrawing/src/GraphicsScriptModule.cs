@@ -435,16 +435,16 @@ namespace PluginDrawing
 
                     switch (ImageData.Type)
                     {
-                        case ImageType.Bgr24:
+                        case ImageType.RGB24:
                             // Bgr24 and Y800 rows are read top-down. Bgra32, Rgb64 and Y16 are
                             // indexed from the bottom row with height - y - 1, because those
                             // buffers are stored bottom-up.
                             ptr += stride * y + 3 * x;
                             return ptr[component];
-                        case ImageType.Bgra32:
+                        case ImageType.RGB32:
                             ptr += stride * (height - y - 1) + 4 * x;
                             return ptr[component];
-                        case ImageType.Rgb64:
+                        case ImageType.RGB64:
                             {
                                 ptr += stride * (height - y - 1) + 8 * x;
                                 ushort* a = (ushort*)ptr;

@@ -441,21 +441,21 @@ namespace ICCapture.Net
         /// </summary>
         private void Device_PropertyChanged(object sender, PropertyUpdateEventArgs e)
         {
-            if (e.PropertyID != PropertyID.BinningSkippingMode &&
+            if (e.PropertyID != PropertyID.BinningSkipping &&
                 e.PropertyID != PropertyID.Framerate &&
                 e.PropertyID != PropertyID.VideoFormat &&
                 e.PropertyID != PropertyID.VideoNorm &&
                 !(e.PropertyID == PropertyID.WDR &&
-                    (e.ElementID == PropertyElementID.RedGain ||
-                        e.ElementID == PropertyElementID.GreenGain ||
-                        e.ElementID == PropertyElementID.BlueGain ||
-                        e.ElementID == PropertyElementID.AutoOnce)))
+                    (e.ElementID == PropertyElementID.WhiteBalanceRed ||
+                        e.ElementID == PropertyElementID.WhiteBalanceGreen ||
+                        e.ElementID == PropertyElementID.WhiteBalanceBlue ||
+                        e.ElementID == PropertyElementID.OnePush)))
             {
                 var p = Model.Device.FindInterface(e.PropertyID, e.ElementID, e.InterfaceID);
                 View.UpdatePropertyDialog(p);
             }
 
-            if (e.PropertyID == PropertyID.ToneMappingEnabled)
+            if (e.PropertyID == PropertyID.ToneMapping)
             {
                 // Enabling tone mapping goes through the GPUEnabled setter, which re-applies the
                 // current video format.
@@ -465,19 +465,19 @@ namespace ICCapture.Net
             {
                 View.ResetProfiler();
             }
-            else if (e.PropertyID == PropertyID.AOIandOutputImageFormat)
+            else if (e.PropertyID == PropertyID.DebugOverlay)
             {
-                var overlaySwitch = Model.Device.FindInterface<SwitchInterface>(PropertyID.AOIandOutputImageFormat, PropertyElementID.Value);
+                var overlaySwitch = Model.Device.FindInterface<SwitchInterface>(PropertyID.DebugOverlay, PropertyElementID.Value);
                 if (overlaySwitch != null)
                 {
                     View.DebugOverlayEnabled = overlaySwitch.Switch;
                 }
             }
-            else if (e.PropertyID == PropertyID.MultiFrameOutput)
+            else if (e.PropertyID == PropertyID.ToneMapping)
             {
-                if (e.ElementID == PropertyElementID.Y16_Y800_16bit_enable)
+                if (e.ElementID == PropertyElementID.ToneMapping16Bit)
                 {
-                    var itf = Model.Device.FindInterface<SwitchInterface>(PropertyID.MultiFrameOutput, PropertyElementID.Y16_Y800_16bit_enable);
+                    var itf = Model.Device.FindInterface<SwitchInterface>(PropertyID.ToneMapping, PropertyElementID.ToneMapping16Bit);
                     if (itf != null)
                     {
                         _16bitIsEnabled = itf.Switch;
@@ -485,14 +485,14 @@ namespace ICCapture.Net
                     }
                 }
             }
-            else if (e.PropertyID == PropertyID.FrameAveraging)
+            else if (e.PropertyID == PropertyID.ImageAverage)
             {
                 // FindFilter uses First, so this throws if no Stacking filter is among the
                 // supported filters.
                 Stacking stacking = FindFilter<Stacking>();
-                if (e.ElementID == PropertyElementID.FrameAveragingEnable)
+                if (e.ElementID == PropertyElementID.Stacking)
                 {
-                    var itf = Model.Device.FindInterface<SwitchInterface>(PropertyID.FrameAveraging, PropertyElementID.FrameAveragingEnable);
+                    var itf = Model.Device.FindInterface<SwitchInterface>(PropertyID.ImageAverage, PropertyElementID.Stacking);
                     if (itf != null)
                     {
                         stacking.StackingEnabled = itf.Switch;
@@ -500,7 +500,7 @@ namespace ICCapture.Net
                 }
                 else
                 {
-                    var itf = Model.Device.FindInterface<ListValueInterface>(PropertyID.FrameAveraging, PropertyElementID.Value);
+                    var itf = Model.Device.FindInterface<ListValueInterface>(PropertyID.ImageAverage, PropertyElementID.Value);
                     if (itf != null)
                     {
                         string val = itf.Value;
@@ -546,7 +546,7 @@ namespace ICCapture.Net
                 };
                 if (dlg.ShowDialog(View as IWin32Window) == DialogResult.OK)
                 {
-                    Model.Device.FindInterface<ButtonInterface>(PropertyID.CRACorrection, PropertyElementID.CRADoCalib).Push();
+                    Model.Device.FindInterface<ButtonInterface>(PropertyID.CRACorrection, PropertyElementID.CRACalibration).Push();
                     // Re-enables the correction switch once, 1000 ms after the calibration push; a
                     // period of 0 means the timer never repeats.
                     var timer = new System.Threading.Timer(o =>
@@ -1186,14 +1186,14 @@ namespace ICCapture.Net
 
         public void UpdateBinningSkippingMenu()
         {
-            string stringID = PropertyIDExtensions.ToFriendlyString(PropertyID.BinningSkippingMode);
+            string stringID = PropertyIDExtensions.ToFriendlyString(PropertyID.BinningSkipping);
 
             if (this.DeviceValid && this.Model.Device.BinningSkippingModeAvailable)
             {
                 var menuControl = View.AddMenuButtonList(MenuIDs.Tab_Device, MenuIDs.Group_Settings, stringID);
                 if (menuControl != null)
                 {
-                    menuControl.Image = MainViewUtil.TryGetImage((Control)View, PropertyID.BinningSkippingMode.ToString());
+                    menuControl.Image = MainViewUtil.TryGetImage((Control)View, PropertyID.BinningSkipping.ToString());
                     menuControl.Items.AddRange(Model.Device.BinningSkippingModes.ToArray());
                     menuControl.SelectedItem = this.Model.Device.BinningSkipping;
                     // The order matters: the format and framerate menus are rebuilt for the new
@@ -1357,7 +1357,7 @@ namespace ICCapture.Net
 
         private void StartAutoFocus()
         {
-            var focusButton = Model.Device.FindInterface<ButtonInterface>(PropertyID.FocusOnePushToggle, PropertyElementID.FocusOnePushToggle_OnePush);
+            var focusButton = Model.Device.FindInterface<ButtonInterface>(PropertyID.Focus, PropertyElementID.OnePush);
             if (focusButton != null)
             {
                 focusButton.Push();
@@ -1372,13 +1372,13 @@ namespace ICCapture.Net
             try
             {
                 //Activate ROI if possible.
-                var roiSwitch = Model.Device.FindInterface<SwitchInterface>(PropertyID.FocusOnePushToggle, PropertyElementID.FocusROISet_Enable);
+                var roiSwitch = Model.Device.FindInterface<SwitchInterface>(PropertyID.Focus, PropertyElementID.AutoRoiEnable);
                 if (roiSwitch != null)
                 {
-                    var itf_roix = Model.Device.FindInterface<RangeInterface>(PropertyID.FocusOnePushToggle, PropertyElementID.FocusROISet_OffsetX);
-                    var itf_roiy = Model.Device.FindInterface<RangeInterface>(PropertyID.FocusOnePushToggle, PropertyElementID.FocusROISet_OffsetY);
-                    var itf_roiw = Model.Device.FindInterface<RangeInterface>(PropertyID.FocusOnePushToggle, PropertyElementID.FocusROISet_Width);
-                    var itf_roih = Model.Device.FindInterface<RangeInterface>(PropertyID.FocusOnePushToggle, PropertyElementID.FocusROISet_Height);
+                    var itf_roix = Model.Device.FindInterface<RangeInterface>(PropertyID.Focus, PropertyElementID.AutoRoiLeft);
+                    var itf_roiy = Model.Device.FindInterface<RangeInterface>(PropertyID.Focus, PropertyElementID.AutoRoiTop);
+                    var itf_roiw = Model.Device.FindInterface<RangeInterface>(PropertyID.Focus, PropertyElementID.AutoRoiRight);
+                    var itf_roih = Model.Device.FindInterface<RangeInterface>(PropertyID.Focus, PropertyElementID.AutoRoiBottom);
 
                     if (itf_roix != null && itf_roiy != null && itf_roiw != null && itf_roih != null)
                     {
@@ -1431,9 +1431,9 @@ namespace ICCapture.Net
         }
         private void AddAutoFocusButton()
         {
-            if (Model.Device.FindInterface(PropertyID.FocusOnePushToggle, PropertyElementID.FocusOnePushToggle_OnePush, PropertyInterfaceID.Action) != null)
+            if (Model.Device.FindInterface(PropertyID.Focus, PropertyElementID.OnePush, PropertyInterfaceID.Button) != null)
             {
-                var focusPointSwitch = Model.Device.FindInterface<SwitchInterface>(PropertyID.FocusOnePushToggle, PropertyElementID.FocusROISet_Enable);
+                var focusPointSwitch = Model.Device.FindInterface<SwitchInterface>(PropertyID.Focus, PropertyElementID.AutoRoiEnable);
 
                 _focusButton = View.AddMenuButton(MenuIDs.Tab_Device, MenuIDs.Group_Properties, "Auto Focus") as DevComponents.DotNetBar.ButtonItem;
                 _focusButton.Image = MainViewUtil.TryGetImage((Control)View, "Focus");
@@ -1472,7 +1472,7 @@ namespace ICCapture.Net
 
                 AddGenericPropertyMenu(MenuIDs.Tab_Device, MenuIDs.Group_Properties,
                     new PropertyID[] {
-                        PropertyID.FocusOnePushToggle,
+                        PropertyID.Focus,
                         PropertyID.SensorPixBitdepth,
                         PropertyID.Sharpness,
                         PropertyID.Exposure,
@@ -1483,10 +1483,10 @@ namespace ICCapture.Net
                         PropertyID.Gamma,
                         PropertyID.Brightness,
                         PropertyID.Contrast,
-                        PropertyID.MultiFrameOutput
+                        PropertyID.ToneMapping
                     },
                     new PropertyElementID[] {
-                        PropertyElementID.FocusOnePushToggle_OnePush,
+                        PropertyElementID.OnePush,
                         PropertyElementID.Value,
                         PropertyElementID.Range,
 
@@ -1495,14 +1495,14 @@ namespace ICCapture.Net
                         PropertyElementID.Black_sun_suppresion,
                         PropertyElementID.Result_shift,
 
-                        PropertyElementID.Y16_Y800_16bit_enable
+                        PropertyElementID.ToneMapping16Bit
                     },
                     null);
 
                 AddGenericPropertyMenu(MenuIDs.Tab_Filter, MenuIDs.Group_Filterproperties,
                     new PropertyID[] {
                         PropertyID.PerspectiveCorrection,
-                        PropertyID.VignettingCorrection,
+                        PropertyID.Vingetting,
                         PropertyID.Equalize,
                         PropertyID.WarpPerspective,
                         PropertyID.CRACorrection
@@ -1517,13 +1517,13 @@ namespace ICCapture.Net
                         PropertyElementID.Input01,
                         PropertyElementID.Input02,
                         PropertyElementID.Input10,
-                        PropertyElementID.Enable,
-                        PropertyElementID.CRADoCalib
+                        PropertyElementID.Value,
+                        PropertyElementID.CRACalibration
                     },
                     new Dictionary<PropertyID, string>
                     {
                         {PropertyID.PerspectiveCorrection, "Perspective" },
-                        {PropertyID.VignettingCorrection, "Vingetting" },
+                        {PropertyID.Vingetting, "Vingetting" },
                         {PropertyID.Equalize, "Equalize" },
                         {PropertyID.WarpPerspective, "WarpPerspective" },
                         {PropertyID.CRACorrection, "CRACorrection" }

@@ -475,8 +475,8 @@ namespace ICCapture.Net
         {
             if (this.Device != null && this.Device.DeviceValid)
             {
-                ImageSource.SwitchInterface wdrEnable = (ImageSource.SwitchInterface)this.Device.FindInterface(ImageSource.PropertyID.WdrEnable,
-                    ImageSource.PropertyElementID.VALUE, ImageSource.PropertyInterfaceID.Switch);
+                ImageSource.SwitchInterface wdrEnable = (ImageSource.SwitchInterface)this.Device.FindInterface(ImageSource.PropertyID.WDR,
+                    ImageSource.PropertyElementID.Value, ImageSource.PropertyInterfaceID.Switch);
 
                 if (wdrEnable != null)
                     wdrEnable.Switch = enable;
@@ -489,8 +489,8 @@ namespace ICCapture.Net
         {
             if (this.Device != null && this.Device.DeviceValid)
             {
-                ImageSource.SwitchInterface toneMappingEnable = (ImageSource.SwitchInterface)this.Device.FindInterface(ImageSource.PropertyID.ToneMappingEnable,
-                         ImageSource.PropertyElementID.VALUE, ImageSource.PropertyInterfaceID.Switch);
+                ImageSource.SwitchInterface toneMappingEnable = (ImageSource.SwitchInterface)this.Device.FindInterface(ImageSource.PropertyID.ToneMapping,
+                         ImageSource.PropertyElementID.Value, ImageSource.PropertyInterfaceID.Switch);
 
                 if (toneMappingEnable != null)
                     toneMappingEnable.Switch = enable;
@@ -503,8 +503,8 @@ namespace ICCapture.Net
             {
                 if (this.Device != null && this.Device.DeviceValid)
                 {
-                    ImageSource.SwitchInterface toneMappingEnable = (ImageSource.SwitchInterface)this.Device.FindInterface(ImageSource.PropertyID.ToneMappingEnable,
-                             ImageSource.PropertyElementID.VALUE, ImageSource.PropertyInterfaceID.Switch);
+                    ImageSource.SwitchInterface toneMappingEnable = (ImageSource.SwitchInterface)this.Device.FindInterface(ImageSource.PropertyID.ToneMapping,
+                             ImageSource.PropertyElementID.Value, ImageSource.PropertyInterfaceID.Switch);
 
                     if (toneMappingEnable != null)
                         return toneMappingEnable.Switch;
@@ -539,7 +539,7 @@ namespace ICCapture.Net
                     {
                         int pixels = s.Width * s.Height;
                         
-                        ImageSource.ICVideoformatProperty videoformatProperty = (ImageSource.ICVideoformatProperty)Device.Properties.FirstOrDefault(p => p.ID == ImageSource.PropertyID.ICVideoformat);
+                        ImageSource.ICVideoformatProperty videoformatProperty = (ImageSource.ICVideoformatProperty)Device.Properties.FirstOrDefault(p => p.ID == ImageSource.PropertyID.VideoFormat);
                         
                         if (videoformatProperty != null)
                         {
@@ -593,7 +593,7 @@ namespace ICCapture.Net
 			get
 			{
 				// find property
-				ImageSource.VideoFormatProperty videoformatProperty = (ImageSource.VideoFormatProperty)Device.Properties.FirstOrDefault(p => p.ID == ImageSource.PropertyID.ICVideoformat);
+				ImageSource.VideoFormatProperty videoformatProperty = (ImageSource.VideoFormatProperty)Device.Properties.FirstOrDefault(p => p.ID == ImageSource.PropertyID.VideoFormat);
 				
 				// sort by size
 				List<ImageSource.VideoFormat> lst = videoformatProperty.Formats.ToList();
@@ -636,7 +636,7 @@ namespace ICCapture.Net
 
 		private void PrepareDevice()
 		{
-			ImageSource.VideoFormatProperty videoformatProperty = (ImageSource.VideoFormatProperty)Device.Properties.FirstOrDefault(p => p.ID == ImageSource.PropertyID.ICVideoformat);
+			ImageSource.VideoFormatProperty videoformatProperty = (ImageSource.VideoFormatProperty)Device.Properties.FirstOrDefault(p => p.ID == ImageSource.PropertyID.VideoFormat);
             if (videoformatProperty!=null)
 			{
 				// sort by size
@@ -913,10 +913,11 @@ namespace ICCapture.Net
 				this.SequenceSettings.Attributes.Add( measure_attr );
 			}
 
+            this.ImageTransform = new Transform();
             try
             {
-                // If config.xml is missing or unreadable, ImageTransform stays null. Code that
-                // uses it assumes the file was loaded.
+                // If config.xml is missing or unreadable, ImageTransform keeps the default above
+                // (no rotation, no flips).
                 AppConfig settings = (AppConfig)(Util.Serialization.DeserializeFromXML(typeof(AppConfig), Path.Combine(ProgramPath, _configFilename)));
                 this.DeviceName = settings.DeviceName;
                 this.ImageTransform = new Transform();

@@ -1,0 +1,113 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using ImageSource;
+
+namespace BRARERIX.Ui.Controls
+{
+    /// <summary>
+    /// One row of a property page: the element's name and an editor for one of its interfaces
+    /// (a number field for range and absolute values, a check box for a switch, a drop-down list
+    /// for a list, a button for a push). A user change raises ValueChanged; the row does not write
+    /// to the interface itself.
+    /// </summary>
+    public class PropertyElementRow : UserControl
+    {
+        private readonly Control _editor;
+        private bool _updating;
+
+        public PropertyElementRow(string category, string page, string name, PropertyInterface itf)
+        {
+            Category = category;
+            Page = page;
+            Text = name;
+            Interface = itf;
+            Height = 28;
+
+            if (itf is ButtonInterface)
+            {
+                var button = new Button { Text = name };
+                button.Click += (s, e) => OnValueChanged(null);
+                _editor = button;
+            }
+            else if (itf is SwitchInterface)
+            {
+                var check = new CheckBox();
+                check.CheckedChanged += (s, e) => OnValueChanged(check.Checked);
+                _editor = check;
+            }
+            else if (itf is ListValueInterface list)
+            {
+                var combo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
+                combo.Items.AddRange(list.Values.Cast<object>().ToArray());
+                combo.SelectedIndexChanged += (s, e) => OnValueChanged(combo.SelectedItem?.ToString());
+                _editor = combo;
+            }
+            else if (itf is RangeInterface range)
+            {
+                var number = new NumericUpDown { Minimum = range.Minimum, Maximum = range.Maximum };
+                number.ValueChanged += (s, e) => OnValueChanged((int)number.Value);
+                _editor = number;
+            }
+            else if (itf is AbsoluetValueInterface abs)
+            {
+                var number = new NumericUpDown
+                {
+                    Minimum = (decimal)abs.Minimum,
+                    Maximum = (decimal)abs.Maximum,
+                    DecimalPlaces = 3,
+                    Increment = (decimal)Math.Max(0.001, (abs.Maximum - abs.Minimum) / 100)
+                };
+                number.ValueChanged += (s, e) => OnValueChanged((double)number.Value);
+                _editor = number;
+            }
+
+            var label = new Label { Text = name, Dock = DockStyle.Left, Width = 140, TextAlign = ContentAlignment.MiddleLeft };
+            if (_editor != null)
+            {
+                _editor.Dock = DockStyle.Fill;
+                Controls.Add(_editor);
+            }
+            Controls.Add(label);
+            UpdateValue();
+        }
+
+        public string Category { get; private set; }
+        public string Page { get; private set; }
+        public PropertyInterface Interface { get; private set; }
+
+        public event EventHandler<PropertyChangedEventArgs> ValueChanged;
+
+        /// <summary>
+        /// Shows the interface's current value and availability without raising ValueChanged.
+        /// </summary>
+        public void UpdateValue()
+        {
+            _updating = true;
+            try
+            {
+                Enabled = Interface.Available && !Interface.ReadOnly;
+                if (_editor is CheckBox check)
+                    check.Checked = ((SwitchInterface)Interface).Switch;
+                else if (_editor is ComboBox combo)
+                    combo.SelectedItem = ((ListValueInterface)Interface).Value;
+                else if (_editor is NumericUpDown number)
+                {
+                    decimal value = Interface is RangeInterface range ? range.Value : (decimal)((AbsoluetValueInterface)Interface).Value;
+                    number.Value = Math.Min(number.Maximum, Math.Max(number.Minimum, value));
+                }
+            }
+            finally
+            {
+                _updating = false;
+            }
+        }
+
+        private void OnValueChanged(object value)
+        {
+            if (!_updating)
+                ValueChanged?.Invoke(this, new PropertyChangedEventArgs(Interface, value));
+        }
+    }
+}

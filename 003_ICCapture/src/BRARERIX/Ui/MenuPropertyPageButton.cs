@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using BRARERIX.Ui.Controls;
+using ICCapture.Net;
+using ImageSource;
+
+namespace BRARERIX.Ui
+{
+    /// <summary>
+    /// A ribbon button whose drop-down page shows the elements of a group of properties, one row
+    /// per element interface, and writes the user's changes to the device.
+    /// </summary>
+    public class MenuPropertyPageButton : MenuButton
+    {
+        private readonly List<PropertyElementRow> _rows = new List<PropertyElementRow>();
+
+        /// <summary>
+        /// Rebuilds the page: a heading per property, then a row for each interface of its elements
+        /// whose ID is not in ignore.
+        /// </summary>
+        public void Update(IMainView view, List<Property> props, List<PropertyElementID> ignore)
+        {
+            SubItems.Clear();
+            _rows.Clear();
+            foreach (var property in props)
+            {
+                var elements = property.Elements.Where(el => ignore == null || !ignore.Contains(el.ID)).ToList();
+                if (elements.Count == 0)
+                    continue;
+                SubItems.Add(new MenuLabel { Text = property.Name });
+                foreach (var element in elements)
+                {
+                    foreach (var itf in element.Interfaces)
+                    {
+                        var row = new PropertyElementRow(property.Category, property.Name, element.Name, itf) { Width = 360 };
+                        row.ValueChanged += Row_ValueChanged;
+                        _rows.Add(row);
+                        SubItems.Add(new MenuControlItem(row));
+                    }
+                }
+            }
+        }
+
+        private void Row_ValueChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.Interface is AbsoluetValueInterface abs)
+                abs.Value = Convert.ToDouble(e.Value);
+            else if (e.Interface is RangeInterface range)
+                range.Value = Convert.ToInt32(e.Value);
+            else if (e.Interface is SwitchInterface sw)
+                sw.Switch = Convert.ToBoolean(e.Value);
+            else if (e.Interface is ListValueInterface list)
+                list.Value = Convert.ToString(e.Value);
+            else if (e.Interface is ButtonInterface button)
+                button.Push();
+
+            // A change can alter other values or their availability (e.g. an Auto switch).
+            foreach (var row in _rows)
+            {
+                row.Interface.Update();
+                row.UpdateValue();
+            }
+        }
+    }
+}

@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using BRARERIX.Ui;
+using BRARERIX.Ui.Controls;
+using ImageSource;
+using PropertyDialogDesign;
+
+namespace ICCapture.Net
+{
+    /// <summary>
+    /// Shows chosen device properties as ribbon buttons instead of a dialog: one drop-down
+    /// button per category that holds any of the chosen properties, or one per chosen property
+    /// that has a custom group (its value is the button's name and image key). A button's page
+    /// shows only the chosen elements. The buttons are made by
+    /// MainViewController.AddGeneicPropertyButton, which places them in the Device tab's
+    /// Properties group, so tab and ribbon group are not used for placing.
+    /// </summary>
+    internal class GenericPropertyMenuView : PropertyDialogView
+    {
+        private readonly MainViewController _controller;
+        private readonly PropertyID[] _propertyIDs;
+        private readonly PropertyElementID[] _elementIDs;
+        private readonly Dictionary<PropertyID, string> _customGroups;
+
+        public GenericPropertyMenuView(VideoCaptureDevice device, MainViewController controller, string tab, string ribbonGroup,
+            PropertyID[] propertyIDs, PropertyElementID[] elementIDs, Dictionary<PropertyID, string> customGroups)
+        {
+            _controller = controller;
+            _propertyIDs = propertyIDs;
+            _elementIDs = elementIDs;
+            _customGroups = customGroups;
+        }
+
+        public PropertyDialogController Controller { get; set; }
+
+        public event EventHandler<LoadEventArgs> LoadItems;
+        public event EventHandler<BRARERIX.Ui.Controls.PropertyChangedEventArgs> PropertyValueChanged;
+        public event EventHandler UpdateClicked;
+        public event EventHandler SetDefaultValuesClicked;
+        public event EventHandler<BRARERIX.Ui.Controls.PropertyChangedEventArgs> DescriptionUpdate;
+        public event EventHandler<SearchEventArgs> SearchTextChanged;
+
+        public string SelectedCategory { get; set; }
+
+        /// <summary>
+        /// The rows live on the buttons' pages, not in this view.
+        /// </summary>
+        public IEnumerable<PropertyElementRow> AllElements
+        {
+            get { return Enumerable.Empty<PropertyElementRow>(); }
+        }
+
+        /// <summary>
+        /// Has the controller load the properties again, which rebuilds the buttons.
+        /// </summary>
+        public void Reset()
+        {
+            LoadItems?.Invoke(this, new LoadEventArgs());
+        }
+
+        /// <summary>
+        /// The buttons are in the ribbon already; there is no window to show.
+        /// </summary>
+        public void Show(IWin32Window owner)
+        {
+        }
+
+        public void Updatelayout(List<PropertyCategory> Categories)
+        {
+            foreach (var category in Categories)
+            {
+                var ids = category.Properties.Select(p => p.ID).Where(id => _propertyIDs.Contains(id)).ToArray();
+                if (ids.Length == 0)
+                    continue;
+
+                var ignore = category.Properties.SelectMany(p => p.Elements).Select(e => e.ID)
+                    .Where(id => !_elementIDs.Contains(id)).Distinct().ToList();
+
+                if (_customGroups == null)
+                {
+                    _controller.AddGeneicPropertyButton(category.Name, ignore, ids);
+                }
+                else
+                {
+                    foreach (var id in ids.Where(id => _customGroups.ContainsKey(id)))
+                    {
+                        _controller.AddGeneicPropertyButton(_customGroups[id], ignore, id);
+                    }
+                }
+            }
+        }
+
+        // The buttons build their pages from the properties themselves (MenuPropertyPageButton.
+        // Update), so the per-control and layout calls of the dialog have nothing to do here.
+        public void UpdateTableLayout(AccordionPage page) { }
+        public void BeginUpdate() { }
+        public void EndUpdate() { }
+        public void BeginPageUpdate() { }
+        public void EndPageUpdate() { }
+        public void RemoveCategory(string name) { }
+        public void AddAbsValueCtrl(string category, string page, string name, AbsoluetValueInterface itf, bool available, bool visible) { }
+        public void AddRangeCtrl(string category, string page, string name, RangeInterface itf, bool available, bool visible) { }
+        public void AddSwitchCtrl(string category, string page, string name, SwitchInterface itf, bool available, bool visible) { }
+        public void AddMapStringCtrl(string category, string page, string name, ListValueInterface itf, bool available, bool visible) { }
+        public void AddButtonCtrl(string category, string page, string name, ButtonInterface itf, bool available, bool visible) { }
+    }
+}

@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using BRARERIX.Ui.Controls;
+using ImageSource;
+
+namespace PropertyDialogDesign
+{
+    /// <summary>
+    /// Fills a property dialog view from a device's properties and writes the user's changes to
+    /// the device. Each property becomes a page of its category, with one control per interface
+    /// of each of its elements.
+    /// </summary>
+    internal class PropertyDialogController
+    {
+        private readonly PropertyDialogView _view;
+        private readonly VideoCaptureDevice _device;
+
+        public PropertyDialogController(PropertyDialogView view, VideoCaptureDevice device)
+        {
+            _view = view;
+            _device = device;
+
+            _view.LoadItems += View_LoadItems;
+            _view.PropertyValueChanged += View_PropertyValueChanged;
+            _view.UpdateClicked += View_UpdateClicked;
+            _view.SetDefaultValuesClicked += View_SetDefaultValuesClicked;
+            _view.DescriptionUpdate += View_DescriptionUpdate;
+            _view.SearchTextChanged += View_SearchTextChanged;
+        }
+
+        /// <summary>
+        /// When false, DescriptionUpdate leaves the description unset.
+        /// </summary>
+        public bool DescriptionEnabled { get; set; } = true;
+
+        /// <summary>
+        /// The display name of a property category in the current language, from the key
+        /// "PropertyCategory_" + the name with spaces as "_"; the name itself when there is none.
+        /// </summary>
+        public static string GetLocalized(string category)
+        {
+            string key = "PropertyCategory_" + category.Replace(' ', '_');
+            return ICCapture.Net.Localization.ResourceManager.GetString(key) ?? category;
+        }
+
+        private void View_LoadItems(object sender, LoadEventArgs e)
+        {
+            var categories = _device.Properties
+                .GroupBy(p => p.Category)
+                .Select(g => new PropertyCategory(g.Key, g.ToList()))
+                .ToList();
+
+            _view.BeginUpdate();
+            foreach (var category in categories)
+            {
+                foreach (var property in category.Properties)
+                {
+                    foreach (var element in property.Elements)
+                    {
+                        foreach (var itf in element.Interfaces)
+                        {
+                            AddCtrl(category.Name, property.Name, element.Name, itf);
+                        }
+                    }
+                }
+            }
+            _view.Updatelayout(categories);
+            _view.EndUpdate();
+        }
+
+        private void AddCtrl(string category, string page, string name, PropertyInterface itf)
+        {
+            if (itf is AbsoluetValueInterface abs)
+                _view.AddAbsValueCtrl(category, page, name, abs, itf.Available, true);
+            else if (itf is RangeInterface range)
+                _view.AddRangeCtrl(category, page, name, range, itf.Available, true);
+            else if (itf is SwitchInterface sw)
+                _view.AddSwitchCtrl(category, page, name, sw, itf.Available, true);
+            else if (itf is ListValueInterface list)
+                _view.AddMapStringCtrl(category, page, name, list, itf.Available, true);
+            else if (itf is ButtonInterface button)
+                _view.AddButtonCtrl(category, page, name, button, itf.Available, true);
+        }
+
+        private void View_PropertyValueChanged(object sender, BRARERIX.Ui.Controls.PropertyChangedEventArgs e)
+        {
+            if (e.Interface is AbsoluetValueInterface abs)
+                abs.Value = Convert.ToDouble(e.Value);
+            else if (e.Interface is RangeInterface range)
+                range.Value = Convert.ToInt32(e.Value);
+            else if (e.Interface is SwitchInterface sw)
+                sw.Switch = Convert.ToBoolean(e.Value);
+            else if (e.Interface is ListValueInterface list)
+                list.Value = Convert.ToString(e.Value);
+            else if (e.Interface is ButtonInterface button)
+                button.Push();
+
+            // A change can alter other values or their availability (e.g. an Auto switch).
+            UpdateRows();
+        }
+
+        private void View_UpdateClicked(object sender, EventArgs e)
+        {
+            UpdateRows();
+        }
+
+        private void View_SetDefaultValuesClicked(object sender, EventArgs e)
+        {
+            _device.ResetProperties();
+            UpdateRows();
+        }
+
+        private void View_DescriptionUpdate(object sender, BRARERIX.Ui.Controls.PropertyChangedEventArgs e)
+        {
+            if (DescriptionEnabled && e.Interface != null)
+                e.Description = e.Interface.Element.Property.Name + ": " + e.Interface.Element.Name;
+        }
+
+        /// <summary>
+        /// Shows only the rows whose name or page contains the text (any case).
+        /// </summary>
+        private void View_SearchTextChanged(object sender, SearchEventArgs e)
+        {
+            foreach (var row in _view.AllElements)
+            {
+                row.Visible = e.Text.Length == 0
+                    || row.Text.IndexOf(e.Text, StringComparison.CurrentCultureIgnoreCase) >= 0
+                    || row.Page.IndexOf(e.Text, StringComparison.CurrentCultureIgnoreCase) >= 0;
+            }
+        }
+
+        private void UpdateRows()
+        {
+            foreach (var row in _view.AllElements)
+            {
+                row.Interface.Update();
+                row.UpdateValue();
+            }
+        }
+    }
+}

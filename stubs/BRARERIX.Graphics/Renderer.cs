@@ -1,0 +1,13 @@
+// Stand-in for the BRARERIX.Graphics GPU renderer library, which is not available.
+// Only the type exists: it appears in the GPUFilter interface, and nothing implements or
+// calls GPU filters.
+
+namespace BRARERIX.Graphics
+{
+    /// <summary>
+    /// GPU rendering context that GPU filters run in (type only).
+    /// </summary>
+    public class Renderer
+    {
+    }
+}

@@ -1,0 +1,325 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using BRARERIX.Ui;
+using DevComponents.DotNetBar;
+using ICCapture.Net;
+using PluginInterface;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The "ICCapture" tests run alone, after the others: they share the filter pipeline's view,
+    /// and the lost-device test points the camera stand-in at its own file (BRARERIX_CAMERAS), as
+    /// the image source tests do.
+    /// </summary>
+    [CollectionDefinition("ICCapture", DisableParallelization = true)]
+    public class ICCaptureCollection
+    {
+    }
+
+    /// <summary>
+    /// The main window as a user runs it: each test starts the program as Program.Main does (on
+    /// its own UI thread) and works it through its controls.
+    /// </summary>
+    [Collection("ICCapture")]
+    public class MainFormTests
+    {
+        const string Color = "DFK Simulated Color (41000101)";
+        const string Mono = "DMK Simulated Mono (42000202)";
+
+        /// <summary>
+        /// Posts to the window's thread. Mono's WindowsFormsSynchronizationContext posts to the
+        /// first thread that made one, which in a test run is an earlier program's, long ended.
+        /// </summary>
+        sealed class FormContext : SynchronizationContext
+        {
+            readonly Control _form;
+
+            public FormContext(Control form)
+            {
+                _form = form;
+            }
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                _form.BeginInvoke(d, state);
+            }
+
+            public override void Send(SendOrPostCallback d, object state)
+            {
+                _form.Invoke(d, state);
+            }
+        }
+
+        /// <summary> The program, started as Program.Main starts it, with a fresh or kept settings folder. </summary>
+        sealed class RunningProgram : IDisposable
+        {
+            readonly Thread _thread;
+
+            /// <param name="keepSettings"> Whether the last run's settings folder is used, else it is emptied. </param>
+            /// <param name="device"> The device to choose in the device selection a fresh start shows, or null to cancel it. </param>
+            public RunningProgram(bool keepSettings = false, string device = null)
+            {
+                if (!keepSettings)
+                {
+                    foreach (var file in Directory.GetFiles(new MainViewModel().ProgramPath, "*.xml"))
+                        File.Delete(file);
+                }
+                var shown = new ManualResetEventSlim();
+                _thread = new Thread(() =>
+                {
+                    Model = new MainViewModel();
+                    Form = new MainForm();
+                    Form.Controller = new MainViewController(Form, Model);
+                    Form.Load += (s, e) => SynchronizationContext.SetSynchronizationContext(new FormContext(Form));
+                    Form.Shown += (s, e) => shown.Set();
+                    Application.Run(Form);
+                });
+                _thread.SetApartmentState(ApartmentState.STA);
+                _thread.Start();
+                Assert.True(shown.Wait(30000));
+                if (!keepSettings)
+                {
+                    Assert.True(ImageSourceTests.WaitFor(() => Window("Select device") != null));
+                    if (device != null)
+                        Ui(() => Window("Select device").Controls.OfType<ListBox>().Single().SelectedItem = device);
+                    Answer("Select device", device == null ? DialogResult.Cancel : DialogResult.OK);
+                }
+            }
+
+            public MainViewModel Model { get; private set; }
+            public MainForm Form { get; private set; }
+
+            public T Ui<T>(Func<T> func)
+            {
+                return (T)Form.Invoke(func);
+            }
+
+            /// <summary> The control of the ribbon item, found by its name without spaces and case. </summary>
+            public Control Item(string name)
+            {
+                return Ui(() => All(Form).FirstOrDefault(c => Key(c.Name) == Key(name)));
+            }
+
+            /// <summary> Picks an entry in a list button as the user does. </summary>
+            public void Choose(string list, string entry)
+            {
+                Do(() => Item(list).Controls.OfType<ComboBox>().Single().SelectedItem = entry);
+            }
+
+            public void Click(string button)
+            {
+                Do(() => typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Item(button), new object[] { EventArgs.Empty }));
+            }
+
+            /// <summary> Runs a user action on the UI thread and returns when it is done or has opened a
+            /// modal window (whose message loop runs the second call). </summary>
+            void Do(Action action)
+            {
+                Interlocked.Increment(ref _actions);
+                Form.BeginInvoke((Action)(() =>
+                {
+                    try { action(); }
+                    finally { Interlocked.Decrement(ref _actions); }
+                }));
+                Ui(() => { });
+            }
+
+            /// <summary> The user actions not yet done (waiting for a modal window). </summary>
+            int _actions;
+
+            /// <summary> The open window other than the main window whose caption is the given one. </summary>
+            public Form Window(string caption)
+            {
+                return Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => !(f is MainForm) && !f.IsDisposed && f.Visible && f.Text == caption));
+            }
+
+            /// <summary> Answers a message box (or other dialog) with the caption. </summary>
+            public void Answer(string caption, DialogResult result)
+            {
+                Assert.True(ImageSourceTests.WaitFor(() => Window(caption) != null));
+                Ui(() => Window(caption).DialogResult = result);
+                Assert.True(ImageSourceTests.WaitFor(() => Window(caption) == null));
+            }
+
+            /// <summary> Opens the device from the ribbon's device list and waits for its first frame. </summary>
+            public void Open(string device)
+            {
+                Choose("Device", device);
+                Assert.True(ImageSourceTests.WaitFor(() => Model.Device != null && Model.Device.UniqueName == device && HasFrame));
+            }
+
+            public bool HasFrame
+            {
+                get
+                {
+                    bool frame = false;
+                    Ui(() => ((LiveViewControl)Form.LiveView).UseFrame(f => frame = f != null));
+                    return frame && ((LiveViewControl)Form.LiveView).Message == null;
+                }
+            }
+
+            /// <summary> Closes the window as the user does; again if a modal window that just closed
+            /// still kept the window from closing. </summary>
+            public void Dispose()
+            {
+                Assert.True(ImageSourceTests.WaitFor(() => _actions == 0));
+                for (int i = 0; i < 30 && !Form.IsDisposed; i++)
+                {
+                    Form.BeginInvoke((Action)Form.Close);
+                    if (_thread.Join(1000))
+                        break;
+                }
+                Assert.True(_thread.Join(30000));
+            }
+
+            void Ui(Action action)
+            {
+                Form.Invoke(action);
+            }
+
+            static System.Collections.Generic.IEnumerable<Control> All(Control parent)
+            {
+                return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+            }
+
+            static string Key(string name)
+            {
+                return name.Replace(" ", string.Empty).ToLowerInvariant();
+            }
+        }
+
+        [Fact]
+        public void StartOpensTheTabsAndPluginsAndOffersTheDevices()
+        {
+            // A fresh start offers the devices (RunningProgram waits for the selection and cancels it).
+            using (var program = new RunningProgram())
+            {
+                var tabs = program.Ui(() => program.Form.Ribbon.TabPages.OfType<RibbonTabItem>().Select(t => t.Name).ToList());
+                Assert.Contains("ribbonTabDevice", tabs);
+                Assert.Contains("ribbonTabCapture", tabs);
+                Assert.Contains("ribbonTabFilter", tabs);
+                Assert.True(PluginManager.Initialized);
+                Assert.Contains(Localization.String_NoDevice, ((LiveViewControl)program.Form.LiveView).Message);
+                Assert.True(Directory.Exists(program.Model.ProgramPath));
+            }
+        }
+
+        [Fact]
+        public void ChoosingACameraShowsItsLiveVideo()
+        {
+            using (var program = new RunningProgram(device: Color))
+            {
+                Assert.True(ImageSourceTests.WaitFor(() => program.HasFrame));
+                Assert.Equal(Color, program.Model.Device.UniqueName);
+            }
+        }
+
+        [Fact]
+        public void SwitchingDevicesSavesTheOldDevicesState()
+        {
+            using (var program = new RunningProgram())
+            {
+                program.Open(Color);
+                var state = Path.Combine(program.Model.ProgramPath, program.Model.Device + "_" + program.Model.Device.SerialNumber + ".xml");
+                program.Open(Mono);
+                Assert.True(File.Exists(state));
+            }
+        }
+
+        [Fact]
+        public void DeviceSettingsChangeTheRunningDevice()
+        {
+            using (var program = new RunningProgram())
+            {
+                program.Open(Mono);
+                program.Choose("Framerate", "15");
+                Assert.True(ImageSourceTests.WaitFor(() => float.Parse(program.Model.Device.Framerate) == 15));
+                program.Choose("VideoFormat", "640x480");
+                Assert.True(ImageSourceTests.WaitFor(() => program.Model.Device.VideoFormat == "Y16 (640x480)" && program.HasFrame));
+            }
+        }
+
+        [Fact]
+        public void RotationAndFlipsShowInTheViewAndTheSnap()
+        {
+            using (var program = new RunningProgram())
+            {
+                program.Open(Mono);
+                var view = (LiveViewControl)program.Form.LiveView;
+                Func<System.Drawing.PointF> corner = () => program.Form.WindowPointFromDataPoint(new System.Drawing.PointF(0, 0));
+
+                // Turned clockwise, the frame's top left corner is at the top right; mirrored, back at the left.
+                program.Click("RotateRight");
+                Assert.True(corner().X > view.Width / 2 && corner().Y < view.Height / 2);
+                program.Click("FlipHorizontal");
+                Assert.True(corner().X < view.Width / 2 && corner().Y < view.Height / 2);
+                Assert.Equal(90, program.Model.ImageTransform.Angle);
+                Assert.True(program.Model.ImageTransform.HFlip);
+                using (var snap = FilterPipelineManager.SnapImageAsync().Result)
+                    Assert.Equal(new System.Drawing.Size(768, 1024), snap.Size);
+            }
+        }
+
+        [Fact]
+        public void ClosingSavesTheSettingsAndTheNextStartReopensTheDevice()
+        {
+            string folder;
+            using (var program = new RunningProgram())
+            {
+                program.Open(Mono);
+                folder = program.Model.ProgramPath;
+            }
+            Assert.True(File.Exists(Path.Combine(folder, "config.xml")));
+            Assert.True(File.Exists(Path.Combine(folder, "sequence.xml")));
+            Assert.True(File.Exists(Path.Combine(folder, "DMK Simulated Mono_42000202.xml")));
+            using (var program = new RunningProgram(keepSettings: true))
+            {
+                Assert.True(ImageSourceTests.WaitFor(() => program.HasFrame));
+                Assert.Equal(Mono, program.Model.Device.UniqueName);
+            }
+        }
+
+        [Fact]
+        public void ALostDeviceIsReportedAndDisablesTheTabs()
+        {
+            using (var cameras = new TestCameras())
+            using (var program = new RunningProgram())
+            {
+                var lost = TestCameras.Lost + " (43000303)";
+                program.Open(lost);
+                cameras.Remove(TestCameras.Lost);
+                program.Answer(MainViewModel.ApplicationName, DialogResult.OK);
+                Assert.True(ImageSourceTests.WaitFor(() => !program.Item("ribbonTabCapture").Enabled));
+                Assert.True(ImageSourceTests.WaitFor(() => (((LiveViewControl)program.Form.LiveView).Message ?? "").StartsWith(Localization.String_DeviceLost)));
+            }
+        }
+
+        [Fact]
+        public void HelpSaysWhenThereIsNoHelpFile()
+        {
+            using (var program = new RunningProgram())
+            {
+                program.Click("Help");
+                program.Answer(MainViewModel.ApplicationName, DialogResult.OK);
+            }
+        }
+
+        [Fact]
+        public void ChoosingALanguageAsksToRestart()
+        {
+            using (var program = new RunningProgram())
+            {
+                var language = program.Model.SelectedLanguage;
+                program.Choose("Language", System.Globalization.CultureInfo.GetCultureInfo("de-DE").NativeName);
+                program.Answer(MainViewModel.ApplicationName, DialogResult.No);
+                Assert.Equal(language, program.Model.SelectedLanguage);
+            }
+        }
+    }
+}
