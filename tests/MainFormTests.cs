@@ -76,9 +76,13 @@ namespace Tests
                     Model = new MainViewModel();
                     Form = new MainForm();
                     Form.Controller = new MainViewController(Form, Model);
+                    // Mono's Control constructor puts its own context back whenever a control (a
+                    // dialog, say) is made, so the window's would be lost again; it stays while the program runs.
+                    WindowsFormsSynchronizationContext.AutoInstall = false;
                     Form.Load += (s, e) => SynchronizationContext.SetSynchronizationContext(new FormContext(Form));
                     Form.Shown += (s, e) => shown.Set();
-                    Application.Run(Form);
+                    try { Application.Run(Form); }
+                    finally { WindowsFormsSynchronizationContext.AutoInstall = true; }
                 });
                 _thread.SetApartmentState(ApartmentState.STA);
                 _thread.Start();

@@ -42,6 +42,16 @@ namespace BRARERIX.Ui
             }
         }
 
+        /// <summary>
+        /// Shows the current value of the rows of that interface (all rows for null), e.g. after
+        /// the device changed it.
+        /// </summary>
+        public void UpdateRows(PropertyInterface itf)
+        {
+            foreach (var row in _rows.Where(r => itf == null || r.Interface == itf))
+                row.UpdateValue();
+        }
+
         private void Row_ValueChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.Interface is AbsoluetValueInterface abs)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Threading.Tasks;
 using BRARERIX.Image;
+using ICCapture.Net.Filter;
 using ImageSource;
 
 namespace ICCapture.Net
@@ -30,6 +31,7 @@ namespace ICCapture.Net
         /// </summary>
         public static void UpdateView(ImageDescriptor image)
         {
+            image = ApplyFilters(image);
             lock (_frameLock)
             {
                 var previous = _frame;
@@ -90,6 +92,191 @@ namespace ICCapture.Net
                     _params[Tuple.Create(e.PropertyID, e.ElementID)] = value;
                 }
             }
+        }
+
+        /// <summary>
+        /// The ToneMapping property's intensity as UpdateParams last received it.
+        /// </summary>
+        internal static double ToneMappingIntensity
+        {
+            get { return Param(PropertyID.ToneMapping, PropertyElementID.ToneMappingIntensity, ToneMappingY.DefaultIntensity); }
+        }
+
+        private static T Param<T>(PropertyID id, PropertyElementID element, T defaultValue)
+        {
+            lock (_params)
+            {
+                object value;
+                return _params.TryGetValue(Tuple.Create(id, element), out value) && value is T ? (T)value : defaultValue;
+            }
+        }
+
+        /// <summary>
+        /// The frame with the software filter properties applied, each with the property's default
+        /// until UpdateParams receives a value: tone mapping of Y16 frames, demosaicing of Bayer
+        /// Y800 frames of the open source (FilterList.Source), then denoise, sharpness,
+        /// brightness/contrast/gamma, hue/saturation, vignetting and perspective correction on
+        /// an RGB32 copy. The frame itself comes back when no filter changes it. (The debug
+        /// overlay is drawn by the view, MainViewController switches it.)
+        /// </summary>
+        private static ImageDescriptor ApplyFilters(ImageDescriptor image)
+        {
+            if (image.Type == ImageType.Y16 && Param(PropertyID.ToneMapping, PropertyElementID.Value, true))
+                image = ToneMappingY.Map(image, ToneMappingIntensity);
+            var source = FilterList.Source;
+            if (source != null)
+                image = DeBayerFilter.Demosaic(image, source.BayerFormat);
+
+            int denoise = Param(PropertyID.Denoise, PropertyElementID.Value, 0);
+            int sharpness = Param(PropertyID.Sharpness, PropertyElementID.Value, 0);
+            int brightness = Param(PropertyID.Brightness, PropertyElementID.Value, 0);
+            int contrast = Param(PropertyID.Contrast, PropertyElementID.Value, 0);
+            int gamma = Param(PropertyID.Gamma, PropertyElementID.Value, 100);
+            int hue = Param(PropertyID.Hue, PropertyElementID.Value, 0);
+            int saturation = Param(PropertyID.Saturation, PropertyElementID.Value, 64);
+            bool vignetting = Param(PropertyID.Vingetting, PropertyElementID.Value, false);
+            bool perspective = Param(PropertyID.PerspectiveCorrection, PropertyElementID.Value, false);
+            int strength = Param(PropertyID.PerspectiveCorrection, PropertyElementID.PerspectiveCorrectionStrength, 0);
+            bool levels = brightness != 0 || contrast != 0 || gamma != 100;
+            bool colour = hue != 0 || saturation != 64;
+            if (denoise <= 0 && sharpness <= 0 && !levels && !colour && !vignetting && !(perspective && strength != 0))
+                return image;
+
+            ImageDescriptor rgb = null;
+            ImageDescriptor.CreateCopy(ImageType.RGB32, image, ref rgb, false);
+            int w = rgb.Width, h = rgb.Height;
+            var px = FilterUtil.GetBytes(rgb);
+
+            if (denoise > 0)
+                Blend(px, BoxBlur(px, w, h), denoise / 25.0);
+            if (sharpness > 0)
+                Blend(px, BoxBlur(px, w, h), -sharpness / 4.0);
+            if (levels)
+            {
+                // Gamma 100 is 1.0; a higher gamma darkens the middle tones. Contrast stretches
+                // around the middle grey, brightness shifts by up to half the range.
+                var lut = new byte[256];
+                double exponent = Math.Max(1, gamma) / 100.0;
+                for (int i = 0; i < 256; i++)
+                    lut[i] = FilterUtil.Clamp((255 * Math.Pow(i / 255.0, exponent) - 128) * (100 + contrast) / 100 + 128 + brightness * 255 / 100.0);
+                for (int i = 0; i < px.Length; i++)
+                    if ((i & 3) != 3)
+                        px[i] = lut[px[i]];
+            }
+            if (colour)
+                HueSaturation(px, hue, saturation / 64.0);
+            if (vignetting)
+                Vignetting(px, w, h,
+                    Param(PropertyID.Vingetting, PropertyElementID.VingettingLowerBound, 0.5),
+                    Param(PropertyID.Vingetting, PropertyElementID.VingettingHigherBound, 1.0),
+                    Param(PropertyID.Vingetting, PropertyElementID.VingettingPower, 0.5),
+                    Param(PropertyID.Vingetting, PropertyElementID.VingettingInner, 0.5));
+            if (perspective && strength != 0)
+                px = Perspective(px, w, h, strength,
+                    Param(PropertyID.PerspectiveCorrection, PropertyElementID.PerspectiveCorrectionOffsetX, 0.0),
+                    Param(PropertyID.PerspectiveCorrection, PropertyElementID.PerspectiveCorrectionOffsetY, 0.0));
+
+            FilterUtil.SetBytes(rgb, px);
+            return rgb;
+        }
+
+        /// <summary>
+        /// The mean of each RGB32 colour byte's 3x3 neighbourhood (cut at the borders).
+        /// </summary>
+        private static byte[] BoxBlur(byte[] px, int w, int h)
+        {
+            var blur = new byte[px.Length];
+            for (int y = 0; y < h; y++)
+                for (int x = 0; x < w; x++)
+                    for (int c = 0; c < 3; c++)
+                    {
+                        int sum = 0, n = 0;
+                        for (int yy = Math.Max(0, y - 1); yy <= Math.Min(h - 1, y + 1); yy++)
+                            for (int xx = Math.Max(0, x - 1); xx <= Math.Min(w - 1, x + 1); xx++, n++)
+                                sum += px[(yy * w + xx) * 4 + c];
+                        blur[(y * w + x) * 4 + c] = (byte)(sum / n);
+                    }
+            return blur;
+        }
+
+        /// <summary>
+        /// Moves the colour bytes by weight towards the blurred ones; a negative weight moves
+        /// them away (unsharp masking).
+        /// </summary>
+        private static void Blend(byte[] px, byte[] blur, double weight)
+        {
+            for (int i = 0; i < px.Length; i++)
+                if ((i & 3) != 3)
+                    px[i] = FilterUtil.Clamp(px[i] + weight * (blur[i] - px[i]));
+        }
+
+        /// <summary>
+        /// Turns the colours by hue degrees around the grey axis and scales their distance from
+        /// grey by factor (saturation 64 is 1).
+        /// </summary>
+        private static void HueSaturation(byte[] px, int hue, double factor)
+        {
+            double c = factor * Math.Cos(hue * Math.PI / 180), s = factor * Math.Sin(hue * Math.PI / 180);
+            double[] m =
+            {
+                .299 + .701 * c + .168 * s, .587 - .587 * c + .330 * s, .114 - .114 * c - .497 * s,
+                .299 - .299 * c - .328 * s, .587 + .413 * c + .035 * s, .114 - .114 * c + .292 * s,
+                .299 - .300 * c + 1.25 * s, .587 - .588 * c - 1.05 * s, .114 + .886 * c - .203 * s
+            };
+            for (int i = 0; i < px.Length; i += 4)
+            {
+                double r = px[i + 2], g = px[i + 1], b = px[i];
+                px[i + 2] = FilterUtil.Clamp(m[0] * r + m[1] * g + m[2] * b);
+                px[i + 1] = FilterUtil.Clamp(m[3] * r + m[4] * g + m[5] * b);
+                px[i] = FilterUtil.Clamp(m[6] * r + m[7] * g + m[8] * b);
+            }
+        }
+
+        /// <summary>
+        /// Brightens towards the corners: with r the distance from the centre (1 at a corner),
+        /// the gain rises from 1 at r = lower to 1 + power at r = higher, along t^(1 + inner)
+        /// of the part t of that way.
+        /// </summary>
+        private static void Vignetting(byte[] px, int w, int h, double lower, double higher, double power, double inner)
+        {
+            double cx = (w - 1) / 2.0, cy = (h - 1) / 2.0, corner = Math.Sqrt(cx * cx + cy * cy);
+            for (int y = 0; y < h; y++)
+                for (int x = 0; x < w; x++)
+                {
+                    double r = Math.Sqrt((x - cx) * (x - cx) + (y - cy) * (y - cy)) / Math.Max(1, corner);
+                    double t = Math.Min(1, Math.Max(0, (r - lower) / Math.Max(1e-6, higher - lower)));
+                    double gain = 1 + power * Math.Pow(t, 1 + inner);
+                    int i = (y * w + x) * 4;
+                    for (int c = 0; c < 3; c++)
+                        px[i + c] = FilterUtil.Clamp(px[i + c] * gain);
+                }
+        }
+
+        /// <summary>
+        /// Keystone correction: each picture row is scaled horizontally about the centre (moved
+        /// by offsetX/offsetY parts of the size), by 1 + strength/256 per half height above the
+        /// centre, less below it; pixels from outside the frame are black.
+        /// </summary>
+        private static byte[] Perspective(byte[] px, int w, int h, int strength, double offsetX, double offsetY)
+        {
+            var result = new byte[px.Length];
+            double cx = w * (0.5 + offsetX), cy = h * (0.5 + offsetY);
+            for (int row = 0; row < h; row++)
+            {
+                // RGB32 rows are bottom-up: memory row 0 is the picture's bottom row.
+                int y = h - 1 - row;
+                double scale = 1 + strength / 256.0 * (cy - y) / (h / 2.0);
+                for (int x = 0; x < w; x++)
+                {
+                    int sx = (int)Math.Round(cx + (x - cx) * scale);
+                    int i = (row * w + x) * 4;
+                    if (sx >= 0 && sx < w)
+                        Array.Copy(px, (row * w + sx) * 4, result, i, 4);
+                    else
+                        result[i + 3] = 255;
+                }
+            }
+            return result;
         }
     }
 }

@@ -15,11 +15,13 @@ namespace ICCapture.Net
     /// that has a custom group (its value is the button's name and image key). A button's page
     /// shows only the chosen elements. The buttons are made by
     /// MainViewController.AddGeneicPropertyButton, which places them in the Device tab's
-    /// Properties group, so tab and ribbon group are not used for placing.
+    /// Properties group; for another tab the button is made again in that tab and group.
     /// </summary>
     internal class GenericPropertyMenuView : PropertyDialogView
     {
         private readonly MainViewController _controller;
+        private readonly string _tab;
+        private readonly string _ribbonGroup;
         private readonly PropertyID[] _propertyIDs;
         private readonly PropertyElementID[] _elementIDs;
         private readonly Dictionary<PropertyID, string> _customGroups;
@@ -28,6 +30,8 @@ namespace ICCapture.Net
             PropertyID[] propertyIDs, PropertyElementID[] elementIDs, Dictionary<PropertyID, string> customGroups)
         {
             _controller = controller;
+            _tab = tab;
+            _ribbonGroup = ribbonGroup;
             _propertyIDs = propertyIDs;
             _elementIDs = elementIDs;
             _customGroups = customGroups;
@@ -80,16 +84,32 @@ namespace ICCapture.Net
 
                 if (_customGroups == null)
                 {
-                    _controller.AddGeneicPropertyButton(category.Name, ignore, ids);
+                    MoveToTab(_controller.AddGeneicPropertyButton(category.Name, ignore, ids), category.Name, category.Properties, ignore);
                 }
                 else
                 {
                     foreach (var id in ids.Where(id => _customGroups.ContainsKey(id)))
                     {
-                        _controller.AddGeneicPropertyButton(_customGroups[id], ignore, id);
+                        MoveToTab(_controller.AddGeneicPropertyButton(_customGroups[id], ignore, id), _customGroups[id], category.Properties, ignore);
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Replaces the Device tab button by one with the same text, image and page in this
+        /// view's tab and group.
+        /// </summary>
+        private void MoveToTab(MenuButton button, string name, List<Property> props, List<PropertyElementID> ignore)
+        {
+            if (button == null || _tab == MainViewController.MenuIDs.Tab_Device)
+                return;
+            var view = _controller.View;
+            view.RemoveMenuItem(name);
+            var moved = view.GetMenuControl<MenuPropertyPageButton>(_tab, _ribbonGroup, name);
+            moved.Image = button.Image;
+            moved.Update(view, props, ignore);
+            moved.Text = button.Text;
         }
 
         // The buttons build their pages from the properties themselves (MenuPropertyPageButton.

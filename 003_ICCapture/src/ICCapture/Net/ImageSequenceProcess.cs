@@ -221,6 +221,8 @@ namespace ICCapture.Net
                     _timer = null;
                 }
 
+                // Mended: the run-time timer was left running, so a run stopped early ended the next run early.
+                _runtimeTimer?.Dispose();
                 _timeoutCancel.Cancel();
                 _isRunning = false;
             }

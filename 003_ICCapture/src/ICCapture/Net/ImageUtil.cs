@@ -74,6 +74,9 @@ namespace ICCapture.Net
             }
         }
 
+        /// <summary>
+        /// The file extension, with its dot, that SaveImage takes for a sequence image format.
+        /// </summary>
         public static string ExtensionFromImageFormat(ImageFileFormat format)
         {
             switch (format)

@@ -604,7 +604,12 @@ namespace ICCapture.Net
 
         public void UpdatePropertyDialog(ImageSource.PropertyInterface itf)
         {
-            OnUi(() => _propertyDialog?.UpdateRows(row => itf == null || row.Interface == itf));
+            OnUi(() =>
+            {
+                _propertyDialog?.UpdateRows(row => itf == null || row.Interface == itf);
+                foreach (var page in Tabs.SelectMany(Bars).SelectMany(b => b.Items).OfType<MenuPropertyPageButton>())
+                    page.UpdateRows(itf);
+            });
         }
 
         /// <summary>
@@ -643,7 +648,7 @@ namespace ICCapture.Net
         {
             OnUi(() =>
             {
-                using (var dialog = new SettingsDialog(settings, "Sequence settings"))
+                using (var dialog = new SequenceSettingsDialog(settings))
                     dialog.ShowDialog(this);
                 return true;
             });

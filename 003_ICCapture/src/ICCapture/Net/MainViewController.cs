@@ -1386,8 +1386,8 @@ namespace ICCapture.Net
                         var pf = View.DataPointFromWindowPoint(new PointF(p.X, p.Y));
                         itf_roix.Value = (int)Math.Max(0, pf.X - 32);
                         itf_roiy.Value = (int)Math.Max(0, pf.Y - 32);
-                        itf_roiw.Value = (int)Math.Max(Model.Device.VideoFormatCurrrent.Width - 1, pf.X + 32);
-                        itf_roih.Value = (int)Math.Max(Model.Device.VideoFormatCurrrent.Height - 1, pf.Y - 32);
+                        itf_roiw.Value = (int)Math.Min(Model.Device.VideoFormatCurrrent.Width - 1, pf.X + 32);
+                        itf_roih.Value = (int)Math.Min(Model.Device.VideoFormatCurrrent.Height - 1, pf.Y + 32);
                         // Commas are turned into dots so device framerate strings parse with the
                         // invariant culture.
                         float fps = float.Parse(Model.Device.Framerate.Replace(",", "."), NumberFormatInfo.InvariantInfo);

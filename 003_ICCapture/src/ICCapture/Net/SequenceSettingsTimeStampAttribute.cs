@@ -11,7 +11,7 @@ namespace ICCapture.Net
 
         public void Init()
         {
-            Enabled = false;
+            Enabled = true;
             Mode = TimestampMode.HH_MM_SS;
         }
 

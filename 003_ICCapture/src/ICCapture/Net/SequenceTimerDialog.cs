@@ -6,7 +6,8 @@ namespace ICCapture.Net
 {
     /// <summary>
     /// Starts and stops the timed image sequence and shows its progress: the number of saved
-    /// images and the time to the next one.
+    /// images and the time to the next one. It closes when the sequence stops (Stop, the frame
+    /// limit or the run time).
     /// </summary>
     public class SequenceTimerDialog : Form
     {
@@ -36,6 +37,23 @@ namespace ICCapture.Net
             _timer.Tick += (s, e) => ShowStatus();
             _timer.Start();
             ShowStatus();
+            if (_process != null)
+                _process.Stopped += Process_Stopped;
+        }
+
+        /// <summary>
+        /// Raised on the sequence thread, or on the UI thread by Stop.
+        /// </summary>
+        private void Process_Stopped(object sender, EventArgs e)
+        {
+            try
+            {
+                BeginInvoke((Action)Close);
+            }
+            catch (InvalidOperationException)
+            {
+                // Already closed.
+            }
         }
 
         private void ShowStatus()
@@ -52,6 +70,8 @@ namespace ICCapture.Net
         protected override void OnFormClosed(FormClosedEventArgs e)
         {
             _timer.Dispose();
+            if (_process != null)
+                _process.Stopped -= Process_Stopped;
             base.OnFormClosed(e);
         }
     }

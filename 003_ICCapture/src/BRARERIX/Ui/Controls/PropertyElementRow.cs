@@ -8,13 +8,14 @@ namespace BRARERIX.Ui.Controls
 {
     /// <summary>
     /// One row of a property page: the element's name and an editor for one of its interfaces
-    /// (a number field for range and absolute values, a check box for a switch, a drop-down list
+    /// (a slider with a number field for a range, a number field for an absolute value, a check box for a switch, a drop-down list
     /// for a list, a button for a push). A user change raises ValueChanged; the row does not write
     /// to the interface itself.
     /// </summary>
     public class PropertyElementRow : UserControl
     {
         private readonly Control _editor;
+        private readonly TrackBar _slider;
         private bool _updating;
 
         public PropertyElementRow(string category, string page, string name, PropertyInterface itf)
@@ -46,8 +47,14 @@ namespace BRARERIX.Ui.Controls
             }
             else if (itf is RangeInterface range)
             {
-                var number = new NumericUpDown { Minimum = range.Minimum, Maximum = range.Maximum };
-                number.ValueChanged += (s, e) => OnValueChanged((int)number.Value);
+                var number = new NumericUpDown { Minimum = range.Minimum, Maximum = range.Maximum, Width = 70 };
+                _slider = new TrackBar { Minimum = range.Minimum, Maximum = range.Maximum, TickStyle = TickStyle.None, AutoSize = false, Height = 26, Dock = DockStyle.Fill };
+                _slider.ValueChanged += (s, e) => number.Value = _slider.Value;
+                number.ValueChanged += (s, e) =>
+                {
+                    _slider.Value = (int)number.Value;
+                    OnValueChanged((int)number.Value);
+                };
                 _editor = number;
             }
             else if (itf is AbsoluetValueInterface abs)
@@ -66,7 +73,9 @@ namespace BRARERIX.Ui.Controls
             var label = new Label { Text = name, Dock = DockStyle.Left, Width = 140, TextAlign = ContentAlignment.MiddleLeft };
             if (_editor != null)
             {
-                _editor.Dock = DockStyle.Fill;
+                if (_slider != null)
+                    Controls.Add(_slider);
+                _editor.Dock = _slider != null ? DockStyle.Right : DockStyle.Fill;
                 Controls.Add(_editor);
             }
             Controls.Add(label);

@@ -1,0 +1,268 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using ICCapture.Net;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The image sequence (timer dialog, settings dialog, hot key and button) and the histogram,
+    /// each in the program as a user runs it with the simulated colour camera open.
+    /// </summary>
+    [Collection("ICCapture")]
+    public class SequenceTests
+    {
+        /// <summary> Posts to the window's thread (see MainFormTests.FormContext). </summary>
+        sealed class FormContext : SynchronizationContext
+        {
+            readonly Control _form;
+            public FormContext(Control form) { _form = form; }
+            public override void Post(SendOrPostCallback d, object state) { _form.BeginInvoke(d, state); }
+            public override void Send(SendOrPostCallback d, object state) { _form.Invoke(d, state); }
+        }
+
+        sealed class Program : IDisposable
+        {
+            readonly Thread _thread;
+            public MainViewModel Model;
+            public MainForm Form;
+            public readonly string Dir = Path.Combine(Path.GetTempPath(), "sequence-" + Guid.NewGuid().ToString("N"));
+
+            /// <summary> A fresh start that picks the colour camera in the device selection. </summary>
+            public Program()
+            {
+                foreach (var file in Directory.GetFiles(new MainViewModel().ProgramPath, "*.xml"))
+                    File.Delete(file);
+                Directory.CreateDirectory(Dir);
+                _thread = new Thread(() =>
+                {
+                    Model = new MainViewModel();
+                    Form = new MainForm();
+                    Form.Controller = new MainViewController(Form, Model);
+                    Form.Load += (s, e) => SynchronizationContext.SetSynchronizationContext(new FormContext(Form));
+                    Application.Run(Form);
+                });
+                _thread.SetApartmentState(ApartmentState.STA);
+                _thread.Start();
+                Assert.True(ImageSourceTests.WaitFor(() => Form != null && Form.IsHandleCreated && Window("Select device") != null, 30000));
+                Ui(() => Window("Select device").Controls.OfType<ListBox>().Single().SelectedItem = "DFK Simulated Color (41000101)");
+                Ui(() => Window("Select device").DialogResult = DialogResult.OK);
+                Assert.True(ImageSourceTests.WaitFor(() => Model.ImageSequenceProces != null, 10000));
+                var settings = Model.SequenceSettings;
+                settings.TargetDir = Dir;
+                settings.FilenamePrefix = "seq";
+                settings.ImageFormat = ImageFileFormat.Png;
+                settings.IntervallSeconds = 1;
+            }
+
+            public string[] Files { get { return Directory.GetFiles(Dir).Select(Path.GetFileName).OrderBy(f => f).ToArray(); } }
+
+            public T Ui<T>(Func<T> func) { return (T)Form.Invoke(func); }
+            public void Ui(Action action) { Form.Invoke(action); }
+
+            /// <summary> Clicks a ribbon button; a modal dialog it opens runs its own loop. </summary>
+            public void Click(string name)
+            {
+                Form.BeginInvoke((Action)(() => Call(All(Form).First(c => c.Name == name), "OnClick", EventArgs.Empty)));
+            }
+
+            public Form Window(string caption)
+            {
+                return Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != Form && !f.IsDisposed && f.Visible && f.Text == caption));
+            }
+
+            public Form Open(string button, string caption)
+            {
+                Click(button);
+                Assert.True(ImageSourceTests.WaitFor(() => Window(caption) != null));
+                return Window(caption);
+            }
+
+            /// <summary> The control in the window with the name or text. </summary>
+            public T Find<T>(Form window, string name) where T : Control
+            {
+                return Ui(() => All(window).OfType<T>().First(c => c.Name == name || c.Text == name));
+            }
+
+            /// <summary> Starts a run from the timer dialog; returns the dialog. </summary>
+            public Form StartRun()
+            {
+                var timer = Open("SequenceTimer", "Sequence timer");
+                Ui(() => Find<Button>(timer, "Start").PerformClick());
+                return timer;
+            }
+
+            public void Dispose()
+            {
+                Form.BeginInvoke((Action)Form.Close);
+                Assert.True(_thread.Join(30000));
+                Directory.Delete(Dir, true);
+            }
+
+            public static void Call(object target, string method, object argument)
+            {
+                target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { argument.GetType() }, null).Invoke(target, new[] { argument });
+            }
+
+            static System.Collections.Generic.IEnumerable<Control> All(Control parent)
+            {
+                return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+            }
+        }
+
+        [Fact]
+        public void ATimedRunWritesOneFilePerIntervalUntilTheFrameLimitAndClosesTheTimer()
+        {
+            using (var program = new Program())
+            {
+                program.Model.SequenceSettings.EndAfterFramesEnabled = true;
+                program.Model.SequenceSettings.EndAfterFrames = 3;
+                var timer = program.StartRun();
+                Assert.True(ImageSourceTests.WaitFor(() => program.Ui(() => timer.Controls.OfType<Label>().Single().Text.Contains("Images: 2"))));
+                Assert.True(ImageSourceTests.WaitFor(() => timer.IsDisposed && program.Files.Length == 3));
+                for (int i = 0; i < 3; i++)
+                    Assert.Matches(@"^seq_000" + i + @"_\d\d-\d\d-\d\d\.png$", program.Files[i]);
+                using (var image = Image.FromFile(Path.Combine(program.Dir, program.Files[0])))
+                    Assert.Equal(System.Drawing.Imaging.ImageFormat.Png.Guid, image.RawFormat.Guid);
+            }
+        }
+
+        [Fact]
+        public void StopEndsARunEarly()
+        {
+            using (var program = new Program())
+            {
+                var timer = program.StartRun();
+                Assert.True(ImageSourceTests.WaitFor(() => program.Files.Length == 1));
+                program.Ui(() => program.Find<Button>(timer, "Stop").PerformClick());
+                Assert.True(ImageSourceTests.WaitFor(() => timer.IsDisposed));
+                Thread.Sleep(1500);
+                Assert.Single(program.Files);
+            }
+        }
+
+        [Fact]
+        public void TheRunTimeEndsARunAlsoWhenAnEarlierRunWasStopped()
+        {
+            using (var program = new Program())
+            {
+                program.Model.SequenceSettings.EndAfterIntervallEnabled = true;
+                program.Model.SequenceSettings.EndAfterMinutes = 0;
+                program.Model.SequenceSettings.EndAfterSeconds = 3;
+                // The first run's end timer must not end the second run.
+                var first = program.StartRun();
+                Assert.True(ImageSourceTests.WaitFor(() => program.Ui(() => program.Find<Button>(first, "Stop").Enabled)));
+                program.Ui(() => program.Find<Button>(first, "Stop").PerformClick());
+                Thread.Sleep(1000);
+                var started = DateTime.Now;
+                var timer = program.StartRun();
+                Assert.True(ImageSourceTests.WaitFor(() => timer.IsDisposed, 8000));
+                Assert.InRange((DateTime.Now - started).TotalSeconds, 2.8, 5);
+            }
+        }
+
+        [Fact]
+        public void TheButtonAndTheHotKeyEachAddTheNextFile()
+        {
+            using (var program = new Program())
+            {
+                program.Model.SequenceSettings.HotKey = Keys.F5;
+                program.Click("SnapToSequence");
+                Assert.True(ImageSourceTests.WaitFor(() => program.Files.Length == 1));
+                program.Ui(() => Program.Call(program.Form, "OnKeyDown", new KeyEventArgs(Keys.F5)));
+                Assert.True(ImageSourceTests.WaitFor(() => program.Files.Length == 2));
+                Assert.StartsWith("seq_0000_", program.Files[0]);
+                Assert.StartsWith("seq_0001_", program.Files[1]);
+            }
+        }
+
+        [Fact]
+        public void TheSettingsDialogSetsTheNextRunAndTheSettingsAreStored()
+        {
+            using (var program = new Program())
+            {
+                // Cancel keeps the settings.
+                var dialog = program.Open("SequenceSettings", "Sequence settings");
+                program.Ui(() => program.Find<TextBox>(dialog, "FilenamePrefix").Text = "other");
+                program.Ui(() => dialog.DialogResult = DialogResult.Cancel);
+                Assert.True(ImageSourceTests.WaitFor(() => program.Window("Sequence settings") == null));
+                Assert.Equal("seq", program.Model.SequenceSettings.FilenamePrefix);
+
+                dialog = program.Open("SequenceSettings", "Sequence settings");
+                program.Ui(() =>
+                {
+                    program.Find<TextBox>(dialog, "FilenamePrefix").Text = "probe";
+                    program.Find<ComboBox>(dialog, "ImageFormat").SelectedItem = ImageFileFormat.Bmp;
+                    program.Find<CheckBox>(dialog, "EndAfterFramesEnabled").Checked = true;
+                    program.Find<NumericUpDown>(dialog, "EndAfterFrames").Value = 1;
+                    program.Find<CheckBox>(dialog, "TimeStamp").Checked = false;
+                    program.Find<CheckBox>(dialog, "Measure").Checked = true;
+                    program.Find<TextBox>(dialog, "MeasureText").Text = "dish1";
+                    Program.Call(program.Find<TextBox>(dialog, "HotKey"), "OnKeyDown", new KeyEventArgs(Keys.F7));
+                    dialog.DialogResult = DialogResult.OK;
+                });
+                var timer = program.StartRun();
+                Assert.True(ImageSourceTests.WaitFor(() => timer.IsDisposed && program.Files.Length == 1));
+                Assert.Equal("probe_0000_dish1.bmp", program.Files[0]);
+            }
+            var stored = new MainViewModel().SequenceSettings;
+            Assert.Equal("probe", stored.FilenamePrefix);
+            Assert.Equal(Keys.F7, stored.HotKey);
+            Assert.Equal("dish1", ((SequenceSettingsMeasureAttribute)stored.Attributes[2]).Text);
+        }
+
+        [Fact]
+        public void TheHistogramDrawsTheLiveImageInEachModeAndScale()
+        {
+            using (var program = new Program())
+            {
+                var dialog = (HistogramDialog)program.Open("Histogram", "Histogram");
+                Bitmap draw(int mode, bool log, bool zeros)
+                {
+                    program.Ui(() =>
+                    {
+                        program.Find<ComboBox>(dialog, "cboMode").SelectedIndex = mode;
+                        program.Find<RadioButton>(dialog, (log ? "radioLog" : "radioLinear")).Checked = true;
+                        program.Find<CheckBox>(dialog, "chkZero").Checked = zeros;
+                    });
+                    return Paint(program, dialog);
+                }
+                int count(Bitmap bmp, Color color)
+                {
+                    return Enumerable.Range(0, bmp.Width * bmp.Height).Count(i => bmp.GetPixel(i % bmp.Width, i / bmp.Width).ToArgb() == color.ToArgb());
+                }
+
+                var rgb = draw(0, false, false);
+                Assert.All(new[] { Color.Red, Color.Green, Color.Blue }, c => Assert.True(count(rgb, c) > 0));
+                foreach (var (mode, color) in new[] { (2, Color.Green), (3, Color.Blue), (4, Color.Gray) })
+                    Assert.True(count(draw(mode, false, false), color) > 0, color.Name);
+                var linear = draw(1, false, false);
+                var log = draw(1, true, false);
+                Assert.True(count(log, Color.Red) > count(linear, Color.Red));
+                Assert.Equal(0, count(log, Color.Yellow));
+                Assert.True(count(draw(1, true, true), Color.Yellow) > 0);
+            }
+        }
+
+        /// <summary> The dialog's own paint, after the next frame has reached it, into a bitmap. </summary>
+        static Bitmap Paint(Program program, HistogramDialog dialog)
+        {
+            Thread.Sleep(300);
+            return program.Ui(() =>
+            {
+                var bmp = new Bitmap(dialog.ClientSize.Width, dialog.ClientSize.Height);
+                using (var g = Graphics.FromImage(bmp))
+                {
+                    g.Clear(Color.White);
+                    Program.Call(dialog, "OnPaint", new PaintEventArgs(g, new Rectangle(Point.Empty, bmp.Size)));
+                }
+                return bmp;
+            });
+        }
+    }
+}
