@@ -4,8 +4,7 @@ using System.Windows.Forms;
 namespace ICCapture.Net
 {
     /// <summary>
-    /// A window that edits the public properties of an object in place (the image sequence
-    /// settings, a filter's settings).
+    /// A window that edits the public properties of a filter in place.
     /// </summary>
     public class SettingsDialog : Form
     {
