@@ -23,6 +23,41 @@ namespace Tests
     }
 
     /// <summary>
+    /// Posts to the window's thread. Mono's WindowsFormsSynchronizationContext posts to the
+    /// first thread that made one, which in a test run is an earlier program's, long ended.
+    /// </summary>
+    sealed class FormContext : SynchronizationContext
+    {
+        readonly Control _form;
+
+        FormContext(Control form)
+        {
+            _form = form;
+        }
+
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            _form.BeginInvoke(d, state);
+        }
+
+        public override void Send(SendOrPostCallback d, object state)
+        {
+            _form.Invoke(d, state);
+        }
+
+        /// <summary> Runs the program's window on this thread with the window's context. </summary>
+        public static void Run(Form form)
+        {
+            // Mono's Control constructor puts its own context back whenever a control (a
+            // dialog, say) is made, so the window's would be lost again; it stays while the program runs.
+            WindowsFormsSynchronizationContext.AutoInstall = false;
+            form.Load += (s, e) => SetSynchronizationContext(new FormContext(form));
+            try { Application.Run(form); }
+            finally { WindowsFormsSynchronizationContext.AutoInstall = true; }
+        }
+    }
+
+    /// <summary>
     /// The main window as a user runs it: each test starts the program as Program.Main does (on
     /// its own UI thread) and works it through its controls.
     /// </summary>
@@ -31,30 +66,6 @@ namespace Tests
     {
         const string Color = "DFK Simulated Color (41000101)";
         const string Mono = "DMK Simulated Mono (42000202)";
-
-        /// <summary>
-        /// Posts to the window's thread. Mono's WindowsFormsSynchronizationContext posts to the
-        /// first thread that made one, which in a test run is an earlier program's, long ended.
-        /// </summary>
-        sealed class FormContext : SynchronizationContext
-        {
-            readonly Control _form;
-
-            public FormContext(Control form)
-            {
-                _form = form;
-            }
-
-            public override void Post(SendOrPostCallback d, object state)
-            {
-                _form.BeginInvoke(d, state);
-            }
-
-            public override void Send(SendOrPostCallback d, object state)
-            {
-                _form.Invoke(d, state);
-            }
-        }
 
         /// <summary> The program, started as Program.Main starts it, with a fresh or kept settings folder. </summary>
         sealed class RunningProgram : IDisposable
@@ -76,13 +87,8 @@ namespace Tests
                     Model = new MainViewModel();
                     Form = new MainForm();
                     Form.Controller = new MainViewController(Form, Model);
-                    // Mono's Control constructor puts its own context back whenever a control (a
-                    // dialog, say) is made, so the window's would be lost again; it stays while the program runs.
-                    WindowsFormsSynchronizationContext.AutoInstall = false;
-                    Form.Load += (s, e) => SynchronizationContext.SetSynchronizationContext(new FormContext(Form));
                     Form.Shown += (s, e) => shown.Set();
-                    try { Application.Run(Form); }
-                    finally { WindowsFormsSynchronizationContext.AutoInstall = true; }
+                    FormContext.Run(Form);
                 });
                 _thread.SetApartmentState(ApartmentState.STA);
                 _thread.Start();

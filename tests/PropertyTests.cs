@@ -23,27 +23,6 @@ namespace Tests
         const string Color = "DFK Simulated Color (41000101)";
         const string Cra = "DFK 73AUC04 Simulated (73000404)";
 
-        /// <summary> Posts to the window's thread (see MainFormTests.FormContext). </summary>
-        sealed class FormContext : SynchronizationContext
-        {
-            readonly Control _form;
-
-            public FormContext(Control form)
-            {
-                _form = form;
-            }
-
-            public override void Post(SendOrPostCallback d, object state)
-            {
-                _form.BeginInvoke(d, state);
-            }
-
-            public override void Send(SendOrPostCallback d, object state)
-            {
-                _form.Invoke(d, state);
-            }
-        }
-
         /// <summary> The program with a fresh settings folder, running the given device. </summary>
         sealed class Program : IDisposable
         {
@@ -63,9 +42,8 @@ namespace Tests
                     Model = new MainViewModel();
                     Form = new MainForm();
                     Form.Controller = new MainViewController(Form, Model);
-                    Form.Load += (s, e) => SynchronizationContext.SetSynchronizationContext(new FormContext(Form));
                     Form.Shown += (s, e) => shown.Set();
-                    Application.Run(Form);
+                    FormContext.Run(Form);
                 });
                 _thread.SetApartmentState(ApartmentState.STA);
                 _thread.Start();

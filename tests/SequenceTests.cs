@@ -17,15 +17,6 @@ namespace Tests
     [Collection("ICCapture")]
     public class SequenceTests
     {
-        /// <summary> Posts to the window's thread (see MainFormTests.FormContext). </summary>
-        sealed class FormContext : SynchronizationContext
-        {
-            readonly Control _form;
-            public FormContext(Control form) { _form = form; }
-            public override void Post(SendOrPostCallback d, object state) { _form.BeginInvoke(d, state); }
-            public override void Send(SendOrPostCallback d, object state) { _form.Invoke(d, state); }
-        }
-
         sealed class Program : IDisposable
         {
             readonly Thread _thread;
@@ -44,8 +35,7 @@ namespace Tests
                     Model = new MainViewModel();
                     Form = new MainForm();
                     Form.Controller = new MainViewController(Form, Model);
-                    Form.Load += (s, e) => SynchronizationContext.SetSynchronizationContext(new FormContext(Form));
-                    Application.Run(Form);
+                    FormContext.Run(Form);
                 });
                 _thread.SetApartmentState(ApartmentState.STA);
                 _thread.Start();

@@ -85,19 +85,27 @@ namespace PropertyDialogDesign
 
         private void View_PropertyValueChanged(object sender, BRARERIX.Ui.Controls.PropertyChangedEventArgs e)
         {
-            if (e.Interface is AbsoluetValueInterface abs)
-                abs.Value = Convert.ToDouble(e.Value);
-            else if (e.Interface is RangeInterface range)
-                range.Value = Convert.ToInt32(e.Value);
-            else if (e.Interface is SwitchInterface sw)
-                sw.Switch = Convert.ToBoolean(e.Value);
-            else if (e.Interface is ListValueInterface list)
-                list.Value = Convert.ToString(e.Value);
-            else if (e.Interface is ButtonInterface button)
-                button.Push();
+            Write(e.Interface, e.Value);
 
             // A change can alter other values or their availability (e.g. an Auto switch).
             UpdateRows();
+        }
+
+        /// <summary>
+        /// Writes a control's value to its interface (a button's row pushes it).
+        /// </summary>
+        internal static void Write(PropertyInterface itf, object value)
+        {
+            if (itf is AbsoluetValueInterface abs)
+                abs.Value = Convert.ToDouble(value);
+            else if (itf is RangeInterface range)
+                range.Value = Convert.ToInt32(value);
+            else if (itf is SwitchInterface sw)
+                sw.Switch = Convert.ToBoolean(value);
+            else if (itf is ListValueInterface list)
+                list.Value = Convert.ToString(value);
+            else if (itf is ButtonInterface button)
+                button.Push();
         }
 
         private void View_UpdateClicked(object sender, EventArgs e)

@@ -54,16 +54,7 @@ namespace BRARERIX.Ui
 
         private void Row_ValueChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.Interface is AbsoluetValueInterface abs)
-                abs.Value = Convert.ToDouble(e.Value);
-            else if (e.Interface is RangeInterface range)
-                range.Value = Convert.ToInt32(e.Value);
-            else if (e.Interface is SwitchInterface sw)
-                sw.Switch = Convert.ToBoolean(e.Value);
-            else if (e.Interface is ListValueInterface list)
-                list.Value = Convert.ToString(e.Value);
-            else if (e.Interface is ButtonInterface button)
-                button.Push();
+            PropertyDialogDesign.PropertyDialogController.Write(e.Interface, e.Value);
 
             // A change can alter other values or their availability (e.g. an Auto switch).
             foreach (var row in _rows)
