@@ -115,6 +115,35 @@ namespace Tests
         }
 
         [Fact]
+        public void CraCorrectionEvensOutTheShadingOfTheCalibratedWhiteImage()
+        {
+            Open(Camera);
+            // A white target whose edges come out darker, as a lens shades them.
+            var white = Enumerable.Range(0, 256).SelectMany(i =>
+            {
+                var level = (byte)(240 - 10 * Math.Max(Math.Abs(i % 16 - 7.5), Math.Abs(i / 16 - 7.5)));
+                return new byte[] { level, level, level, 255 };
+            }).ToArray();
+            _model.Device.FindInterface<ButtonInterface>(PropertyID.CRACorrection, PropertyElementID.CRACalibration).Push();
+            using (var frame = Frame(ImageType.RGB32, 16, white))
+            using (var snap = ShowAndSnap(frame))
+                Assert.True(snap.GetPixel(0, 0).R < 170, "the calibration frame itself is not corrected");
+
+            var correction = _model.Device.FindInterface<SwitchInterface>(PropertyID.CRACorrection, PropertyElementID.Value);
+            correction.Switch = true;
+            try
+            {
+                using (var frame = Frame(ImageType.RGB32, 16, white))
+                using (var snap = ShowAndSnap(frame))
+                    Assert.All(Pixels(snap), p => Assert.InRange(Color.FromArgb(p).R, 215, 240));
+            }
+            finally
+            {
+                correction.Switch = false;
+            }
+        }
+
+        [Fact]
         public void ToneMappingStretchesY16FramesOfTheMonoCameraUntilItIsSwitchedOff()
         {
             Open("DMK Simulated Mono (42000202)");

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using BRARERIX.Ui;
 using BRARERIX.Ui.Controls;
 using ICCapture.Net;
+using ICCapture.Net.Filter;
 using ImageSource;
 using Xunit;
 
@@ -184,6 +185,22 @@ namespace Tests
                 Assert.InRange(bottom, 504, 520);
                 Assert.True(ImageSourceTests.WaitFor(() => { focus.Update(); return focus.Value == 500; }));
                 Assert.True(ImageSourceTests.WaitFor(() => !Itf<SwitchInterface>(program, PropertyID.Focus, PropertyElementID.AutoRoiEnable).Switch));
+            }
+        }
+
+        [Fact]
+        public void TheWdrButtonTogglesWdrAndTheMonoCamerasSixteenBitSwitchChoosesY800()
+        {
+            using (var program = new Program("DMK Simulated Mono (42000202)"))
+            {
+                Assert.True(ImageSourceTests.WaitFor(() => program.Item("WDR") != null && program.Model.Device.VideoFormat.StartsWith("Y16")));
+                program.Click(program.Item("WDR"));
+                Assert.True(AutoWDR.WDREnabled && program.Model.WdrEnabled);
+                program.Click(program.Item("WDR"));
+                Assert.False(AutoWDR.WDREnabled);
+
+                program.Ui(() => Itf<SwitchInterface>(program, PropertyID.ToneMapping, PropertyElementID.ToneMapping16Bit).Switch = false);
+                Assert.True(ImageSourceTests.WaitFor(() => program.Model.Device.VideoFormat.StartsWith("Y800")));
             }
         }
 

@@ -43,6 +43,7 @@ namespace ICCapture.Net
         public static void SetNewImageSource(ImageSource.ImageSource source)
         {
             Source = source;
+            FilterPipelineManager.ResetParams();
         }
     }
 }

@@ -17,6 +17,8 @@ namespace ICCapture.Net
         private static readonly object _frameLock = new object();
         private static Bitmap _frame;
         private static readonly Dictionary<Tuple<PropertyID, PropertyElementID>, object> _params = new Dictionary<Tuple<PropertyID, PropertyElementID>, object>();
+        private static volatile bool _craCalibrate;
+        private static float[] _craGains;
 
         public static FilterPipelineMode Mode { get; set; }
 
@@ -67,7 +69,8 @@ namespace ICCapture.Net
 
         /// <summary>
         /// Keeps the current value of a changed software filter property (ICFilterProperty) of the
-        /// open device, for the filters' image work.
+        /// open device, for the filters' image work; a push of the CRA calibration makes the next
+        /// frame the white image of the CRA correction.
         /// </summary>
         public static void UpdateParams(PropertyUpdateEventArgs e)
         {
@@ -84,6 +87,8 @@ namespace ICCapture.Net
                 value = sw.Switch;
             else if (itf is ListValueInterface list)
                 value = list.Value;
+            else if (itf is ButtonInterface && e.PropertyID == PropertyID.CRACorrection)
+                _craCalibrate = true;
 
             if (value != null)
             {
@@ -92,6 +97,18 @@ namespace ICCapture.Net
                     _params[Tuple.Create(e.PropertyID, e.ElementID)] = value;
                 }
             }
+        }
+
+        /// <summary>
+        /// Forgets the values and the CRA calibration of the device before.
+        /// </summary>
+        internal static void ResetParams()
+        {
+            lock (_params)
+            {
+                _params.Clear();
+            }
+            _craGains = null;
         }
 
         /// <summary>
@@ -114,7 +131,7 @@ namespace ICCapture.Net
         /// <summary>
         /// The frame with the software filter properties applied, each with the property's default
         /// until UpdateParams receives a value: tone mapping of Y16 frames, demosaicing of Bayer
-        /// Y800 frames of the open source (FilterList.Source), then denoise, sharpness,
+        /// Y800 frames of the open source (FilterList.Source), then CRA correction, denoise, sharpness,
         /// brightness/contrast/gamma, hue/saturation, vignetting and perspective correction on
         /// an RGB32 copy. The frame itself comes back when no filter changes it. (The debug
         /// overlay is drawn by the view, MainViewController switches it.)
@@ -139,7 +156,8 @@ namespace ICCapture.Net
             int strength = Param(PropertyID.PerspectiveCorrection, PropertyElementID.PerspectiveCorrectionStrength, 0);
             bool levels = brightness != 0 || contrast != 0 || gamma != 100;
             bool colour = hue != 0 || saturation != 64;
-            if (denoise <= 0 && sharpness <= 0 && !levels && !colour && !vignetting && !(perspective && strength != 0))
+            bool cra = Param(PropertyID.CRACorrection, PropertyElementID.Value, false) && _craGains != null;
+            if (!_craCalibrate && !cra && denoise <= 0 && sharpness <= 0 && !levels && !colour && !vignetting && !(perspective && strength != 0))
                 return image;
 
             ImageDescriptor rgb = null;
@@ -147,6 +165,15 @@ namespace ICCapture.Net
             int w = rgb.Width, h = rgb.Height;
             var px = FilterUtil.GetBytes(rgb);
 
+            if (_craCalibrate)
+            {
+                _craCalibrate = false;
+                _craGains = CRAGains(px, w, h);
+            }
+            var gains = _craGains;
+            if (cra && gains.Length == px.Length)
+                for (int i = 0; i < px.Length; i++)
+                    px[i] = FilterUtil.Clamp(px[i] * gains[i]);
             if (denoise > 0)
                 Blend(px, BoxBlur(px, w, h), denoise / 25.0);
             if (sharpness > 0)
@@ -178,6 +205,51 @@ namespace ICCapture.Net
 
             FilterUtil.SetBytes(rgb, px);
             return rgb;
+        }
+
+        /// <summary>
+        /// The CRA (lens shading) gains of each RGB32 byte from a white image: per colour, the
+        /// means of a grid of up to 8x8 cells, interpolated between the cell centres, are raised to the
+        /// brightest cell's mean. Alpha keeps gain 1.
+        /// </summary>
+        private static float[] CRAGains(byte[] px, int w, int h)
+        {
+            int n = Math.Max(1, Math.Min(8, Math.Min(w, h)));
+            var mean = new double[n, n, 3];
+            var count = new int[n, n];
+            for (int y = 0; y < h; y++)
+                for (int x = 0; x < w; x++)
+                {
+                    count[y * n / h, x * n / w]++;
+                    for (int c = 0; c < 3; c++)
+                        mean[y * n / h, x * n / w, c] += px[(y * w + x) * 4 + c];
+                }
+            var top = new double[3];
+            for (int cy = 0; cy < n; cy++)
+                for (int cx = 0; cx < n; cx++)
+                    for (int c = 0; c < 3; c++)
+                        top[c] = Math.Max(top[c], mean[cy, cx, c] /= Math.Max(1, count[cy, cx]));
+
+            var gains = new float[px.Length];
+            for (int y = 0; y < h; y++)
+            {
+                double fy = Math.Min(n - 1, Math.Max(0, (y + 0.5) * n / h - 0.5));
+                int y0 = (int)fy, y1 = Math.Min(n - 1, y0 + 1);
+                for (int x = 0; x < w; x++)
+                {
+                    double fx = Math.Min(n - 1, Math.Max(0, (x + 0.5) * n / w - 0.5));
+                    int x0 = (int)fx, x1 = Math.Min(n - 1, x0 + 1), i = (y * w + x) * 4;
+                    for (int c = 0; c < 3; c++)
+                    {
+                        double tx = fx - x0, ty = fy - y0;
+                        double m = (mean[y0, x0, c] * (1 - tx) + mean[y0, x1, c] * tx) * (1 - ty)
+                            + (mean[y1, x0, c] * (1 - tx) + mean[y1, x1, c] * tx) * ty;
+                        gains[i + c] = (float)(top[c] / Math.Max(1, m));
+                    }
+                    gains[i + 3] = 1;
+                }
+            }
+            return gains;
         }
 
         /// <summary>

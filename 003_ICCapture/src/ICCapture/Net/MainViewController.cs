@@ -455,7 +455,7 @@ namespace ICCapture.Net
                 View.UpdatePropertyDialog(p);
             }
 
-            if (e.PropertyID == PropertyID.ToneMapping)
+            if (e.PropertyID == PropertyID.ToneMapping && e.ElementID == PropertyElementID.Value)
             {
                 // Enabling tone mapping goes through the GPUEnabled setter, which re-applies the
                 // current video format.

@@ -13,8 +13,9 @@ namespace ICCapture.Net.Filter
         public static bool WDREnabled { get; set; }
 
         /// <summary>
-        /// Called for every property change. The automatic adjustment of the WDR gains comes
-        /// with WdrFilter's image work; until then nothing reacts here.
+        /// Called for every property change. The WDR gains and AutoOnce that MainViewController
+        /// leaves out of the dialog refresh are the camera's own; the cameras here have no such
+        /// elements, so nothing is adjusted here.
         /// </summary>
         public static void Update(PropertyUpdateEventArgs e)
         {
