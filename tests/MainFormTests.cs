@@ -57,6 +57,152 @@ namespace Tests
         }
     }
 
+    /// <summary> The program, started as Program.Main starts it, with a fresh or kept settings folder
+    /// (the program tests share it). </summary>
+    class RunningProgram : IDisposable
+    {
+        readonly Thread _thread;
+
+        /// <param name="keepSettings"> Whether the last run's settings folder is used, else it is emptied. </param>
+        /// <param name="device"> The device to choose in the device selection a fresh start shows, or null to cancel it. </param>
+        public RunningProgram(bool keepSettings = false, string device = null)
+        {
+            if (!keepSettings)
+            {
+                foreach (var file in Directory.GetFiles(new MainViewModel().ProgramPath, "*.xml"))
+                    File.Delete(file);
+            }
+            var shown = new ManualResetEventSlim();
+            _thread = new Thread(() =>
+            {
+                Model = new MainViewModel();
+                Form = new MainForm();
+                Form.Controller = new MainViewController(Form, Model);
+                Form.Shown += (s, e) => shown.Set();
+                FormContext.Run(Form);
+            });
+            _thread.SetApartmentState(ApartmentState.STA);
+            _thread.Start();
+            Assert.True(shown.Wait(30000));
+            if (!keepSettings)
+            {
+                Assert.True(ImageSourceTests.WaitFor(() => Window("Select device") != null));
+                if (device != null)
+                    Ui(() => Window("Select device").Controls.OfType<ListBox>().Single().SelectedItem = device);
+                Answer("Select device", device == null ? DialogResult.Cancel : DialogResult.OK);
+            }
+            if (device != null)
+                Assert.True(ImageSourceTests.WaitFor(() => Model.Device != null && Model.Device.UniqueName == device));
+        }
+
+        public MainViewModel Model { get; private set; }
+        public MainForm Form { get; private set; }
+
+        public T Ui<T>(Func<T> func)
+        {
+            return (T)Form.Invoke(func);
+        }
+
+        /// <summary> The control of the ribbon item (or of an open window), found by its name without spaces and case. </summary>
+        public Control Item(string name)
+        {
+            return Ui(() => Application.OpenForms.Cast<Form>().SelectMany(All).FirstOrDefault(c => Key(c.Name) == Key(name)));
+        }
+
+        /// <summary> Picks an entry in a list button as the user does. </summary>
+        public void Choose(string list, string entry)
+        {
+            Ui(() => { Item(list).Controls.OfType<ComboBox>().Single().SelectedItem = entry; });
+        }
+
+        public void Click(string button)
+        {
+            Click(Item(button));
+        }
+
+        public void Click(Control control)
+        {
+            Ui(() => Call(control, "OnClick", EventArgs.Empty));
+        }
+
+        /// <summary> Runs a user action on the UI thread and returns when it is done or has opened a
+        /// modal window (whose message loop runs the second call). </summary>
+        public void Ui(Action action)
+        {
+            Interlocked.Increment(ref _actions);
+            Form.BeginInvoke((Action)(() =>
+            {
+                try { action(); }
+                finally { Interlocked.Decrement(ref _actions); }
+            }));
+            Form.Invoke((Action)(() => { }));
+        }
+
+        /// <summary> The user actions not yet done (waiting for a modal window). </summary>
+        int _actions;
+
+        /// <summary> The open window other than the main window whose caption is the given one. </summary>
+        public Form Window(string caption)
+        {
+            return Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => !(f is MainForm) && !f.IsDisposed && f.Visible && f.Text == caption));
+        }
+
+        /// <summary> Answers a message box (or other dialog) with the caption. </summary>
+        public void Answer(string caption, DialogResult result)
+        {
+            Assert.True(ImageSourceTests.WaitFor(() => Window(caption) != null));
+            Ui(() => Window(caption).DialogResult = result);
+            Assert.True(ImageSourceTests.WaitFor(() => Window(caption) == null));
+        }
+
+        /// <summary> Opens the device from the ribbon's device list and waits for its first frame. </summary>
+        public void Open(string device)
+        {
+            Choose("Device", device);
+            Assert.True(ImageSourceTests.WaitFor(() => Model.Device != null && Model.Device.UniqueName == device && HasFrame));
+        }
+
+        public bool HasFrame
+        {
+            get
+            {
+                bool frame = false;
+                Ui(() => ((LiveViewControl)Form.LiveView).UseFrame(f => frame = f != null));
+                return frame && ((LiveViewControl)Form.LiveView).Message == null;
+            }
+        }
+
+        /// <summary> Closes the window as the user does; again if a modal window that just closed
+        /// still kept the window from closing. </summary>
+        public virtual void Dispose()
+        {
+            Assert.True(ImageSourceTests.WaitFor(() => _actions == 0));
+            for (int i = 0; i < 30 && !Form.IsDisposed; i++)
+            {
+                Form.BeginInvoke((Action)Form.Close);
+                if (_thread.Join(1000))
+                    break;
+            }
+            Assert.True(_thread.Join(30000));
+        }
+
+        /// <summary> Calls the target's protected method of the argument's type, as an event would. </summary>
+        public static void Call(object target, string method, object argument)
+        {
+            target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { argument.GetType() }, null).Invoke(target, new[] { argument });
+        }
+
+        public static System.Collections.Generic.IEnumerable<Control> All(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+        }
+
+        static string Key(string name)
+        {
+            return name.Replace(" ", string.Empty).ToLowerInvariant();
+        }
+    }
+
     /// <summary>
     /// The main window as a user runs it: each test starts the program as Program.Main does (on
     /// its own UI thread) and works it through its controls.
@@ -66,143 +212,6 @@ namespace Tests
     {
         const string Color = "DFK Simulated Color (41000101)";
         const string Mono = "DMK Simulated Mono (42000202)";
-
-        /// <summary> The program, started as Program.Main starts it, with a fresh or kept settings folder. </summary>
-        sealed class RunningProgram : IDisposable
-        {
-            readonly Thread _thread;
-
-            /// <param name="keepSettings"> Whether the last run's settings folder is used, else it is emptied. </param>
-            /// <param name="device"> The device to choose in the device selection a fresh start shows, or null to cancel it. </param>
-            public RunningProgram(bool keepSettings = false, string device = null)
-            {
-                if (!keepSettings)
-                {
-                    foreach (var file in Directory.GetFiles(new MainViewModel().ProgramPath, "*.xml"))
-                        File.Delete(file);
-                }
-                var shown = new ManualResetEventSlim();
-                _thread = new Thread(() =>
-                {
-                    Model = new MainViewModel();
-                    Form = new MainForm();
-                    Form.Controller = new MainViewController(Form, Model);
-                    Form.Shown += (s, e) => shown.Set();
-                    FormContext.Run(Form);
-                });
-                _thread.SetApartmentState(ApartmentState.STA);
-                _thread.Start();
-                Assert.True(shown.Wait(30000));
-                if (!keepSettings)
-                {
-                    Assert.True(ImageSourceTests.WaitFor(() => Window("Select device") != null));
-                    if (device != null)
-                        Ui(() => Window("Select device").Controls.OfType<ListBox>().Single().SelectedItem = device);
-                    Answer("Select device", device == null ? DialogResult.Cancel : DialogResult.OK);
-                }
-            }
-
-            public MainViewModel Model { get; private set; }
-            public MainForm Form { get; private set; }
-
-            public T Ui<T>(Func<T> func)
-            {
-                return (T)Form.Invoke(func);
-            }
-
-            /// <summary> The control of the ribbon item, found by its name without spaces and case. </summary>
-            public Control Item(string name)
-            {
-                return Ui(() => All(Form).FirstOrDefault(c => Key(c.Name) == Key(name)));
-            }
-
-            /// <summary> Picks an entry in a list button as the user does. </summary>
-            public void Choose(string list, string entry)
-            {
-                Do(() => Item(list).Controls.OfType<ComboBox>().Single().SelectedItem = entry);
-            }
-
-            public void Click(string button)
-            {
-                Do(() => typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Item(button), new object[] { EventArgs.Empty }));
-            }
-
-            /// <summary> Runs a user action on the UI thread and returns when it is done or has opened a
-            /// modal window (whose message loop runs the second call). </summary>
-            void Do(Action action)
-            {
-                Interlocked.Increment(ref _actions);
-                Form.BeginInvoke((Action)(() =>
-                {
-                    try { action(); }
-                    finally { Interlocked.Decrement(ref _actions); }
-                }));
-                Ui(() => { });
-            }
-
-            /// <summary> The user actions not yet done (waiting for a modal window). </summary>
-            int _actions;
-
-            /// <summary> The open window other than the main window whose caption is the given one. </summary>
-            public Form Window(string caption)
-            {
-                return Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => !(f is MainForm) && !f.IsDisposed && f.Visible && f.Text == caption));
-            }
-
-            /// <summary> Answers a message box (or other dialog) with the caption. </summary>
-            public void Answer(string caption, DialogResult result)
-            {
-                Assert.True(ImageSourceTests.WaitFor(() => Window(caption) != null));
-                Ui(() => Window(caption).DialogResult = result);
-                Assert.True(ImageSourceTests.WaitFor(() => Window(caption) == null));
-            }
-
-            /// <summary> Opens the device from the ribbon's device list and waits for its first frame. </summary>
-            public void Open(string device)
-            {
-                Choose("Device", device);
-                Assert.True(ImageSourceTests.WaitFor(() => Model.Device != null && Model.Device.UniqueName == device && HasFrame));
-            }
-
-            public bool HasFrame
-            {
-                get
-                {
-                    bool frame = false;
-                    Ui(() => ((LiveViewControl)Form.LiveView).UseFrame(f => frame = f != null));
-                    return frame && ((LiveViewControl)Form.LiveView).Message == null;
-                }
-            }
-
-            /// <summary> Closes the window as the user does; again if a modal window that just closed
-            /// still kept the window from closing. </summary>
-            public void Dispose()
-            {
-                Assert.True(ImageSourceTests.WaitFor(() => _actions == 0));
-                for (int i = 0; i < 30 && !Form.IsDisposed; i++)
-                {
-                    Form.BeginInvoke((Action)Form.Close);
-                    if (_thread.Join(1000))
-                        break;
-                }
-                Assert.True(_thread.Join(30000));
-            }
-
-            void Ui(Action action)
-            {
-                Form.Invoke(action);
-            }
-
-            static System.Collections.Generic.IEnumerable<Control> All(Control parent)
-            {
-                return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
-            }
-
-            static string Key(string name)
-            {
-                return name.Replace(" ", string.Empty).ToLowerInvariant();
-            }
-        }
 
         [Fact]
         public void StartOpensTheTabsAndPluginsAndOffersTheDevices()

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using ICCapture.Net;
@@ -17,31 +16,15 @@ namespace Tests
     [Collection("ICCapture")]
     public class SequenceTests
     {
-        sealed class Program : IDisposable
+        /// <summary> The program with the colour camera chosen at a fresh start, saving sequences to a folder of its own. </summary>
+        sealed class Program : RunningProgram
         {
-            readonly Thread _thread;
-            public MainViewModel Model;
-            public MainForm Form;
             public readonly string Dir = Path.Combine(Path.GetTempPath(), "sequence-" + Guid.NewGuid().ToString("N"));
 
-            /// <summary> A fresh start that picks the colour camera in the device selection. </summary>
             public Program()
+                : base(device: "DFK Simulated Color (41000101)")
             {
-                foreach (var file in Directory.GetFiles(new MainViewModel().ProgramPath, "*.xml"))
-                    File.Delete(file);
                 Directory.CreateDirectory(Dir);
-                _thread = new Thread(() =>
-                {
-                    Model = new MainViewModel();
-                    Form = new MainForm();
-                    Form.Controller = new MainViewController(Form, Model);
-                    FormContext.Run(Form);
-                });
-                _thread.SetApartmentState(ApartmentState.STA);
-                _thread.Start();
-                Assert.True(ImageSourceTests.WaitFor(() => Form != null && Form.IsHandleCreated && Window("Select device") != null, 30000));
-                Ui(() => Window("Select device").Controls.OfType<ListBox>().Single().SelectedItem = "DFK Simulated Color (41000101)");
-                Ui(() => Window("Select device").DialogResult = DialogResult.OK);
                 Assert.True(ImageSourceTests.WaitFor(() => Model.ImageSequenceProces != null, 10000));
                 var settings = Model.SequenceSettings;
                 settings.TargetDir = Dir;
@@ -51,20 +34,6 @@ namespace Tests
             }
 
             public string[] Files { get { return Directory.GetFiles(Dir).Select(Path.GetFileName).OrderBy(f => f).ToArray(); } }
-
-            public T Ui<T>(Func<T> func) { return (T)Form.Invoke(func); }
-            public void Ui(Action action) { Form.Invoke(action); }
-
-            /// <summary> Clicks a ribbon button; a modal dialog it opens runs its own loop. </summary>
-            public void Click(string name)
-            {
-                Form.BeginInvoke((Action)(() => Call(All(Form).First(c => c.Name == name), "OnClick", EventArgs.Empty)));
-            }
-
-            public Form Window(string caption)
-            {
-                return Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != Form && !f.IsDisposed && f.Visible && f.Text == caption));
-            }
 
             public Form Open(string button, string caption)
             {
@@ -87,21 +56,10 @@ namespace Tests
                 return timer;
             }
 
-            public void Dispose()
+            public override void Dispose()
             {
-                Form.BeginInvoke((Action)Form.Close);
-                Assert.True(_thread.Join(30000));
+                base.Dispose();
                 Directory.Delete(Dir, true);
-            }
-
-            public static void Call(object target, string method, object argument)
-            {
-                target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { argument.GetType() }, null).Invoke(target, new[] { argument });
-            }
-
-            static System.Collections.Generic.IEnumerable<Control> All(Control parent)
-            {
-                return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
             }
         }
 

@@ -581,24 +581,31 @@ static inline void planes16(const img_descriptor* src, int y, const uint16_t** y
     *vl = *ul + plane;
 }
 
+/* The 8-bit B,G,R(,A) rows of the planes, bpp bytes a pixel, plane row y to destination row
+ * height-1-y when bottom_up, else to row y. */
+static void planes16_to_rgb8(img_descriptor dst, img_descriptor src, int cpu_features, int bpp, int bottom_up)
+{
+    for (int y = 0; y < src.height; y++)
+    {
+        const uint16_t *yl, *ul, *vl;
+        uint8_t* d = row_ptr(dst.data, dst.pitch, bottom_up ? dst.height - 1 - y : y);
+        int x = 0;
+        planes16(&src, y, &yl, &ul, &vl);
+#if NFI_X86
+        if (cpu_features & CPU_SSE4_1)
+            x = row_planes16_to_rgb8_sse41(d, bpp, yl, ul, vl, src.width);
+#endif
+        row_planes16_to_rgb8(d, bpp, yl, ul, vl, x, src.width);
+    }
+}
+
 /*
  * Twin: Convert_YUV16planar_to_RGB32_csharp. Samples / 256, plane row y to destination row
  * height-1-y. cpu_features with the SSE4.1 bit takes the SIMD path, 0 the plain one.
  */
 EXPORT void transform_YUV16planar_to_RGB32(img_descriptor dst, img_descriptor src, int cpu_features)
 {
-    for (int y = 0; y < src.height; y++)
-    {
-        const uint16_t *yl, *ul, *vl;
-        uint8_t* d = row_ptr(dst.data, dst.pitch, dst.height - 1 - y);
-        int x = 0;
-        planes16(&src, y, &yl, &ul, &vl);
-#if NFI_X86
-        if (cpu_features & CPU_SSE4_1)
-            x = row_planes16_to_rgb8_sse41(d, 4, yl, ul, vl, src.width);
-#endif
-        row_planes16_to_rgb8(d, 4, yl, ul, vl, x, src.width);
-    }
+    planes16_to_rgb8(dst, src, cpu_features, 4, 1);
 }
 
 /*
@@ -607,18 +614,7 @@ EXPORT void transform_YUV16planar_to_RGB32(img_descriptor dst, img_descriptor sr
  */
 EXPORT void transform_YUV16planar_to_RGB24(img_descriptor dst, img_descriptor src, int cpu_features)
 {
-    for (int y = 0; y < src.height; y++)
-    {
-        const uint16_t *yl, *ul, *vl;
-        uint8_t* d = row_ptr(dst.data, dst.pitch, y);
-        int x = 0;
-        planes16(&src, y, &yl, &ul, &vl);
-#if NFI_X86
-        if (cpu_features & CPU_SSE4_1)
-            x = row_planes16_to_rgb8_sse41(d, 3, yl, ul, vl, src.width);
-#endif
-        row_planes16_to_rgb8(d, 3, yl, ul, vl, x, src.width);
-    }
+    planes16_to_rgb8(dst, src, cpu_features, 3, 0);
 }
 
 /* Twin: Convert_YUV16planar_to_RGB64_csharp. 16-bit arithmetic, row y to row height-1-y. */

@@ -31,33 +31,14 @@ namespace BRARERIX.Ui
 
         protected Control Editor { get; private set; }
 
-        private string _valueText;
-
         public override string Text
         {
             get { return base.Text; }
             set
             {
                 base.Text = value;
-                ShowCaption();
+                _caption.Text = Control.Text;
             }
-        }
-
-        /// <summary>
-        /// A value shown after the text in the caption, or null.
-        /// </summary>
-        protected string ValueText
-        {
-            set
-            {
-                _valueText = value;
-                ShowCaption();
-            }
-        }
-
-        private void ShowCaption()
-        {
-            _caption.Text = _valueText == null ? Control.Text : Control.Text + ": " + _valueText;
         }
 
         /// <summary>

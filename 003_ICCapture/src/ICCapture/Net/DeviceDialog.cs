@@ -40,15 +40,7 @@ namespace ICCapture.Net
             _videoNorm = AddList("Video norm", Read(() => device.VideoNorms.ToList()), videoNorm, Read(() => device.VideoNorm));
             _inputChannel = AddList("Input channel", Read(() => device.InputChannels.ToList()), inputChannel, Read(() => device.InputChannel));
 
-            var ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
-            var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
-            var buttons = new FlowLayoutPanel { FlowDirection = FlowDirection.RightToLeft, AutoSize = true, Dock = DockStyle.Bottom };
-            buttons.Controls.Add(cancel);
-            buttons.Controls.Add(ok);
-            Controls.Add(_table);
-            Controls.Add(buttons);
-            AcceptButton = ok;
-            CancelButton = cancel;
+            MainViewUtil.AddOkCancel(this, _table);
         }
 
         public string FrameSize { get { return Selected(_size); } }

@@ -25,16 +25,8 @@ namespace ICCapture.Net
             if (_devices.Items.Count > 0)
                 _devices.SelectedIndex = 0;
 
-            var ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
-            var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
-            var buttons = new FlowLayoutPanel { FlowDirection = FlowDirection.RightToLeft, AutoSize = true, Dock = DockStyle.Bottom };
-            buttons.Controls.Add(cancel);
-            buttons.Controls.Add(ok);
             _devices.DoubleClick += (s, e) => { DialogResult = DialogResult.OK; };
-            Controls.Add(_devices);
-            Controls.Add(buttons);
-            AcceptButton = ok;
-            CancelButton = cancel;
+            MainViewUtil.AddOkCancel(this, _devices);
         }
 
         /// <summary>

@@ -94,15 +94,7 @@ namespace ICCapture.Net
             foreach (var attribute in settings.Attributes)
                 AddAttribute(attribute, attribute == settings.Attributes[0] ? "File name parts" : null);
 
-            var ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
-            var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
-            var buttons = new FlowLayoutPanel { FlowDirection = FlowDirection.RightToLeft, AutoSize = true, Dock = DockStyle.Bottom };
-            buttons.Controls.Add(cancel);
-            buttons.Controls.Add(ok);
-            Controls.Add(_table);
-            Controls.Add(buttons);
-            AcceptButton = ok;
-            CancelButton = cancel;
+            MainViewUtil.AddOkCancel(this, _table);
         }
 
         protected override void OnFormClosed(FormClosedEventArgs e)
