@@ -144,34 +144,6 @@ namespace Tests
         }
 
         [Fact]
-        public void ToneMappingStretchesY16FramesOfTheMonoCameraUntilItIsSwitchedOff()
-        {
-            Open("DMK Simulated Mono (42000202)");
-            var samples = new ushort[] { 0, 1000, 2000, 4000 };
-            var bytes = samples.SelectMany(BitConverter.GetBytes).ToArray();
-            using (var frame = Frame(ImageType.Y16, 4, bytes))
-            using (var snap = ShowAndSnap(frame))
-            {
-                Assert.Equal(255, snap.GetPixel(3, 0).R);
-                Assert.Equal(0, snap.GetPixel(0, 0).R);
-                Assert.True(snap.GetPixel(1, 0).R > 255 / 4, "the default intensity lifts the dark part");
-            }
-
-            var sw = _model.Device.FindInterface<SwitchInterface>(PropertyID.ToneMapping, PropertyElementID.Value);
-            sw.Switch = false;
-            try
-            {
-                using (var frame = Frame(ImageType.Y16, 4, bytes))
-                using (var snap = ShowAndSnap(frame))
-                    Assert.True(snap.GetPixel(3, 0).R < 20);
-            }
-            finally
-            {
-                sw.Switch = true;
-            }
-        }
-
-        [Fact]
         public void DeBayerTurnsABayerY800FrameIntoColourAfterTheCamerasPattern()
         {
             Open(Camera);

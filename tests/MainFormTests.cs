@@ -72,6 +72,8 @@ namespace Tests
                 foreach (var file in Directory.GetFiles(new MainViewModel().ProgramPath, "*.xml"))
                     File.Delete(file);
             }
+            // Each program loads the plugins again, as a new process does.
+            typeof(PluginManager).GetProperty("Initialized").GetSetMethod(true).Invoke(null, new object[] { false });
             var shown = new ManualResetEventSlim();
             _thread = new Thread(() =>
             {
@@ -106,7 +108,7 @@ namespace Tests
         /// <summary> The control of the ribbon item (or of an open window), found by its name without spaces and case. </summary>
         public Control Item(string name)
         {
-            return Ui(() => Application.OpenForms.Cast<Form>().SelectMany(All).FirstOrDefault(c => Key(c.Name) == Key(name)));
+            return Ui(() => Forms.SelectMany(All).FirstOrDefault(c => Key(c.Name) == Key(name)));
         }
 
         /// <summary> Picks an entry in a list button as the user does. </summary>
@@ -144,7 +146,14 @@ namespace Tests
         /// <summary> The open window other than the main window whose caption is the given one. </summary>
         public Form Window(string caption)
         {
-            return Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => !(f is MainForm) && !f.IsDisposed && f.Visible && f.Text == caption));
+            return Ui(() => Forms.FirstOrDefault(f => !(f is MainForm) && !f.IsDisposed && f.Visible && f.Text == caption));
+        }
+
+        /// <summary> The open forms of this program's UI thread (under Mono, the windows of an
+        /// earlier program stay open after its thread has ended). </summary>
+        static System.Collections.Generic.IEnumerable<Form> Forms
+        {
+            get { return Application.OpenForms.Cast<Form>().Where(f => !f.InvokeRequired); }
         }
 
         /// <summary> Answers a message box (or other dialog) with the caption. </summary>
@@ -261,6 +270,28 @@ namespace Tests
                 Assert.True(ImageSourceTests.WaitFor(() => float.Parse(program.Model.Device.Framerate) == 15));
                 program.Choose("VideoFormat", "640x480");
                 Assert.True(ImageSourceTests.WaitFor(() => program.Model.Device.VideoFormat == "Y16 (640x480)" && program.HasFrame));
+            }
+        }
+
+        [Fact]
+        public void ARecordingWithoutAChosenFileGoesToVideo0InTheDocumentsFolder()
+        {
+            var file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "video0.avi");
+            File.Delete(file);
+            try
+            {
+                using (var program = new RunningProgram(device: Color))
+                {
+                    Assert.True(ImageSourceTests.WaitFor(() => program.HasFrame));
+                    program.Click("Start");
+                    Thread.Sleep(500);
+                    program.Click("Stop");
+                }
+                Assert.True(new FileInfo(file).Length > 0);
+            }
+            finally
+            {
+                File.Delete(file);
             }
         }
 

@@ -61,6 +61,80 @@ namespace Tests
         }
 
         [Fact]
+        public void ADialogEditWritesOneValueAndKeepsTheFormatRateAndBinning()
+        {
+            using (var program = new RunningProgram(device: Color))
+            {
+                program.Choose("Framerate", "15");
+                program.Choose("VideoFormat", "320x240");
+                Assert.True(ImageSourceTests.WaitFor(() => program.Model.Device.VideoFormat.EndsWith("(320x240)") && float.Parse(program.Model.Device.Framerate) == 15));
+                var format = program.Model.Device.VideoFormat;
+                var binning = program.Model.Device.BinningSkipping;
+                program.Click("DeviceProperties");
+                Assert.True(ImageSourceTests.WaitFor(() => program.Window("Properties") != null));
+                var dialog = (PropertyDialog)program.Window("Properties");
+
+                // The exposure's range row; its absolute value row shows the same value.
+                var range = Itf<RangeInterface>(program, PropertyID.Exposure, PropertyElementID.Value);
+                var abs = Itf<AbsoluetValueInterface>(program, PropertyID.Exposure, PropertyElementID.Value);
+                var absRow = dialog.AllElements.Single(r => r.Interface == abs);
+                program.Ui(() => dialog.AllElements.Single(r => r.Interface == range).Controls.OfType<NumericUpDown>().Single().Value = 1000);
+                Assert.Equal(1000, range.Value);
+                Assert.Equal(format, program.Model.Device.VideoFormat);
+                Assert.Equal(15, float.Parse(program.Model.Device.Framerate));
+                Assert.Equal(binning, program.Model.Device.BinningSkipping);
+                Assert.InRange(abs.Value, 0.09, 0.11);
+                Assert.Equal((decimal)abs.Value, program.Ui(() => absRow.Controls.OfType<NumericUpDown>().Single().Value));
+                Thread.Sleep(300);
+                using (var snap = FilterPipelineManager.SnapImageAsync().Result)
+                    Assert.Equal(new System.Drawing.Size(320, 240), snap.Size);
+            }
+        }
+
+        /// <summary> The mean red of every 8th pixel in each direction. </summary>
+        static double Mean(System.Drawing.Bitmap bmp)
+        {
+            double sum = 0;
+            int n = 0;
+            for (int y = 0; y < bmp.Height; y += 8)
+                for (int x = 0; x < bmp.Width; x += 8, n++)
+                    sum += bmp.GetPixel(x, y).R;
+            return sum / n;
+        }
+
+        [Fact]
+        public void ToneMappingChangesTheLiveViewAndSnapsOfTheMonoCamerasSixteenBitFrames()
+        {
+            using (var program = new RunningProgram(device: "DMK Simulated Mono (42000202)"))
+            {
+                Func<double> snap = () =>
+                {
+                    using (var bmp = FilterPipelineManager.SnapImageAsync().Result)
+                        return Mean(bmp);
+                };
+                Assert.True(ImageSourceTests.WaitFor(() => program.Item("Image") != null && program.Model.Device.VideoFormat.StartsWith("Y16") && program.HasFrame));
+                program.Click("Image");
+                Assert.True(ImageSourceTests.WaitFor(() => program.Window("Image") != null));
+                var rows = program.Ui(() => RunningProgram.All(program.Window("Image")).OfType<PropertyElementRow>().ToList());
+                var enable = rows.Single(r => r.Interface == Itf<SwitchInterface>(program, PropertyID.ToneMapping, PropertyElementID.Value));
+                Assert.True(program.Ui(() => enable.Controls.OfType<CheckBox>().Single().Checked));
+                double on = snap();
+
+                program.Ui(() => enable.Controls.OfType<CheckBox>().Single().Checked = false);
+                Assert.True(ImageSourceTests.WaitFor(() => snap() < on - 20));
+
+                program.Ui(() => enable.Controls.OfType<CheckBox>().Single().Checked = true);
+                Assert.True(ImageSourceTests.WaitFor(() => Math.Abs(snap() - on) < 10));
+                program.Click("DeviceProperties");
+                Assert.True(ImageSourceTests.WaitFor(() => program.Window("Properties") != null));
+                var itf = Itf<AbsoluetValueInterface>(program, PropertyID.ToneMapping, PropertyElementID.ToneMappingIntensity);
+                var intensity = ((PropertyDialog)program.Window("Properties")).AllElements.Single(r => r.Interface == itf);
+                program.Ui(() => intensity.Controls.OfType<NumericUpDown>().Single().Value = 4);
+                Assert.True(ImageSourceTests.WaitFor(() => snap() > on + 20));
+            }
+        }
+
+        [Fact]
         public void TheTabsPropertyButtonsOpenPagesThatFollowTheDevice()
         {
             using (var program = new RunningProgram(device: Color))

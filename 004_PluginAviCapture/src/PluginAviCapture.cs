@@ -133,7 +133,7 @@ namespace PluginAviCapture
         /// <summary>
         /// Default target is video0.avi in the user's Documents folder until a file is picked.
         /// </summary>
-        private string _filename = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\video0.avi";
+        private string _filename = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "video0.avi");
         private volatile bool _isPaused = false;
 
         private AviWriter.AviFile _aviFile;

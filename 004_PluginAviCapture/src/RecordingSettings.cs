@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 
 namespace PluginAviCapture
 {
@@ -86,7 +87,7 @@ namespace PluginAviCapture
             TimeStampEnabled = false;
             TimeStampMode = 0;
 
-            VideoFileName = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\video.avi";
+            VideoFileName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "video.avi");
             StopAfterTimeEnabled = false;
             // Stop time is kept as text in hours:minutes:seconds form, here one minute.
             StopAfterTime = "00:01:00";

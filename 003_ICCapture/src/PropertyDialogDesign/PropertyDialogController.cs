@@ -85,16 +85,17 @@ namespace PropertyDialogDesign
 
         private void View_PropertyValueChanged(object sender, BRARERIX.Ui.Controls.PropertyChangedEventArgs e)
         {
-            Write(e.Interface, e.Value);
-
-            // A change can alter other values or their availability (e.g. an Auto switch).
-            UpdateRows();
+            Write(e.Interface, e.Value, _view.AllElements);
         }
 
         /// <summary>
-        /// Writes a control's value to its interface (a button's row pushes it).
+        /// Writes a control's value to its interface (a button's row pushes it) and shows the rows'
+        /// current values. The change can alter the other interfaces of its property (e.g. the
+        /// absolute value of a range, or the value after an Auto switch), which are read again,
+        /// and the availability of other rows. Other interfaces are not read again: reading the
+        /// frame rate and binning lists selects their defaults, which changes the video format.
         /// </summary>
-        internal static void Write(PropertyInterface itf, object value)
+        internal static void Write(PropertyInterface itf, object value, IEnumerable<PropertyElementRow> rows)
         {
             if (itf is AbsoluetValueInterface abs)
                 abs.Value = Convert.ToDouble(value);
@@ -106,6 +107,13 @@ namespace PropertyDialogDesign
                 list.Value = Convert.ToString(value);
             else if (itf is ButtonInterface button)
                 button.Push();
+
+            foreach (var row in rows)
+            {
+                if (row.Interface != itf && row.Interface.Element.Property == itf.Element.Property)
+                    row.Interface.Update();
+                row.UpdateValue();
+            }
         }
 
         private void View_UpdateClicked(object sender, EventArgs e)

@@ -54,14 +54,7 @@ namespace BRARERIX.Ui
 
         private void Row_ValueChanged(object sender, PropertyChangedEventArgs e)
         {
-            PropertyDialogDesign.PropertyDialogController.Write(e.Interface, e.Value);
-
-            // A change can alter other values or their availability (e.g. an Auto switch).
-            foreach (var row in _rows)
-            {
-                row.Interface.Update();
-                row.UpdateValue();
-            }
+            PropertyDialogDesign.PropertyDialogController.Write(e.Interface, e.Value, _rows);
         }
     }
 }

@@ -130,7 +130,7 @@ namespace ICCapture.Net
 
         /// <summary>
         /// The frame with the software filter properties applied, each with the property's default
-        /// until UpdateParams receives a value: tone mapping of Y16 frames, demosaicing of Bayer
+        /// until UpdateParams receives a value: tone mapping of a Y16 camera's frames, demosaicing of Bayer
         /// Y800 frames of the open source (FilterList.Source), then CRA correction, denoise, sharpness,
         /// brightness/contrast/gamma, hue/saturation, vignetting and perspective correction on
         /// an RGB32 copy. The frame itself comes back when no filter changes it. (The debug
@@ -138,8 +138,15 @@ namespace ICCapture.Net
         /// </summary>
         private static ImageDescriptor ApplyFilters(ImageDescriptor image)
         {
-            if (image.Type == ImageType.Y16 && Param(PropertyID.ToneMapping, PropertyElementID.Value, true))
-                image = ToneMappingY.Map(image, ToneMappingIntensity);
+            // FrameFilterContainer hands a camera's Y16 frames on as RGB32; tone mapping takes
+            // their grey as Y16 again.
+            var device = MainViewModel.Instance == null ? null : MainViewModel.Instance.Device;
+            if (device != null && device.VideoFormatsAvailable && device.VideoFormat.StartsWith("Y16")
+                && Param(PropertyID.ToneMapping, PropertyElementID.Value, true))
+            {
+                ImageDescriptor grey = null;
+                image = ToneMappingY.Map(ImageDescriptor.CreateCopy(ImageType.Y16, image, ref grey, false), ToneMappingIntensity);
+            }
             var source = FilterList.Source;
             if (source != null)
                 image = DeBayerFilter.Demosaic(image, source.BayerFormat);
