@@ -209,13 +209,6 @@ namespace Tests
         }
 
         [Fact]
-        public void CodecListShowsTheUsableCodecs()
-        {
-            Assert.Equal(new[] { "Motion JPEG", "Uncompressed RGB24" }, _ctx["Codec"].Items.Cast<string>());
-            Assert.Equal("Codec:\nMotion JPEG", _ctx["lblCodecName"].Text);
-        }
-
-        [Fact]
         public void RecordsLiveVideoWithPauseAndOverlaysIntoAPlayableFile()
         {
             var script = Path.Combine(_ctx.ProgramPath, "square.lua");

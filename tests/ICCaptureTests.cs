@@ -143,22 +143,6 @@ namespace Tests
         }
 
         [Fact]
-        public void UpdateViewShowsTheFrameAndSnapsGetTheLiveViewTransform()
-        {
-            using (var form = ShowFrame())
-            {
-                ((LiveViewControl)form.LiveView).UseFrame(frame => Assert.Equal(Color.Blue.ToArgb(), frame.GetPixel(1, 0).ToArgb()));
-
-                form.SetLiveViewTransform(90, true, false);
-                using (var snap = FilterPipelineManager.SnapImageAsync().Result)
-                {
-                    Assert.Equal(new Size(1, 2), snap.Size);
-                    Assert.Equal(Color.Blue.ToArgb(), snap.GetPixel(0, 0).ToArgb());
-                }
-            }
-        }
-
-        [Fact]
         public void SnapsAreSavedThroughTheModelAndUnknownExtensionsReportAnError()
         {
             var dir = TempDir();

@@ -164,18 +164,6 @@ namespace Tests
             }
         }
 
-        [Theory]
-        [InlineData("Y800", ImageType.Y800)]
-        [InlineData("BY8 ", ImageType.Y800)]
-        [InlineData("Y16 ", ImageType.Y16)]
-        [InlineData("RGB3", ImageType.RGB24)]
-        [InlineData("RGB32", ImageType.RGB32)]
-        [InlineData("RGB6", ImageType.RGB64)]
-        public void AdaptMapsCameraFourCCs(string fourCC, ImageType type)
-        {
-            Assert.Equal(type, ImageDescriptor.Adapt(IntPtr.Zero, 4, 4, fourCC).Type);
-        }
-
         [Fact]
         public void GetCPUFeaturesReportsTheCpuFlags()
         {

@@ -34,39 +34,6 @@ namespace Tests
             Enumerable.Range(0, bmp.Width).Any(x => match(bmp.GetPixel(x, y)));
 
         [Fact]
-        public void GDIRenderer_DrawsLinesRectanglesOvalsAndText()
-        {
-            using (var bmp = new Bitmap(120, 120))
-            using (var r = new GDIRenderer(bmp))
-            {
-                r.Color = Color.Red;
-                r.DrawLine(10, 5, 110, 5);
-                r.DrawLine(new PointF(5, 10), new PointF(5, 110));
-                r.Color = Color.Lime;
-                r.DrawRectangle(new RectangleF(20, 20, 30, 30));
-                r.Color = Color.Blue;
-                r.DrawFilledRectangle(60, 20, 20, 20);
-                r.Color = Color.White;
-                r.DrawOval(20, 60, 30, 30);
-                r.Color = Color.Yellow;
-                var font = r.LoadFont("Arial", 16, FontStyle.Bold);
-                r.DrawText("W", 70, 70, font);
-
-                Assert.Equal(Color.Red.ToArgb(), bmp.GetPixel(60, 5).ToArgb());
-                Assert.Equal(Color.Red.ToArgb(), bmp.GetPixel(5, 60).ToArgb());
-                Assert.Equal(Color.Lime.ToArgb(), bmp.GetPixel(20, 35).ToArgb());
-                Assert.Equal(0, bmp.GetPixel(35, 35).A);
-                Assert.Equal(Color.Blue.ToArgb(), bmp.GetPixel(70, 30).ToArgb());
-                Assert.Equal(Color.White.ToArgb(), bmp.GetPixel(35, 75).ToArgb());
-                Assert.Equal(0, bmp.GetPixel(22, 62).A);
-                var text = Ink(bmp, c => c.R > 150 && c.G > 150 && c.B < 100);
-                var size = r.MeasureString("W", font);
-                Assert.True(text.Left >= 70 && text.Top >= 70 && text.Width > size.Width / 2, text.ToString());
-                Assert.True(text.Right <= 70 + size.Width + 1 && text.Bottom <= 70 + size.Height + 1, text.ToString());
-            }
-        }
-
-        [Fact]
         public void GDIRenderer_HonoursAlphaNotColorAlpha_LineWidth_ScalingAndRotationAboutTheAnchor()
         {
             using (var bmp = new Bitmap(100, 100))

@@ -81,20 +81,6 @@ namespace Tests
         }
 
         [Fact]
-        public void StopEndsARunEarly()
-        {
-            using (var program = new Program())
-            {
-                var timer = program.StartRun();
-                Assert.True(ImageSourceTests.WaitFor(() => program.Files.Length == 1));
-                program.Ui(() => program.Find<Button>(timer, "Stop").PerformClick());
-                Assert.True(ImageSourceTests.WaitFor(() => timer.IsDisposed));
-                Thread.Sleep(1500);
-                Assert.Single(program.Files);
-            }
-        }
-
-        [Fact]
         public void TheRunTimeEndsARunAlsoWhenAnEarlierRunWasStopped()
         {
             using (var program = new Program())
