@@ -11,9 +11,12 @@
  * The colour arithmetic is the one of BRARERIX.Image.Algorithm: full-range BT.601 in 8.8 fixed
  * point with arithmetic right shifts, clipped to the component range.
  *
- * Build: gcc -O2 -shared -fPIC -o libNativeFilterImpl.so NativeFilterImpl.c. On x86 the SSE2 and
- * SSE4.1 paths use intrinsics in functions with target attributes, so the file needs no -m flags
- * and the plain paths run on any x86-64 CPU; on other CPUs only the plain C paths are compiled.
+ * Every converter is a plain C row loop. The exports whose names end in _sse2, _sse4_1 or _sse4
+ * keep those names because the managed code calls them by name; they run plain C loops like the
+ * others, and the cpu_features argument of the YUV16planar converters is not used. Only
+ * GetCPUFeatures is x86-specific (cpuid); on other CPUs it reports no features.
+ *
+ * Build: gcc -O2 -shared -fPIC -o libNativeFilterImpl.so NativeFilterImpl.c (no -m flags needed).
  */
 
 #include <stdint.h>
@@ -23,10 +26,6 @@
 #if defined(__x86_64__) || defined(__i386__)
 #define NFI_X86 1
 #include <cpuid.h>
-#include <emmintrin.h>
-#include <smmintrin.h>
-#define SSE2_FN __attribute__((target("sse2")))
-#define SSE41_FN __attribute__((target("sse4.1")))
 #else
 #define NFI_X86 0
 #endif
@@ -92,8 +91,7 @@ static inline void yuv_to_rgb64(int y, int u, int v, int* r, int* g, int* b)
 }
 
 /* ---------------------------------------------------------------------------------------------
- * Plain row functions. Each converts pixels x0..w-1 of one row; the SIMD row functions below
- * convert a multiple of their block size and leave the rest of the row to these.
+ * Plain row functions. Each converts pixels x0..w-1 of one row.
  * ------------------------------------------------------------------------------------------- */
 
 /* YUV32 (Y,U,V,x) to RGB32 (B,G,R,255), as ColorYUV.FromYUV + conv_to_rgb + ColorRGB.Store. */
@@ -181,219 +179,6 @@ static void row_planes16_to_rgb64(uint16_t* d, const uint16_t* yp, const uint16_
     }
 }
 
-#if NFI_X86
-/* ---------------------------------------------------------------------------------------------
- * SIMD row functions. Each returns how many pixels it converted.
- * ------------------------------------------------------------------------------------------- */
-
-/* Two 16-bit coefficients for _mm_madd_epi16: a multiplies the low word (d), b the high word (e). */
-#define COEF_PAIR(a, b) _mm_set1_epi32((int)(((uint32_t)(uint16_t)(int16_t)(b) << 16) | (uint16_t)(int16_t)(a)))
-
-/*
- * 8 pixels of 8-bit Y, U, V (one per 16-bit lane) to 8 RGB32 pixels (B,G,R,255). The sums are
- * those of yuv_to_rgb; the saturating pack to bytes is its clip to 0..255.
- */
-SSE2_FN static inline void yuv_to_rgb32_8px(__m128i y, __m128i u, __m128i v, __m128i* lo, __m128i* hi)
-{
-    const __m128i c128 = _mm_set1_epi16(128);
-    const __m128i rnd = _mm_set1_epi32(128);
-    __m128i d = _mm_sub_epi16(u, c128);
-    __m128i e = _mm_sub_epi16(v, c128);
-    __m128i de_lo = _mm_unpacklo_epi16(d, e);
-    __m128i de_hi = _mm_unpackhi_epi16(d, e);
-    __m128i kr = COEF_PAIR(0, 359), kg = COEF_PAIR(-88, -183), kb = COEF_PAIR(454, 0);
-
-    __m128i r = _mm_packs_epi32(_mm_srai_epi32(_mm_add_epi32(_mm_madd_epi16(de_lo, kr), rnd), 8),
-                                _mm_srai_epi32(_mm_add_epi32(_mm_madd_epi16(de_hi, kr), rnd), 8));
-    __m128i g = _mm_packs_epi32(_mm_srai_epi32(_mm_add_epi32(_mm_madd_epi16(de_lo, kg), rnd), 8),
-                                _mm_srai_epi32(_mm_add_epi32(_mm_madd_epi16(de_hi, kg), rnd), 8));
-    __m128i b = _mm_packs_epi32(_mm_srai_epi32(_mm_add_epi32(_mm_madd_epi16(de_lo, kb), rnd), 8),
-                                _mm_srai_epi32(_mm_add_epi32(_mm_madd_epi16(de_hi, kb), rnd), 8));
-    __m128i r8 = _mm_packus_epi16(_mm_add_epi16(r, y), _mm_setzero_si128());
-    __m128i g8 = _mm_packus_epi16(_mm_add_epi16(g, y), _mm_setzero_si128());
-    __m128i b8 = _mm_packus_epi16(_mm_add_epi16(b, y), _mm_setzero_si128());
-    __m128i bg = _mm_unpacklo_epi8(b8, g8);
-    __m128i ra = _mm_unpacklo_epi8(r8, _mm_set1_epi8((char)0xFF));
-    *lo = _mm_unpacklo_epi16(bg, ra);
-    *hi = _mm_unpackhi_epi16(bg, ra);
-}
-
-/* 4 RGB32 pixels to Y, U, V (one per 32-bit lane), as rgb_to_yuv. */
-SSE41_FN static inline void rgb32_to_yuv_4px(__m128i px, __m128i* y, __m128i* u, __m128i* v)
-{
-    const __m128i m = _mm_set1_epi32(0xFF);
-    const __m128i rnd = _mm_set1_epi32(128);
-    const __m128i zero = _mm_setzero_si128();
-    __m128i b = _mm_and_si128(px, m);
-    __m128i g = _mm_and_si128(_mm_srli_epi32(px, 8), m);
-    __m128i r = _mm_and_si128(_mm_srli_epi32(px, 16), m);
-    __m128i ty = _mm_add_epi32(_mm_add_epi32(_mm_mullo_epi32(r, _mm_set1_epi32(77)), _mm_mullo_epi32(g, _mm_set1_epi32(150))),
-                               _mm_add_epi32(_mm_mullo_epi32(b, _mm_set1_epi32(29)), rnd));
-    __m128i tu = _mm_add_epi32(_mm_add_epi32(_mm_mullo_epi32(r, _mm_set1_epi32(-43)), _mm_mullo_epi32(g, _mm_set1_epi32(-85))),
-                               _mm_add_epi32(_mm_mullo_epi32(b, _mm_set1_epi32(128)), rnd));
-    __m128i tv = _mm_add_epi32(_mm_add_epi32(_mm_mullo_epi32(r, _mm_set1_epi32(128)), _mm_mullo_epi32(g, _mm_set1_epi32(-107))),
-                               _mm_add_epi32(_mm_mullo_epi32(b, _mm_set1_epi32(-21)), rnd));
-    *y = _mm_min_epi32(_mm_max_epi32(_mm_srai_epi32(ty, 8), zero), m);
-    *u = _mm_min_epi32(_mm_max_epi32(_mm_add_epi32(_mm_srai_epi32(tu, 8), rnd), zero), m);
-    *v = _mm_min_epi32(_mm_max_epi32(_mm_add_epi32(_mm_srai_epi32(tv, 8), rnd), zero), m);
-}
-
-/* Y800 to Y16: each byte becomes the high byte of a sample (interleaving with zero = << 8). */
-SSE2_FN static int row_y800_to_y16_sse2(uint16_t* d, const uint8_t* s, int w)
-{
-    const __m128i zero = _mm_setzero_si128();
-    int x = 0;
-    for (; x + 16 <= w; x += 16)
-    {
-        __m128i p = _mm_loadu_si128((const __m128i*)(s + x));
-        _mm_storeu_si128((__m128i*)(d + x), _mm_unpacklo_epi8(zero, p));
-        _mm_storeu_si128((__m128i*)(d + x + 8), _mm_unpackhi_epi8(zero, p));
-    }
-    return x;
-}
-
-/* RGB64 to RGB32: high byte of B, G, R; the destination's fourth byte is kept, as in the twin. */
-SSE2_FN static int row_rgb64_to_rgb32_sse2(uint8_t* d, const uint16_t* s, int w)
-{
-    const __m128i keep = _mm_set1_epi32((int)0xFF000000u);
-    int x = 0;
-    for (; x + 4 <= w; x += 4)
-    {
-        __m128i a = _mm_srli_epi16(_mm_loadu_si128((const __m128i*)(s + x * 4)), 8);
-        __m128i b = _mm_srli_epi16(_mm_loadu_si128((const __m128i*)(s + x * 4 + 8)), 8);
-        __m128i px = _mm_packus_epi16(a, b);
-        __m128i old = _mm_loadu_si128((const __m128i*)(d + x * 4));
-        _mm_storeu_si128((__m128i*)(d + x * 4), _mm_or_si128(_mm_andnot_si128(keep, px), _mm_and_si128(keep, old)));
-    }
-    return x;
-}
-
-SSE41_FN static int row_yuv32_to_rgb32_sse41(uint8_t* d, const uint8_t* s, int w)
-{
-    const __m128i m = _mm_set1_epi32(0xFF);
-    int x = 0;
-    for (; x + 8 <= w; x += 8)
-    {
-        __m128i a = _mm_loadu_si128((const __m128i*)(s + x * 4));
-        __m128i b = _mm_loadu_si128((const __m128i*)(s + x * 4 + 16));
-        __m128i y = _mm_packus_epi32(_mm_and_si128(a, m), _mm_and_si128(b, m));
-        __m128i u = _mm_packus_epi32(_mm_and_si128(_mm_srli_epi32(a, 8), m), _mm_and_si128(_mm_srli_epi32(b, 8), m));
-        __m128i v = _mm_packus_epi32(_mm_and_si128(_mm_srli_epi32(a, 16), m), _mm_and_si128(_mm_srli_epi32(b, 16), m));
-        __m128i lo, hi;
-        yuv_to_rgb32_8px(y, u, v, &lo, &hi);
-        _mm_storeu_si128((__m128i*)(d + x * 4), lo);
-        _mm_storeu_si128((__m128i*)(d + x * 4 + 16), hi);
-    }
-    return x;
-}
-
-SSE41_FN static int row_rgb32_to_yuv32_sse41(uint8_t* d, const uint8_t* s, int w)
-{
-    int x = 0;
-    for (; x + 4 <= w; x += 4)
-    {
-        __m128i y, u, v;
-        rgb32_to_yuv_4px(_mm_loadu_si128((const __m128i*)(s + x * 4)), &y, &u, &v);
-        __m128i px = _mm_or_si128(y, _mm_or_si128(_mm_slli_epi32(u, 8), _mm_slli_epi32(v, 16)));
-        _mm_storeu_si128((__m128i*)(d + x * 4), px);
-    }
-    return x;
-}
-
-/* The low byte of each 32-bit lane (values 0..255), as 4 consecutive bytes. */
-SSE41_FN static inline uint32_t lanes_to_bytes(__m128i v)
-{
-    return (uint32_t)_mm_cvtsi128_si32(_mm_packus_epi16(_mm_packus_epi32(v, v), v));
-}
-
-SSE41_FN static int row_rgb32_to_planes8_sse41(uint8_t* yp, uint8_t* up, uint8_t* vp, const uint8_t* s, int w)
-{
-    int x = 0;
-    for (; x + 4 <= w; x += 4)
-    {
-        __m128i y, u, v;
-        uint32_t t;
-        rgb32_to_yuv_4px(_mm_loadu_si128((const __m128i*)(s + x * 4)), &y, &u, &v);
-        t = lanes_to_bytes(y); memcpy(yp + x, &t, 4);
-        t = lanes_to_bytes(u); memcpy(up + x, &t, 4);
-        t = lanes_to_bytes(v); memcpy(vp + x, &t, 4);
-    }
-    return x;
-}
-
-SSE2_FN static int row_planes8_to_rgb32_sse2(uint8_t* d, const uint8_t* yp, const uint8_t* up, const uint8_t* vp, int w)
-{
-    const __m128i zero = _mm_setzero_si128();
-    int x = 0;
-    for (; x + 8 <= w; x += 8)
-    {
-        __m128i y = _mm_unpacklo_epi8(_mm_loadl_epi64((const __m128i*)(yp + x)), zero);
-        __m128i u = _mm_unpacklo_epi8(_mm_loadl_epi64((const __m128i*)(up + x)), zero);
-        __m128i v = _mm_unpacklo_epi8(_mm_loadl_epi64((const __m128i*)(vp + x)), zero);
-        __m128i lo, hi;
-        yuv_to_rgb32_8px(y, u, v, &lo, &hi);
-        _mm_storeu_si128((__m128i*)(d + x * 4), lo);
-        _mm_storeu_si128((__m128i*)(d + x * 4 + 16), hi);
-    }
-    return x;
-}
-
-/* 16-bit planes to RGB32 (bytes_per_pixel 4) or RGB24 (3), samples reduced to 8 bits first. */
-SSE41_FN static int row_planes16_to_rgb8_sse41(uint8_t* d, int bytes_per_pixel, const uint16_t* yp, const uint16_t* up, const uint16_t* vp, int w)
-{
-    int x = 0;
-    for (; x + 8 <= w; x += 8)
-    {
-        __m128i y = _mm_srli_epi16(_mm_loadu_si128((const __m128i*)(yp + x)), 8);
-        __m128i u = _mm_srli_epi16(_mm_loadu_si128((const __m128i*)(up + x)), 8);
-        __m128i v = _mm_srli_epi16(_mm_loadu_si128((const __m128i*)(vp + x)), 8);
-        __m128i lo, hi;
-        yuv_to_rgb32_8px(y, u, v, &lo, &hi);
-        if (bytes_per_pixel == 4)
-        {
-            _mm_storeu_si128((__m128i*)(d + x * 4), lo);
-            _mm_storeu_si128((__m128i*)(d + x * 4 + 16), hi);
-        }
-        else
-        {
-            uint8_t tmp[32];
-            _mm_storeu_si128((__m128i*)tmp, lo);
-            _mm_storeu_si128((__m128i*)(tmp + 16), hi);
-            for (int k = 0; k < 8; k++)
-                memcpy(d + (x + k) * 3, tmp + k * 4, 3);
-        }
-    }
-    return x;
-}
-
-SSE41_FN static int row_planes16_to_rgb64_sse41(uint16_t* d, const uint16_t* yp, const uint16_t* up, const uint16_t* vp, int w)
-{
-    const __m128i rnd = _mm_set1_epi32(128);
-    const __m128i c32768 = _mm_set1_epi32(32768);
-    const __m128i zero = _mm_setzero_si128();
-    const __m128i max = _mm_set1_epi32(65535);
-    int x = 0;
-    for (; x + 4 <= w; x += 4)
-    {
-        __m128i y = _mm_cvtepu16_epi32(_mm_loadl_epi64((const __m128i*)(yp + x)));
-        __m128i dd = _mm_sub_epi32(_mm_cvtepu16_epi32(_mm_loadl_epi64((const __m128i*)(up + x))), c32768);
-        __m128i e = _mm_sub_epi32(_mm_cvtepu16_epi32(_mm_loadl_epi64((const __m128i*)(vp + x))), c32768);
-        __m128i r = _mm_add_epi32(y, _mm_srai_epi32(_mm_add_epi32(_mm_mullo_epi32(e, _mm_set1_epi32(359)), rnd), 8));
-        __m128i g = _mm_add_epi32(y, _mm_srai_epi32(_mm_add_epi32(_mm_add_epi32(_mm_mullo_epi32(dd, _mm_set1_epi32(-88)),
-                                                                                _mm_mullo_epi32(e, _mm_set1_epi32(-183))), rnd), 8));
-        __m128i b = _mm_add_epi32(y, _mm_srai_epi32(_mm_add_epi32(_mm_mullo_epi32(dd, _mm_set1_epi32(454)), rnd), 8));
-        r = _mm_min_epi32(_mm_max_epi32(r, zero), max);
-        g = _mm_min_epi32(_mm_max_epi32(g, zero), max);
-        b = _mm_min_epi32(_mm_max_epi32(b, zero), max);
-        __m128i bg = _mm_unpacklo_epi16(_mm_packus_epi32(b, b), _mm_packus_epi32(g, g));
-        __m128i ra = _mm_unpacklo_epi16(_mm_packus_epi32(r, r), _mm_set1_epi16((short)0xFFFF));
-        _mm_storeu_si128((__m128i*)(d + x * 4), _mm_unpacklo_epi32(bg, ra));
-        _mm_storeu_si128((__m128i*)(d + x * 4 + 8), _mm_unpackhi_epi32(bg, ra));
-    }
-    return x;
-}
-#endif
-
 /* ---------------------------------------------------------------------------------------------
  * Exported functions.
  * ------------------------------------------------------------------------------------------- */
@@ -431,11 +216,7 @@ EXPORT void transform_Y800_to_Y16_sse2(img_descriptor dst, img_descriptor src)
     {
         const uint8_t* s = row_ptr(src.data, src.pitch, y);
         uint16_t* d = (uint16_t*)row_ptr(dst.data, dst.pitch, y);
-        int x = 0;
-#if NFI_X86
-        x = row_y800_to_y16_sse2(d, s, src.width);
-#endif
-        for (; x < src.width; x++)
+        for (int x = 0; x < src.width; x++)
             d[x] = (uint16_t)(s[x] << 8);
     }
 }
@@ -447,11 +228,7 @@ EXPORT void transform_RGB64_to_RGB32_sse2(img_descriptor dst, img_descriptor src
     {
         const uint16_t* s = (const uint16_t*)row_ptr(src.data, src.pitch, y);
         uint8_t* d = row_ptr(dst.data, dst.pitch, y);
-        int x = 0;
-#if NFI_X86
-        x = row_rgb64_to_rgb32_sse2(d, s, src.width);
-#endif
-        for (; x < src.width; x++)
+        for (int x = 0; x < src.width; x++)
         {
             d[x * 4] = (uint8_t)(s[x * 4] >> 8);
             d[x * 4 + 1] = (uint8_t)(s[x * 4 + 1] >> 8);
@@ -492,11 +269,7 @@ EXPORT void transform_RGB32_to_YUV32_sse4_1(void* dest_ptr, int dest_pitch, void
     {
         uint8_t* d = row_ptr(dest_ptr, dest_pitch, lines - 1 - i);
         const uint8_t* s = row_ptr(src_ptr, src_pitch, i);
-        int x = 0;
-#if NFI_X86
-        x = row_rgb32_to_yuv32_sse41(d, s, pixel_per_line);
-#endif
-        row_rgb32_to_yuv32(d, s, x, pixel_per_line);
+        row_rgb32_to_yuv32(d, s, 0, pixel_per_line);
     }
 }
 
@@ -506,11 +279,7 @@ EXPORT void transform_YUV32_to_RGB32_sse4_1(void* dest_ptr, int dest_pitch, void
     {
         uint8_t* d = row_ptr(dest_ptr, dest_pitch, lines - 1 - i);
         const uint8_t* s = row_ptr(src_ptr, src_pitch, i);
-        int x = 0;
-#if NFI_X86
-        x = row_yuv32_to_rgb32_sse41(d, s, pixel_per_line);
-#endif
-        row_yuv32_to_rgb32(d, s, x, pixel_per_line);
+        row_yuv32_to_rgb32(d, s, 0, pixel_per_line);
     }
 }
 
@@ -528,11 +297,7 @@ EXPORT void transform_YUV8planar_to_RGB32_sse2(void* dest_ptr, int dest_pitch, v
         const uint8_t* ul = yl + plane;
         const uint8_t* vl = ul + plane;
         uint8_t* d = row_ptr(dest_ptr, dest_pitch, lines - 1 - y);
-        int x = 0;
-#if NFI_X86
-        x = row_planes8_to_rgb32_sse2(d, yl, ul, vl, pixel_per_line);
-#endif
-        row_planes8_to_rgb32(d, yl, ul, vl, x, pixel_per_line);
+        row_planes8_to_rgb32(d, yl, ul, vl, 0, pixel_per_line);
     }
 }
 
@@ -549,11 +314,7 @@ EXPORT void transform_RGB32_to_YUV8planar_sse4(void* dest_ptr, int dest_pitch, v
         uint8_t* yl = (uint8_t*)dest_ptr + (size_t)pixel_per_line * y;
         uint8_t* ul = yl + plane;
         uint8_t* vl = ul + plane;
-        int x = 0;
-#if NFI_X86
-        x = row_rgb32_to_planes8_sse41(yl, ul, vl, s, pixel_per_line);
-#endif
-        row_rgb32_to_planes8(yl, ul, vl, s, x, pixel_per_line);
+        row_rgb32_to_planes8(yl, ul, vl, s, 0, pixel_per_line);
     }
 }
 
@@ -583,29 +344,24 @@ static inline void planes16(const img_descriptor* src, int y, const uint16_t** y
 
 /* The 8-bit B,G,R(,A) rows of the planes, bpp bytes a pixel, plane row y to destination row
  * height-1-y when bottom_up, else to row y. */
-static void planes16_to_rgb8(img_descriptor dst, img_descriptor src, int cpu_features, int bpp, int bottom_up)
+static void planes16_to_rgb8(img_descriptor dst, img_descriptor src, int bpp, int bottom_up)
 {
     for (int y = 0; y < src.height; y++)
     {
         const uint16_t *yl, *ul, *vl;
         uint8_t* d = row_ptr(dst.data, dst.pitch, bottom_up ? dst.height - 1 - y : y);
-        int x = 0;
         planes16(&src, y, &yl, &ul, &vl);
-#if NFI_X86
-        if (cpu_features & CPU_SSE4_1)
-            x = row_planes16_to_rgb8_sse41(d, bpp, yl, ul, vl, src.width);
-#endif
-        row_planes16_to_rgb8(d, bpp, yl, ul, vl, x, src.width);
+        row_planes16_to_rgb8(d, bpp, yl, ul, vl, 0, src.width);
     }
 }
 
 /*
  * Twin: Convert_YUV16planar_to_RGB32_csharp. Samples / 256, plane row y to destination row
- * height-1-y. cpu_features with the SSE4.1 bit takes the SIMD path, 0 the plain one.
+ * height-1-y. cpu_features is not used.
  */
 EXPORT void transform_YUV16planar_to_RGB32(img_descriptor dst, img_descriptor src, int cpu_features)
 {
-    planes16_to_rgb8(dst, src, cpu_features, 4, 1);
+    planes16_to_rgb8(dst, src, 4, 1);
 }
 
 /*
@@ -614,7 +370,7 @@ EXPORT void transform_YUV16planar_to_RGB32(img_descriptor dst, img_descriptor sr
  */
 EXPORT void transform_YUV16planar_to_RGB24(img_descriptor dst, img_descriptor src, int cpu_features)
 {
-    planes16_to_rgb8(dst, src, cpu_features, 3, 0);
+    planes16_to_rgb8(dst, src, 3, 0);
 }
 
 /* Twin: Convert_YUV16planar_to_RGB64_csharp. 16-bit arithmetic, row y to row height-1-y. */
@@ -624,12 +380,7 @@ EXPORT void transform_YUV16planar_to_RGB64(img_descriptor dst, img_descriptor sr
     {
         const uint16_t *yl, *ul, *vl;
         uint16_t* d = (uint16_t*)row_ptr(dst.data, dst.pitch, dst.height - 1 - y);
-        int x = 0;
         planes16(&src, y, &yl, &ul, &vl);
-#if NFI_X86
-        if (cpu_features & CPU_SSE4_1)
-            x = row_planes16_to_rgb64_sse41(d, yl, ul, vl, src.width);
-#endif
-        row_planes16_to_rgb64(d, yl, ul, vl, x, src.width);
+        row_planes16_to_rgb64(d, yl, ul, vl, 0, src.width);
     }
 }
