@@ -23,7 +23,7 @@ namespace BRARERIX.Image
         /// <summary>
         /// Usable converters of each pair, best first. Null until first used.
         /// </summary>
-        private static Dictionary<(ImageType, ImageType), Action<ImageData, ImageData>[]> _converters;
+        private static Dictionary<Tuple<ImageType, ImageType>, Action<ImageData, ImageData>[]> _converters;
 
         /// <summary>
         /// Copies lines rows of bytesPerLine bytes; row i is read at src + i * srcPitch and written
@@ -45,7 +45,7 @@ namespace BRARERIX.Image
         /// </summary>
         public static void Convert(ImageData dest, ImageData src)
         {
-            var key = (src.Type, dest.Type);
+            var key = Tuple.Create(src.Type, dest.Type);
             while (true)
             {
                 var candidates = GetConverters(src.Type, dest.Type);
@@ -59,8 +59,13 @@ namespace BRARERIX.Image
                     candidates[0](dest, src);
                     return;
                 }
-                catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException)
+                catch (Exception ex)
                 {
+                    if (!(ex is DllNotFoundException || ex is EntryPointNotFoundException))
+                    {
+                        throw;
+                    }
+
                     // The call failed before touching a pixel: drop that level for good.
                     lock (_lock)
                     {
@@ -80,18 +85,18 @@ namespace BRARERIX.Image
                 }
 
                 Action<ImageData, ImageData>[] list;
-                return _converters.TryGetValue((source, destination), out list) ? list : new Action<ImageData, ImageData>[0];
+                return _converters.TryGetValue(Tuple.Create(source, destination), out list) ? list : new Action<ImageData, ImageData>[0];
             }
         }
 
-        private static Dictionary<(ImageType, ImageType), Action<ImageData, ImageData>[]> FindConverters()
+        private static Dictionary<Tuple<ImageType, ImageType>, Action<ImageData, ImageData>[]> FindConverters()
         {
             uint? features = GetNativeFeatures();
             var methods = typeof(ColorConvertImpl).GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
             return methods
                 .Select(m => new { Method = m, Attr = m.GetCustomAttribute<ColorConvertFunctionAttribute>() })
                 .Where(x => x.Attr != null && IsUsable(x.Attr.Level, features))
-                .GroupBy(x => (x.Attr.Source, x.Attr.Destination))
+                .GroupBy(x => Tuple.Create(x.Attr.Source, x.Attr.Destination))
                 .ToDictionary(
                     g => g.Key,
                     g => g.OrderByDescending(x => x.Attr.Level)
@@ -125,8 +130,13 @@ namespace BRARERIX.Image
             {
                 return NativeMethods.GetCPUFeatures();
             }
-            catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException)
+            catch (Exception ex)
             {
+                if (!(ex is DllNotFoundException || ex is EntryPointNotFoundException))
+                {
+                    throw;
+                }
+
                 return null;
             }
         }

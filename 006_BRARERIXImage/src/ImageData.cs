@@ -27,9 +27,15 @@ namespace BRARERIX.Image
         /// <summary>Address of the first byte of row 0 (the same as Ptr).</summary>
         public IntPtr Scan0 { get; }
 
-        public void* Ptr => (void*)Scan0;
+        public void* Ptr
+        {
+            get { return (void*)Scan0; }
+        }
 
-        public byte* BytePtr => (byte*)Scan0;
+        public byte* BytePtr
+        {
+            get { return (byte*)Scan0; }
+        }
 
         /// <summary>Bytes from one row to the next (for planar types, one row of a plane).</summary>
         public int Stride { get; }

@@ -82,7 +82,10 @@ namespace BRARERIX.Image
 
         public int Height { get; }
 
-        public Size Size => new Size(Width, Height);
+        public Size Size
+        {
+            get { return new Size(Width, Height); }
+        }
 
         /// <summary>
         /// Wraps a frame buffer of the camera without copying; the caller keeps it alive while the
@@ -201,7 +204,7 @@ namespace BRARERIX.Image
             }
             finally
             {
-                rgb32?.Dispose();
+                if (rgb32 != null) rgb32.Dispose();
             }
 
             return target;
