@@ -34,7 +34,8 @@ namespace Util
         /// </summary>
         public static string GetString(string key)
         {
-            return Resource?.GetString(key, Thread.CurrentThread.CurrentUICulture);
+            var resource = Resource;
+            return resource == null ? null : resource.GetString(key, Thread.CurrentThread.CurrentUICulture);
         }
 
         /// <summary>
@@ -45,7 +46,7 @@ namespace Util
             foreach (var field in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
             {
                 var value = field.GetValue(target);
-                var text = value?.GetType().GetProperty("Text", typeof(string));
+                var text = value == null ? null : value.GetType().GetProperty("Text", typeof(string));
                 var localized = GetString(prefix + "_" + field.Name);
                 if (text != null && text.CanWrite && localized != null)
                     text.SetValue(value, localized);

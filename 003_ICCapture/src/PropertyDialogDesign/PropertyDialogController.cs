@@ -71,15 +71,20 @@ namespace PropertyDialogDesign
 
         private void AddCtrl(string category, string page, string name, PropertyInterface itf)
         {
-            if (itf is AbsoluetValueInterface abs)
+            var abs = itf as AbsoluetValueInterface;
+            var range = itf as RangeInterface;
+            var sw = itf as SwitchInterface;
+            var list = itf as ListValueInterface;
+            var button = itf as ButtonInterface;
+            if (abs != null)
                 _view.AddAbsValueCtrl(category, page, name, abs, itf.Available, true);
-            else if (itf is RangeInterface range)
+            else if (range != null)
                 _view.AddRangeCtrl(category, page, name, range, itf.Available, true);
-            else if (itf is SwitchInterface sw)
+            else if (sw != null)
                 _view.AddSwitchCtrl(category, page, name, sw, itf.Available, true);
-            else if (itf is ListValueInterface list)
+            else if (list != null)
                 _view.AddMapStringCtrl(category, page, name, list, itf.Available, true);
-            else if (itf is ButtonInterface button)
+            else if (button != null)
                 _view.AddButtonCtrl(category, page, name, button, itf.Available, true);
         }
 
@@ -97,15 +102,20 @@ namespace PropertyDialogDesign
         /// </summary>
         internal static void Write(PropertyInterface itf, object value, IEnumerable<PropertyElementRow> rows)
         {
-            if (itf is AbsoluetValueInterface abs)
+            var abs = itf as AbsoluetValueInterface;
+            var range = itf as RangeInterface;
+            var sw = itf as SwitchInterface;
+            var list = itf as ListValueInterface;
+            var button = itf as ButtonInterface;
+            if (abs != null)
                 abs.Value = Convert.ToDouble(value);
-            else if (itf is RangeInterface range)
+            else if (range != null)
                 range.Value = Convert.ToInt32(value);
-            else if (itf is SwitchInterface sw)
+            else if (sw != null)
                 sw.Switch = Convert.ToBoolean(value);
-            else if (itf is ListValueInterface list)
+            else if (list != null)
                 list.Value = Convert.ToString(value);
-            else if (itf is ButtonInterface button)
+            else if (button != null)
                 button.Push();
 
             foreach (var row in rows)

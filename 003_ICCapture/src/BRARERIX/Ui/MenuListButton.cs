@@ -13,7 +13,7 @@ namespace BRARERIX.Ui
         public MenuListButton()
             : base(new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 140 })
         {
-            List.SelectedIndexChanged += (s, e) => SelectedIndexChanged?.Invoke(this, e);
+            List.SelectedIndexChanged += (s, e) => { if (SelectedIndexChanged != null) SelectedIndexChanged(this, e); };
         }
 
         private ComboBox List { get { return (ComboBox)Editor; } }

@@ -38,8 +38,8 @@ namespace ICCapture.Net
             {
                 var previous = _frame;
                 image.CreateRGB32Bitmap(ref _frame, false);
-                if (previous != _frame)
-                    previous?.Dispose();
+                if (previous != _frame && previous != null)
+                    previous.Dispose();
             }
             if (View != null)
                 View.UpdateImage(image);
@@ -64,7 +64,13 @@ namespace ICCapture.Net
         /// </summary>
         public static Task<Bitmap> SnapImageAsync()
         {
-            return Task.Run(() => GetTransformedImage() ?? throw new InvalidOperationException(Localization.String_FailedToSnap));
+            return Task.Run(() =>
+            {
+                var image = GetTransformedImage();
+                if (image == null)
+                    throw new InvalidOperationException(Localization.String_FailedToSnap);
+                return image;
+            });
         }
 
         /// <summary>
@@ -74,18 +80,24 @@ namespace ICCapture.Net
         /// </summary>
         public static void UpdateParams(PropertyUpdateEventArgs e)
         {
-            var itf = MainViewModel.Instance?.Device?.FindInterface(e.PropertyID, e.ElementID, e.InterfaceID);
+            var model = MainViewModel.Instance;
+            var device = model == null ? null : model.Device;
+            var itf = device == null ? null : device.FindInterface(e.PropertyID, e.ElementID, e.InterfaceID);
             if (itf == null || !(itf.Element.Property is ICFilterProperty))
                 return;
 
             object value = null;
-            if (itf is RangeInterface range)
+            var range = itf as RangeInterface;
+            var abs = itf as AbsoluetValueInterface;
+            var sw = itf as SwitchInterface;
+            var list = itf as ListValueInterface;
+            if (range != null)
                 value = range.Value;
-            else if (itf is AbsoluetValueInterface abs)
+            else if (abs != null)
                 value = abs.Value;
-            else if (itf is SwitchInterface sw)
+            else if (sw != null)
                 value = sw.Switch;
-            else if (itf is ListValueInterface list)
+            else if (list != null)
                 value = list.Value;
             else if (itf is ButtonInterface && e.PropertyID == PropertyID.CRACorrection)
                 _craCalibrate = true;

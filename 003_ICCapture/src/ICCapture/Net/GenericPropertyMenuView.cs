@@ -61,7 +61,8 @@ namespace ICCapture.Net
         /// </summary>
         public void Reset()
         {
-            LoadItems?.Invoke(this, new LoadEventArgs());
+            if (LoadItems != null)
+                LoadItems(this, new LoadEventArgs());
         }
 
         /// <summary>

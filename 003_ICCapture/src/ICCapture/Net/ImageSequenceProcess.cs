@@ -222,7 +222,8 @@ namespace ICCapture.Net
                 }
 
                 // Mended: the run-time timer was left running, so a run stopped early ended the next run early.
-                _runtimeTimer?.Dispose();
+                if (_runtimeTimer != null)
+                    _runtimeTimer.Dispose();
                 _timeoutCancel.Cancel();
                 _isRunning = false;
             }

@@ -140,7 +140,8 @@ namespace ICCapture.Net
                 return;
             if (_buffer == null || _buffer.Size != ClientSize)
             {
-                _buffer?.Dispose();
+                if (_buffer != null)
+                    _buffer.Dispose();
                 _buffer = new Bitmap(ClientSize.Width, ClientSize.Height, PixelFormat.Format32bppArgb);
             }
 
@@ -174,7 +175,8 @@ namespace ICCapture.Net
 
             using (var renderer = new LiveViewRenderer(_buffer))
             {
-                RenderOverlay?.Invoke(this, new RenderOverlayEventArgs(renderer));
+                if (RenderOverlay != null)
+                    RenderOverlay(this, new RenderOverlayEventArgs(renderer));
             }
             e.Graphics.DrawImageUnscaled(_buffer, 0, 0);
         }
@@ -183,10 +185,12 @@ namespace ICCapture.Net
         {
             if (disposing)
             {
-                _buffer?.Dispose();
+                if (_buffer != null)
+                    _buffer.Dispose();
                 lock (_sync)
                 {
-                    _frame?.Dispose();
+                    if (_frame != null)
+                        _frame.Dispose();
                     _frame = null;
                 }
             }

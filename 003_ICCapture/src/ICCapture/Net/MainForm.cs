@@ -64,13 +64,13 @@ namespace ICCapture.Net
             BuildRibbon();
 
             _liveView.RenderOverlay += LiveView_RenderOverlay;
-            _liveView.MouseMove += (s, e) => Controller?.OnMouseMove(e);
-            _liveView.MouseClick += (s, e) => Controller?.OnMouseClick(e);
-            _liveView.MouseDoubleClick += (s, e) => Controller?.OnMouseDoubleClick(e);
-            _liveView.MouseDown += (s, e) => Controller?.OnMouseDown(e);
-            _liveView.MouseUp += (s, e) => Controller?.OnMouseUp(e);
-            LocationChanged += (s, e) => Controller?.OnLocationChanged();
-            SizeChanged += (s, e) => Controller?.OnSizeChanged();
+            _liveView.MouseMove += (s, e) => { if (Controller != null) Controller.OnMouseMove(e); };
+            _liveView.MouseClick += (s, e) => { if (Controller != null) Controller.OnMouseClick(e); };
+            _liveView.MouseDoubleClick += (s, e) => { if (Controller != null) Controller.OnMouseDoubleClick(e); };
+            _liveView.MouseDown += (s, e) => { if (Controller != null) Controller.OnMouseDown(e); };
+            _liveView.MouseUp += (s, e) => { if (Controller != null) Controller.OnMouseUp(e); };
+            LocationChanged += (s, e) => { if (Controller != null) Controller.OnLocationChanged(); };
+            SizeChanged += (s, e) => { if (Controller != null) Controller.OnSizeChanged(); };
 
             // Frames reach the live view through the filter pipeline.
             FilterPipelineManager.View = this;
@@ -100,19 +100,19 @@ namespace ICCapture.Net
             _deviceList.Image = MainViewUtil.TryGetImage(this, "Device");
             _deviceList.SelectedIndexChanged += (s, e) =>
             {
-                if (!_updatingLists && _deviceList.SelectedItem != null)
-                    Controller?.OnDeviceChange(_deviceList.SelectedItem.ToString());
+                if (!_updatingLists && _deviceList.SelectedItem != null && Controller != null)
+                    Controller.OnDeviceChange(_deviceList.SelectedItem.ToString());
             };
             MakeButton(_deviceSettingsButton, "DeviceProperties", ShowpropertyDialog);
 
             var capture = AddTab("ribbonTabCapture", MenuIDs.Tab_Capture, "Capture");
             var snapBar = AddBar(capture, "ribbonBarSnap", "Image");
-            snapBar.Items.Add(MakeButton(_snapButton, "Snap", () => Controller?.OnSnapImage()));
+            snapBar.Items.Add(MakeButton(_snapButton, "Snap", () => { if (Controller != null) Controller.OnSnapImage(); }));
             snapBar.Items.Add(MakeButton(new MenuButton { Name = "Histogram", Text = "Histogram" }, "Histogram", ShowHistogram));
             var sequenceBar = AddBar(capture, "ribbonBarSequence", "Sequence");
-            sequenceBar.Items.Add(MakeButton(new MenuButton { Name = "SnapToSequence", Text = "Snap to sequence" }, "SnapToSequence", () => Controller?.SaveToSequence()));
-            sequenceBar.Items.Add(MakeButton(new MenuButton { Name = "SequenceTimer", Text = "Timer" }, "SequenceTimer", () => Controller?.ShowSequenceTimerDialog()));
-            sequenceBar.Items.Add(MakeButton(new MenuButton { Name = "SequenceSettings", Text = "Settings" }, "SequenceSettings", () => Controller?.ShowSequenceSettingsDialog()));
+            sequenceBar.Items.Add(MakeButton(new MenuButton { Name = "SnapToSequence", Text = "Snap to sequence" }, "SnapToSequence", () => { if (Controller != null) Controller.SaveToSequence(); }));
+            sequenceBar.Items.Add(MakeButton(new MenuButton { Name = "SequenceTimer", Text = "Timer" }, "SequenceTimer", () => { if (Controller != null) Controller.ShowSequenceTimerDialog(); }));
+            sequenceBar.Items.Add(MakeButton(new MenuButton { Name = "SequenceSettings", Text = "Settings" }, "SequenceSettings", () => { if (Controller != null) Controller.ShowSequenceSettingsDialog(); }));
             var viewBar = AddBar(capture, "ribbonBarView", "View");
             viewBar.Items.Add(MakeButton(new MenuButton { Name = "RotateLeft", Text = "Rotate left" }, "RotateLeft", () => Turn(_liveView.Angle + 270, _liveView.VFlip, _liveView.HFlip)));
             viewBar.Items.Add(MakeButton(new MenuButton { Name = "RotateRight", Text = "Rotate right" }, "RotateRight", () => Turn(_liveView.Angle + 90, _liveView.VFlip, _liveView.HFlip)));
@@ -125,7 +125,7 @@ namespace ICCapture.Net
 
             var help = AddTab("ribbonTabHelp", "ribbonPanelHelp", "Help");
             AddBar(help, "ribbonBarLanguage", "Language").Items.Add(_languageList);
-            AddBar(help, "ribbonBarHelp", "Help").Items.Add(MakeButton(new MenuButton { Name = "Help", Text = "Help" }, "Help", () => Controller?.OnShowHelp()));
+            AddBar(help, "ribbonBarHelp", "Help").Items.Add(MakeButton(new MenuButton { Name = "Help", Text = "Help" }, "Help", () => { if (Controller != null) Controller.OnShowHelp(); }));
             _languageList.Image = MainViewUtil.TryGetImage(this, "Language");
             _languageList.Items.AddRange(LanguageNames.Select(n => (object)CultureInfo.GetCultureInfo(n).NativeName).ToArray());
             ShowLanguage();
@@ -133,7 +133,8 @@ namespace ICCapture.Net
             {
                 if (_updatingLists || _languageList.SelectedIndex < 0)
                     return;
-                Controller?.OnSetLanguage(CultureInfo.GetCultureInfo(LanguageNames[_languageList.SelectedIndex]));
+                if (Controller != null)
+                    Controller.OnSetLanguage(CultureInfo.GetCultureInfo(LanguageNames[_languageList.SelectedIndex]));
                 // Shows the language in use again when the user did not restart.
                 if (!IsDisposed)
                     ShowLanguage();
@@ -284,14 +285,16 @@ namespace ICCapture.Net
         private void Turn(float angle, bool vflip, bool hflip)
         {
             _liveView.SetTransform(angle % 360, vflip, hflip);
-            Controller?.OnTransformChanged();
+            if (Controller != null)
+                Controller.OnTransformChanged();
         }
 
         private void LiveView_RenderOverlay(object sender, RenderOverlayEventArgs e)
         {
             foreach (var layer in _overlayLayers.Values)
                 layer.OnPaint(e.Renderer);
-            Controller?.OnRenderOverlay(e);
+            if (Controller != null)
+                Controller.OnRenderOverlay(e);
         }
 
         /// <summary>
@@ -347,21 +350,22 @@ namespace ICCapture.Net
                     device = dialog.SelectedDevice;
             }
             _selectingDevice = false;
-            if (device != null)
-                Controller?.OnDeviceChange(device);
+            if (device != null && Controller != null)
+                Controller.OnDeviceChange(device);
         }
 
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
-            Controller?.OnFormLoad();
+            if (Controller != null)
+                Controller.OnFormLoad();
         }
 
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
             base.OnFormClosing(e);
-            if (!e.Cancel)
-                Controller?.OnFormClose();
+            if (!e.Cancel && Controller != null)
+                Controller.OnFormClose();
         }
 
         protected override void OnFormClosed(FormClosedEventArgs e)
@@ -374,15 +378,17 @@ namespace ICCapture.Net
         protected override void OnKeyDown(KeyEventArgs e)
         {
             base.OnKeyDown(e);
-            if (e.KeyCode == Keys.F1)
-                Controller?.OnShowHelp();
-            Controller?.OnKeyDown(e);
+            if (e.KeyCode == Keys.F1 && Controller != null)
+                Controller.OnShowHelp();
+            if (Controller != null)
+                Controller.OnKeyDown(e);
         }
 
         protected override void OnKeyUp(KeyEventArgs e)
         {
             base.OnKeyUp(e);
-            Controller?.OnKeyUp(e);
+            if (Controller != null)
+                Controller.OnKeyUp(e);
         }
 
         #region IMainView
@@ -567,7 +573,7 @@ namespace ICCapture.Net
 
         public void CloseFilterDialog()
         {
-            OnUi(() => _filterDialog?.Close());
+            OnUi(() => { if (_filterDialog != null) _filterDialog.Close(); });
         }
 
         /// <summary>
@@ -594,19 +600,20 @@ namespace ICCapture.Net
 
         public void UpdatePropertyDialog()
         {
-            OnUi(() => _propertyDialog?.UpdateRows(null));
+            OnUi(() => { if (_propertyDialog != null) _propertyDialog.UpdateRows(null); });
         }
 
         public void UpdatePropertyDialog(ImageSource.PropertyID id)
         {
-            OnUi(() => _propertyDialog?.UpdateRows(row => row.Interface.Element.Property.ID == id));
+            OnUi(() => { if (_propertyDialog != null) _propertyDialog.UpdateRows(row => row.Interface.Element.Property.ID == id); });
         }
 
         public void UpdatePropertyDialog(ImageSource.PropertyInterface itf)
         {
             OnUi(() =>
             {
-                _propertyDialog?.UpdateRows(row => itf == null || row.Interface == itf);
+                if (_propertyDialog != null)
+                    _propertyDialog.UpdateRows(row => itf == null || row.Interface == itf);
                 foreach (var page in Tabs.SelectMany(Bars).SelectMany(b => b.Items).OfType<MenuPropertyPageButton>())
                     page.UpdateRows(itf);
             });
@@ -624,14 +631,15 @@ namespace ICCapture.Net
         {
             OnUi(() =>
             {
-                _propertyDialog?.Close();
+                if (_propertyDialog != null)
+                    _propertyDialog.Close();
                 _propertyDialog = null;
             });
         }
 
         public void CloseSequenceTimerDialog()
         {
-            OnUi(() => _sequenceTimerDialog?.Close());
+            OnUi(() => { if (_sequenceTimerDialog != null) _sequenceTimerDialog.Close(); });
         }
 
         public void ShowSequenceTimerDialog(ImageSequenceProces process)
@@ -719,7 +727,10 @@ namespace ICCapture.Net
             OnUi(() =>
             {
                 foreach (var item in FindItems(itemName))
-                    item.Owner?.Remove(item);
+                {
+                    if (item.Owner != null)
+                        item.Owner.Remove(item);
+                }
             });
         }
 
@@ -749,7 +760,12 @@ namespace ICCapture.Net
 
         public void ClearMenu(string tabName, string groupName)
         {
-            OnUi(() => FindBar(tabName, groupName)?.Items.Clear());
+            OnUi(() =>
+            {
+                var bar = FindBar(tabName, groupName);
+                if (bar != null)
+                    bar.Items.Clear();
+            });
         }
 
         public Panel GetMenuPanel(string tabName, string groupName, string controlName)
@@ -757,7 +773,8 @@ namespace ICCapture.Net
             return OnUi(() =>
             {
                 var bar = FindBar(tabName, groupName);
-                return bar == null ? null : bar.Items[controlName]?.Control as Panel;
+                var item = bar == null ? null : bar.Items[controlName];
+                return item == null ? null : item.Control as Panel;
             });
         }
 

@@ -9,8 +9,8 @@ namespace ICCapture.Net
     public static class MainViewUtil
     {
         /// <summary>
-        /// The menu icon of the given name. Every icon is a blank placeholder for now
-        /// (Properties.Resources), so this never fails.
+        /// The menu icon of the given name. The icons' art is missing, so this gives a new blank
+        /// placeholder image (Properties.Resources.Placeholder) for every name and never fails.
         /// </summary>
         public static Image TryGetImage(Control owner, string name)
         {

@@ -60,7 +60,8 @@ namespace ICCapture.Net
         public Bitmap GetTransformedImage()
         {
             var image = FilterPipelineManager.GetTransformedImage();
-            _transformedImage?.Dispose();
+            if (_transformedImage != null)
+                _transformedImage.Dispose();
             _transformedImage = image;
             return image;
         }
@@ -77,14 +78,21 @@ namespace ICCapture.Net
                 return null;
             }
             var property = device.Properties.FirstOrDefault(p => p.Name == name);
-            switch (property?.FindElement(PropertyElementID.Value)?.Interfaces.FirstOrDefault())
-            {
-                case AbsoluetValueInterface absolute: return absolute.Value;
-                case RangeInterface range: return range.Value;
-                case SwitchInterface sw: return sw.Switch;
-                case ListValueInterface list: return list.Value;
-                default: return null;
-            }
+            var element = property == null ? null : property.FindElement(PropertyElementID.Value);
+            var itf = element == null ? null : element.Interfaces.FirstOrDefault();
+            var absolute = itf as AbsoluetValueInterface;
+            if (absolute != null)
+                return absolute.Value;
+            var range = itf as RangeInterface;
+            if (range != null)
+                return range.Value;
+            var sw = itf as SwitchInterface;
+            if (sw != null)
+                return sw.Switch;
+            var list = itf as ListValueInterface;
+            if (list != null)
+                return list.Value;
+            return null;
         }
 
         public PointF DataPointFromWindowPoint(PointF p)
@@ -132,52 +140,62 @@ namespace ICCapture.Net
 
         public void OnMouseMove(MouseEventArgs e)
         {
-            MouseMove?.Invoke(this, e);
+            if (MouseMove != null)
+                MouseMove(this, e);
         }
 
         public void OnMouseClick(MouseEventArgs e)
         {
-            MouseClick?.Invoke(this, e);
+            if (MouseClick != null)
+                MouseClick(this, e);
         }
 
         public void OnMouseDoubleClick(MouseEventArgs e)
         {
-            MouseDoubleClick?.Invoke(this, e);
+            if (MouseDoubleClick != null)
+                MouseDoubleClick(this, e);
         }
 
         public void OnMouseDown(MouseEventArgs e)
         {
-            MouseDown?.Invoke(this, e);
+            if (MouseDown != null)
+                MouseDown(this, e);
         }
 
         public void OnMouseUp(MouseEventArgs e)
         {
-            MouseUp?.Invoke(this, e);
+            if (MouseUp != null)
+                MouseUp(this, e);
         }
 
         public void OnRenderOverlay(RenderOverlayEventArgs e)
         {
-            LiveViewRenderOverlay?.Invoke(this, e);
+            if (LiveViewRenderOverlay != null)
+                LiveViewRenderOverlay(this, e);
         }
 
         public void OnKeyDown(KeyEventArgs e)
         {
-            KeyDown?.Invoke(this, e);
+            if (KeyDown != null)
+                KeyDown(this, e);
         }
 
         public void OnKeyUp(KeyEventArgs e)
         {
-            KeyUp?.Invoke(this, e);
+            if (KeyUp != null)
+                KeyUp(this, e);
         }
 
         public void OnDeviceChanged()
         {
-            DeviceChanged?.Invoke(this, EventArgs.Empty);
+            if (DeviceChanged != null)
+                DeviceChanged(this, EventArgs.Empty);
         }
 
         public void OnDeviceChange()
         {
-            DeviceChange?.Invoke(this, EventArgs.Empty);
+            if (DeviceChange != null)
+                DeviceChange(this, EventArgs.Empty);
         }
     }
 }

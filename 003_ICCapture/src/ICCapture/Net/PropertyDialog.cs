@@ -36,11 +36,15 @@ namespace ICCapture.Net
             Controls.Add(_search);
             Controls.Add(buttons);
 
-            update.Click += (s, e) => UpdateClicked?.Invoke(this, EventArgs.Empty);
-            defaults.Click += (s, e) => SetDefaultValuesClicked?.Invoke(this, EventArgs.Empty);
+            update.Click += (s, e) => { if (UpdateClicked != null) UpdateClicked(this, EventArgs.Empty); };
+            defaults.Click += (s, e) => { if (SetDefaultValuesClicked != null) SetDefaultValuesClicked(this, EventArgs.Empty); };
             close.Click += (s, e) => Close();
-            _search.TextChanged += (s, e) => SearchTextChanged?.Invoke(this, new SearchEventArgs(_search.Text));
-            _categories.SelectedIndexChanged += (s, e) => SelectedCategory = _categories.SelectedTab?.Text;
+            _search.TextChanged += (s, e) => { if (SearchTextChanged != null) SearchTextChanged(this, new SearchEventArgs(_search.Text)); };
+            _categories.SelectedIndexChanged += (s, e) =>
+            {
+                var tab = _categories.SelectedTab;
+                SelectedCategory = tab == null ? null : tab.Text;
+            };
         }
 
         public event EventHandler<LoadEventArgs> LoadItems;
@@ -64,7 +68,8 @@ namespace ICCapture.Net
         {
             _rows.Clear();
             _categories.TabPages.Clear();
-            LoadItems?.Invoke(this, new LoadEventArgs());
+            if (LoadItems != null)
+                LoadItems(this, new LoadEventArgs());
         }
 
         /// <summary>
@@ -124,7 +129,7 @@ namespace ICCapture.Net
         {
             var row = new PropertyElementRow(category, page, name, itf) { Visible = visible };
             row.Enabled = row.Enabled && available;
-            row.ValueChanged += (s, e) => PropertyValueChanged?.Invoke(this, e);
+            row.ValueChanged += (s, e) => { if (PropertyValueChanged != null) PropertyValueChanged(this, e); };
             _rows.Add(row);
         }
     }

@@ -32,8 +32,8 @@ namespace ICCapture.Net
             Controls.Add(_status);
             Controls.Add(buttons);
 
-            _start.Click += (s, e) => _process?.Start(true);
-            _stop.Click += (s, e) => _process?.Stop();
+            _start.Click += (s, e) => { if (_process != null) _process.Start(true); };
+            _stop.Click += (s, e) => { if (_process != null) _process.Stop(); };
             _timer.Tick += (s, e) => ShowStatus();
             _timer.Start();
             ShowStatus();

@@ -25,8 +25,9 @@ namespace ICCapture.Net
 
         private static bool MultiFrameOutputSwitch(PropertyElementID element)
         {
-            var device = MainViewModel.Instance?.Device;
-            var itf = device?.FindInterface<SwitchInterface>(PropertyID.MultiFrameOutputMode, element);
+            var model = MainViewModel.Instance;
+            var device = model == null ? null : model.Device;
+            var itf = device == null ? null : device.FindInterface<SwitchInterface>(PropertyID.MultiFrameOutputMode, element);
             return itf != null && itf.Switch;
         }
     }

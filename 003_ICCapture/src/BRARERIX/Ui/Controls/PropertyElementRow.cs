@@ -26,6 +26,9 @@ namespace BRARERIX.Ui.Controls
             Interface = itf;
             Height = 28;
 
+            var list = itf as ListValueInterface;
+            var range = itf as RangeInterface;
+            var abs = itf as AbsoluetValueInterface;
             if (itf is ButtonInterface)
             {
                 var button = new Button { Text = name };
@@ -38,14 +41,18 @@ namespace BRARERIX.Ui.Controls
                 check.CheckedChanged += (s, e) => OnValueChanged(check.Checked);
                 _editor = check;
             }
-            else if (itf is ListValueInterface list)
+            else if (list != null)
             {
                 var combo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
                 combo.Items.AddRange(list.Values.Cast<object>().ToArray());
-                combo.SelectedIndexChanged += (s, e) => OnValueChanged(combo.SelectedItem?.ToString());
+                combo.SelectedIndexChanged += (s, e) =>
+                {
+                    var item = combo.SelectedItem;
+                    OnValueChanged(item == null ? null : item.ToString());
+                };
                 _editor = combo;
             }
-            else if (itf is RangeInterface range)
+            else if (range != null)
             {
                 var number = new NumericUpDown { Minimum = range.Minimum, Maximum = range.Maximum, Width = 70 };
                 _slider = new TrackBar { Minimum = range.Minimum, Maximum = range.Maximum, TickStyle = TickStyle.None, AutoSize = false, Height = 26, Dock = DockStyle.Fill };
@@ -57,7 +64,7 @@ namespace BRARERIX.Ui.Controls
                 };
                 _editor = number;
             }
-            else if (itf is AbsoluetValueInterface abs)
+            else if (abs != null)
             {
                 var number = new NumericUpDown
                 {
@@ -97,13 +104,17 @@ namespace BRARERIX.Ui.Controls
             try
             {
                 Enabled = Interface.Available && !Interface.ReadOnly;
-                if (_editor is CheckBox check)
+                var check = _editor as CheckBox;
+                var combo = _editor as ComboBox;
+                var number = _editor as NumericUpDown;
+                if (check != null)
                     check.Checked = ((SwitchInterface)Interface).Switch;
-                else if (_editor is ComboBox combo)
+                else if (combo != null)
                     combo.SelectedItem = ((ListValueInterface)Interface).Value;
-                else if (_editor is NumericUpDown number)
+                else if (number != null)
                 {
-                    decimal value = Interface is RangeInterface range ? range.Value : (decimal)((AbsoluetValueInterface)Interface).Value;
+                    var range = Interface as RangeInterface;
+                    decimal value = range != null ? range.Value : (decimal)((AbsoluetValueInterface)Interface).Value;
                     number.Value = Math.Min(number.Maximum, Math.Max(number.Minimum, value));
                 }
             }
@@ -115,8 +126,8 @@ namespace BRARERIX.Ui.Controls
 
         private void OnValueChanged(object value)
         {
-            if (!_updating)
-                ValueChanged?.Invoke(this, new PropertyChangedEventArgs(Interface, value));
+            if (!_updating && ValueChanged != null)
+                ValueChanged(this, new PropertyChangedEventArgs(Interface, value));
         }
     }
 }

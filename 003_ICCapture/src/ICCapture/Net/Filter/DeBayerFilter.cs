@@ -15,7 +15,9 @@ namespace ICCapture.Net.Filter
 
         public ImageDescriptor Transform(ImageDescriptor image, ImageTransformParameters parameters)
         {
-            var source = parameters?.Source ?? FilterList.Source;
+            var source = parameters == null ? null : parameters.Source;
+            if (source == null)
+                source = FilterList.Source;
             if (source == null)
                 return image;
             return Demosaic(image, source.BayerFormat);
