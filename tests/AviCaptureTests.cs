@@ -43,7 +43,7 @@ namespace Tests
         {
             public event EventHandler DeviceChange, DeviceChanged;
             public event EventHandler<RenderOverlayEventArgs> LiveViewRenderOverlay;
-            public event MouseEventHandler MouseMove, MouseDown, MouseUp, MouseClick, MouseDoubleClick;
+            public event MouseEventHandler MouseMove, MouseDown, MouseUp;
             public event KeyEventHandler KeyDown, KeyUp;
             public readonly Dictionary<string, Item> Menu = new Dictionary<string, Item>();
             public bool? TabEnabled;

@@ -25,7 +25,7 @@ namespace Tests
             public event EventHandler DeviceChange;
             public event EventHandler DeviceChanged;
             public event EventHandler<RenderOverlayEventArgs> LiveViewRenderOverlay;
-            public event MouseEventHandler MouseMove, MouseDown, MouseUp, MouseClick, MouseDoubleClick;
+            public event MouseEventHandler MouseMove, MouseDown, MouseUp;
             public event KeyEventHandler KeyDown, KeyUp;
             public readonly Label Status = new Label();
             public Form MainForm => null;

@@ -198,19 +198,19 @@ namespace Tests
             using (var form = ShowFrame())
             {
                 var context = new PluginContext(form, new MainViewModel());
-                MouseEventArgs clicked = null;
+                MouseEventArgs moved = null;
                 KeyEventArgs released = null;
                 int devicesChanged = 0;
-                context.MouseClick += (s, e) => clicked = e;
+                context.MouseMove += (s, e) => moved = e;
                 context.KeyUp += (s, e) => released = e;
                 context.DeviceChanged += (s, e) => devicesChanged++;
 
-                var click = new MouseEventArgs(MouseButtons.Left, 1, 3, 4, 0);
-                context.OnMouseClick(click);
+                var move = new MouseEventArgs(MouseButtons.None, 0, 3, 4, 0);
+                context.OnMouseMove(move);
                 var key = new KeyEventArgs(Keys.F5);
                 context.OnKeyUp(key);
                 context.OnDeviceChanged();
-                Assert.Same(click, clicked);
+                Assert.Same(move, moved);
                 Assert.Same(key, released);
                 Assert.Equal(1, devicesChanged);
 

@@ -144,7 +144,7 @@ namespace Tests
             public List<string> Calls = new List<string>();
             public event EventHandler DeviceChange, DeviceChanged;
             public event EventHandler<RenderOverlayEventArgs> LiveViewRenderOverlay;
-            public event MouseEventHandler MouseMove, MouseDown, MouseUp, MouseClick, MouseDoubleClick;
+            public event MouseEventHandler MouseMove, MouseDown, MouseUp;
             public event KeyEventHandler KeyDown, KeyUp;
             public Form MainForm => null;
             public ImageSource.VideoCaptureDevice Device => null;

@@ -26,12 +26,6 @@ namespace PluginInterface
         /// <summary> Raised when a mouse button is released over the live view. </summary>
         event MouseEventHandler MouseUp;
 
-        /// <summary> Raised when the live view is clicked. </summary>
-        event MouseEventHandler MouseClick;
-
-        /// <summary> Raised when the live view is double-clicked. </summary>
-        event MouseEventHandler MouseDoubleClick;
-
         /// <summary> Raised when a key is pressed in the live view. </summary>
         event KeyEventHandler KeyDown;
 

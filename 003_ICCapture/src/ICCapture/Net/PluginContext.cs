@@ -29,8 +29,6 @@ namespace ICCapture.Net
         public event MouseEventHandler MouseMove;
         public event MouseEventHandler MouseDown;
         public event MouseEventHandler MouseUp;
-        public event MouseEventHandler MouseClick;
-        public event MouseEventHandler MouseDoubleClick;
         public event KeyEventHandler KeyDown;
         public event KeyEventHandler KeyUp;
 
@@ -144,16 +142,20 @@ namespace ICCapture.Net
                 MouseMove(this, e);
         }
 
+        /// <summary>
+        /// Plugins see the mouse through MouseMove, MouseDown and MouseUp; IPluginContext has no
+        /// click event, so there is nothing to pass on.
+        /// </summary>
         public void OnMouseClick(MouseEventArgs e)
         {
-            if (MouseClick != null)
-                MouseClick(this, e);
         }
 
+        /// <summary>
+        /// Plugins see the mouse through MouseMove, MouseDown and MouseUp; IPluginContext has no
+        /// double-click event, so there is nothing to pass on.
+        /// </summary>
         public void OnMouseDoubleClick(MouseEventArgs e)
         {
-            if (MouseDoubleClick != null)
-                MouseDoubleClick(this, e);
         }
 
         public void OnMouseDown(MouseEventArgs e)
