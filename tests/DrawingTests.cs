@@ -240,7 +240,7 @@ namespace Tests
                 plugin.OnLoad();
                 var path = Path.Combine(Path.GetTempPath(), "drawing-external.lua");
                 File.WriteAllText(path, "DrawText(GetExternalValueNumber('Brightness') .. ' ' .. " +
-                    "tostring(GetExternalValueBoolean('Trigger Mode')) .. ' [' .. GetExternalValueString('Nothing') .. ']', 0, 0)");
+                    "tostring(GetExternalValueBoolean('WDR')) .. ' [' .. GetExternalValueString('Nothing') .. ']', 0, 0)");
                 plugin.LoadScript(path);
                 model.SetDevice("DFK Simulated Color (41000101)");
                 using (model.Device)

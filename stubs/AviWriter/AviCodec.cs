@@ -1,5 +1,5 @@
 // Stand-in for the AviWriter library (AVI files written through Video for Windows): a codec
-// that is really implemented in managed code (uncompressed DIB frames or Motion JPEG).
+// that is really implemented in managed code (uncompressed RGB24 DIB frames or Motion JPEG).
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -18,21 +18,22 @@ namespace AviWriter
     public class AviCodec : IDisposable
     {
         /// <summary>
-        /// Name, FourCC of the stream handler and bits per pixel (0 = Motion JPEG). The raw
-        /// grey, 32-bit and 16-bit layouts come first; the codecs for colour video follow.
+        /// Name, FourCC of the stream handler and bits per pixel (0 = Motion JPEG).
         /// </summary>
         private static readonly Tuple<string, string, int>[] Codecs =
         {
-            Tuple.Create("Uncompressed Y800", "DIB ", 8),
-            Tuple.Create("Uncompressed RGB32", "DIB ", 32),
-            Tuple.Create("Uncompressed RGB555", "DIB ", 16),
+            // Placeholders: the plug-in shows AvailableCodecs.Skip(3), so three entries come
+            // first; they are never offered and make no codec.
+            null,
+            null,
+            null,
             Tuple.Create("Motion JPEG", "MJPG", 0),
             Tuple.Create("Uncompressed RGB24", "DIB ", 24),
         };
 
         public static IEnumerable<string> AvailableCodecs
         {
-            get { return Codecs.Select(c => c.Item1); }
+            get { return Codecs.Select(c => c?.Item1); }
         }
 
         public string Name { get; private set; }
@@ -43,7 +44,7 @@ namespace AviWriter
         internal string FourCC { get; private set; }
 
         /// <summary>
-        /// Bits per pixel of the raw layout; 0 for Motion JPEG.
+        /// Bits per pixel of the raw layout (24); 0 for Motion JPEG.
         /// </summary>
         internal int BitCount { get; private set; }
 
@@ -57,7 +58,7 @@ namespace AviWriter
         /// </summary>
         public AviCodec(string name)
         {
-            var codec = Codecs.FirstOrDefault(c => c.Item1 == name);
+            var codec = Codecs.FirstOrDefault(c => c != null && c.Item1 == name);
             if (codec == null)
                 throw new ArgumentException("Unknown codec: " + name);
             Name = codec.Item1;
@@ -103,7 +104,7 @@ namespace AviWriter
         }
 
         /// <summary>
-        /// The BITMAPINFOHEADER (and grey palette for 8 bits) of the stream format.
+        /// The BITMAPINFOHEADER of the stream format.
         /// </summary>
         internal byte[] GetFormat(int width, int height)
         {
@@ -119,13 +120,8 @@ namespace AviWriter
             w.Write(Stride(width, bits) * height);
             w.Write(0);
             w.Write(0);
-            w.Write(bits == 8 ? 256 : 0);
             w.Write(0);
-            if (bits == 8)
-            {
-                for (int i = 0; i < 256; i++)
-                    w.Write((uint)(i | i << 8 | i << 16));
-            }
+            w.Write(0);
             return ms.ToArray();
         }
 
@@ -145,25 +141,9 @@ namespace AviWriter
                 int d = (height - 1 - y) * stride;
                 for (int x = 0, s = y * width * 4; x < width; x++, s += 4)
                 {
-                    byte b = bgra[s], g = bgra[s + 1], r = bgra[s + 2];
-                    switch (BitCount)
-                    {
-                        case 8:
-                            dib[d++] = (byte)((29 * b + 150 * g + 77 * r) >> 8);
-                            break;
-                        case 16:
-                            int p = (r >> 3) << 10 | (g >> 3) << 5 | b >> 3;
-                            dib[d++] = (byte)p;
-                            dib[d++] = (byte)(p >> 8);
-                            break;
-                        default:
-                            dib[d++] = b;
-                            dib[d++] = g;
-                            dib[d++] = r;
-                            if (BitCount == 32)
-                                dib[d++] = 255;
-                            break;
-                    }
+                    dib[d++] = bgra[s];
+                    dib[d++] = bgra[s + 1];
+                    dib[d++] = bgra[s + 2];
                 }
             }
             return dib;

@@ -12,7 +12,5 @@ namespace BRARERIX.Imaging
         public double Blue;
         /// <summary>Noise amplitude in 16-bit units; it grows with the gain.</summary>
         public double Noise;
-        /// <summary>Frames are made only on a software trigger.</summary>
-        public bool TriggerMode;
     }
 }

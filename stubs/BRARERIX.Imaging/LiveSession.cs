@@ -136,8 +136,6 @@ namespace BRARERIX.Imaging
                 due = Math.Max(due + period, now);
 
                 var controls = _camera.ReadImageControls();
-                if (controls.TriggerMode && !_camera.TakeTrigger())
-                    continue;
                 if (_owner.LivePause || _sink == null)
                     continue;
                 try

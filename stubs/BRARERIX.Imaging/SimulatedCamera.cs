@@ -14,7 +14,6 @@ namespace BRARERIX.Imaging
     internal sealed class SimulatedCamera
     {
         readonly Dictionary<ElementDescription, ElementState> _states = new Dictionary<ElementDescription, ElementState>();
-        int _pendingTriggers;
 
         public SimulatedCamera(CameraDescription description)
         {
@@ -40,20 +39,15 @@ namespace BRARERIX.Imaging
         }
 
         /// <summary>
-        /// A button push. SoftwareTrigger asks for one frame in trigger mode. OnePush runs the
-        /// item's automatic function once: for the simulated scene that brings the item's value
-        /// and white-balance elements to the values it was described with. Other buttons have
-        /// nothing to do.
+        /// A button push. OnePush runs the item's automatic function once: for the simulated scene
+        /// that brings the item's value and white-balance elements to the values it was described
+        /// with. Other buttons have nothing to do.
         /// </summary>
         public void Push(ItemDescription item, ElementDescription element)
         {
             lock (Sync)
             {
-                if (element.Id == VCDGUIDs.VCDElement_SoftwareTrigger)
-                {
-                    _pendingTriggers++;
-                }
-                else if (element.Id == VCDGUIDs.VCDElement_OnePush)
+                if (element.Id == VCDGUIDs.VCDElement_OnePush)
                 {
                     var adjusted = new[]
                     {
@@ -63,18 +57,6 @@ namespace BRARERIX.Imaging
                     foreach (var e in item.Elements.Where(e => adjusted.Contains(e.Id)))
                         _states[e].ResetNumber();
                 }
-            }
-        }
-
-        /// <summary>Takes one pending software trigger, if there is one.</summary>
-        public bool TakeTrigger()
-        {
-            lock (Sync)
-            {
-                if (_pendingTriggers == 0)
-                    return false;
-                _pendingTriggers--;
-                return true;
             }
         }
 
@@ -93,12 +75,6 @@ namespace BRARERIX.Imaging
                     c.Red = ElementFactor(wb, VCDGUIDs.VCDElement_WhiteBalanceRed);
                     c.Green = ElementFactor(wb, VCDGUIDs.VCDElement_WhiteBalanceGreen);
                     c.Blue = ElementFactor(wb, VCDGUIDs.VCDElement_WhiteBalanceBlue);
-                }
-                var trigger = Description.FindItem(VCDGUIDs.VCDID_TriggerMode);
-                if (trigger != null)
-                {
-                    var value = trigger.Find(VCDGUIDs.VCDElement_Value);
-                    c.TriggerMode = value != null && value.Find(InterfaceKind.Switch) != null && _states[value].Switch;
                 }
                 return c;
             }
