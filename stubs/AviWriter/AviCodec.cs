@@ -18,22 +18,23 @@ namespace AviWriter
     public class AviCodec : IDisposable
     {
         /// <summary>
+        /// The raw grey, 32-bit and 16-bit layouts come first in the list; the plug-in offers
+        /// AvailableCodecs.Skip(3), so they are never chosen and make no codec.
+        /// </summary>
+        private static readonly string[] RawLayouts = { "Uncompressed Y800", "Uncompressed RGB32", "Uncompressed RGB555" };
+
+        /// <summary>
         /// Name, FourCC of the stream handler and bits per pixel (0 = Motion JPEG).
         /// </summary>
         private static readonly Tuple<string, string, int>[] Codecs =
         {
-            // Placeholders: the plug-in shows AvailableCodecs.Skip(3), so three entries come
-            // first; they are never offered and make no codec.
-            null,
-            null,
-            null,
             Tuple.Create("Motion JPEG", "MJPG", 0),
             Tuple.Create("Uncompressed RGB24", "DIB ", 24),
         };
 
         public static IEnumerable<string> AvailableCodecs
         {
-            get { return Codecs.Select(c => c?.Item1); }
+            get { return RawLayouts.Concat(Codecs.Select(c => c.Item1)); }
         }
 
         public string Name { get; private set; }
@@ -58,7 +59,7 @@ namespace AviWriter
         /// </summary>
         public AviCodec(string name)
         {
-            var codec = Codecs.FirstOrDefault(c => c != null && c.Item1 == name);
+            var codec = Codecs.FirstOrDefault(c => c.Item1 == name);
             if (codec == null)
                 throw new ArgumentException("Unknown codec: " + name);
             Name = codec.Item1;
