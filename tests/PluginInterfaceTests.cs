@@ -192,8 +192,8 @@ namespace Tests
         /// <summary>
         /// Runs the PluginManager in a domain whose program folder holds only a copy of this test
         /// assembly, so plugin DLLs that other tests bring into the test folder stay out; the
-        /// other assemblies load from the test folder (a private bin path, which Mono allows
-        /// outside the program folder).
+        /// other assemblies load from a copy of the test folder's DLLs in its bin subfolder (a
+        /// private bin path; Mono drops one outside the program folder when its path has a dot).
         /// </summary>
         public class IsolatedPluginRun : MarshalByRefObject
         {
@@ -218,8 +218,13 @@ namespace Tests
             Directory.CreateDirectory(folder);
             File.Copy(typeof(IsolatedPluginRun).Assembly.Location, Path.Combine(folder, "Tests.dll"));
             File.WriteAllText(Path.Combine(folder, "native.dll"), "not an assembly");
+            var bin = Directory.CreateDirectory(Path.Combine(folder, "bin")).FullName;
+            foreach (var dll in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll"))
+            {
+                File.Copy(dll, Path.Combine(bin, Path.GetFileName(dll)));
+            }
             var domain = AppDomain.CreateDomain("plugins", null,
-                new AppDomainSetup { ApplicationBase = folder, PrivateBinPath = AppDomain.CurrentDomain.BaseDirectory });
+                new AppDomainSetup { ApplicationBase = folder, PrivateBinPath = "bin" });
             try
             {
                 var run = (IsolatedPluginRun)domain.CreateInstanceAndUnwrap(
