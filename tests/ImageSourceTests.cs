@@ -31,7 +31,9 @@ namespace Tests
                 Camera("DFx 21AU04", "44000002", -2, null, "Color", 0, null),
                 Camera("Bayer By Id", "44000003", -2, null, "Color", 33879, null),
                 Camera("Bayer Fixed", "44000004", 0, "SENSOR_TYPE_MT9M034_2", "Color", 0, "0x00D00000"),
-                Camera("DMK 33UX250 Simulated", "44000005", -1, null, "Monochrome", 0, "0x00D00000"));
+                Camera("DMK 33UX250 Simulated", "44000005", -1, null, "Monochrome", 0, "0x00D00000"),
+                Camera("Enhance Four", "44000006", 4, null, "Color", 0, null));
+            _doc.Root.Elements("camera").Last().Add(new XElement("format", new XAttribute("fourcc", "RGB32"), new XAttribute("width", 800), new XAttribute("height", 600)));
             _doc.Save(Path);
             Environment.SetEnvironmentVariable("BRARERIX_CAMERAS", Path);
             Assert.True(ImageSourceTests.WaitFor(() => VideoCaptureDevice.Devices.Contains("DMK 33UX250 Simulated")));
@@ -209,12 +211,32 @@ namespace Tests
                 Assert.Equal(id, NextFrame(device).ID);
         }
 
+        // Each camera converts its Y16 frames into a buffer of its own, so a camera's frames are
+        // never overwritten by another camera streaming at the same time.
+        [Fact]
+        public void TwoSixteenBitCamerasStreamingAtOnceKeepTheirFramesApart()
+        {
+            var frames = new[] { new List<ImageDescriptor>(), new List<ImageDescriptor>() };
+            using (var first = new VideoCaptureDevice(Mono))
+            using (var second = new VideoCaptureDevice(Mono))
+            {
+                first.ImageReady += (s, e) => { lock (frames) frames[0].Add(e.ImageDescriptor); };
+                second.ImageReady += (s, e) => { lock (frames) frames[1].Add(e.ImageDescriptor); };
+                first.Start();
+                second.Start();
+                Assert.True(WaitFor(() => { lock (frames) return frames[0].Count > 2 && frames[1].Count > 2; }));
+                lock (frames)
+                    Assert.Empty(frames[0].Intersect(frames[1]));
+            }
+        }
+
         [Theory]
         [InlineData(Mono, BayerFormat.MONO)]                                // monochrome device
         [InlineData("Bayer By Sensor (44000001)", BayerFormat.GRBG)]        // application decides: sensor
         [InlineData("DFx 21AU04 (44000002)", BayerFormat.GBRG)]             // ... device name
         [InlineData("Bayer By Id (44000003)", BayerFormat.GBRG)]            // ... device subclass
         [InlineData("Bayer Fixed (44000004)", BayerFormat.BGGR)]            // the driver's pattern
+        [InlineData("Enhance Four (44000006)", BayerFormat.MONO)]           // a value it doesn't name
         public void BayerFormatIsWorkedOutFromTheDriverInfo(string camera, BayerFormat bayer)
         {
             using (var device = new VideoCaptureDevice(camera))
@@ -319,6 +341,8 @@ namespace Tests
                 device.VideoFormat = "Y800 (640x480)";
                 Assert.Equal(new[] { "before VideoFormat Value Y800 (640x480)", "changing VideoFormat", "changed VideoFormat Value" },
                     take().Where(e => e.Contains("VideoFormat")));
+                device.BinningSkipping = "Binning 2x";
+                Assert.Contains("changed BinningSkipping Value", take());
             }
         }
 
@@ -327,6 +351,7 @@ namespace Tests
         [InlineData(Mono, "Y800 (640x480)", false)]
         [InlineData(Color, "Y800 (640x480)", true)]
         [InlineData(Color, "RGB32 (640x480)", true)]
+        [InlineData("Enhance Four (44000006)", "RGB32 (800x600)", true)]
         public void HueIsAvailableOnlyForColourVideo(string camera, string format, bool available)
         {
             using (var device = new VideoCaptureDevice(camera))

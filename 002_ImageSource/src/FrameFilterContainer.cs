@@ -40,7 +40,7 @@ namespace ImageSource
             Type = SensorType.x267;
         }
 
-        static ImageDescriptor _cachedInstance;
+        ImageDescriptor _cachedInstance;
         static ImageDescriptor _srcCache;
 
         public override void GetSupportedInputTypes(ArrayList frameTypes)
@@ -105,8 +105,8 @@ namespace ImageSource
                 srcDesc.ID = id;
                 if (srcDesc.Type == ImageType.Y16)
                 {
-                    // Only Y16 frames are converted to RGB32. The cache is a static field, so all
-                    // filter instances share it.
+                    // Only Y16 frames are converted to RGB32, into this filter's own cache, so two
+                    // cameras streaming at once never write each other's frames.
                     ImageDescriptor destDesc = ImageDescriptor.CreateCopy(ImageType.RGB32, srcDesc, ref _cachedInstance, true);
                     destDesc.ID = id;
                     ImageAvailable(this, new ImageReadyEventArgs(destDesc));

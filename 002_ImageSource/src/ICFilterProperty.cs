@@ -157,9 +157,8 @@ namespace ImageSource
             private double doubleFromString(string val)
             {
                 // Commas are turned into dots so that values printed under a comma-decimal culture
-                // still parse; for example "2,5" becomes 2.5. Parsing goes through float, so some
-                // double precision is lost.
-                return float.Parse(val.Replace(",", "."), CultureInfo.InvariantCulture.NumberFormat);
+                // still parse; for example "2,5" becomes 2.5.
+                return double.Parse(val.Replace(",", "."), CultureInfo.InvariantCulture.NumberFormat);
             }
 
             private Int32 intFromString(string val)

@@ -30,7 +30,7 @@ namespace ImageSource
 
             public override bool Available
             {
-                get { return true; }
+                get { return _values != null; }
             }
             public override bool ReadOnly
             {

@@ -170,8 +170,8 @@ namespace ImageSource
             Log.WriteLine("DeviceSubClass: " + driverInfo.DeviceSubClass);
             Log.WriteLine("Driver Version: " + driverInfo.DriverVersion.ToString());
             // The value is offset by 2 so that -2 maps to index 0. A value above 3 or below -2
-            // throws IndexOutOfRange here, before UpdateBayerFormat's default case can run.
-            Log.WriteLine("Sensor: " + bayerStrings[2 + colorValue] + "(" + camInfo.DeviceType.ToString() + ")");
+            // logs no name, and UpdateBayerFormat's default case makes it MONO.
+            Log.WriteLine("Sensor: " + bayerStrings.ElementAtOrDefault(2 + colorValue) + "(" + camInfo.DeviceType.ToString() + ")");
             Log.WriteLine(@"-------------------------------------------------------------");
 
 
@@ -181,7 +181,8 @@ namespace ImageSource
         {
             // Y16 and Y800 are kept in their own grey format, RGB6 stays as RGB6, and every other
             // format is converted to RGB32. Each sink gets a filter that forwards frames to
-            // ImageAvailable.
+            // ImageAvailable. The sink it replaces is disposed.
+            var oldSink = _ic.Sink;
             if (_ic.VideoFormatCurrent.FrameType.Subtype == BRARERIX.Imaging.MediaSubtypes.Y16 || _ic.VideoFormatCurrent.FrameType.Subtype == BRARERIX.Imaging.MediaSubtypes.Y800)
             {
                 var sink = new BRARERIX.Imaging.FrameHandlerSink(false, 0, new BRARERIX.Imaging.FrameType(_ic.VideoFormatCurrent.FrameType.Subtype));
@@ -206,11 +207,18 @@ namespace ImageSource
                 container.ImageAvailable += _ic_ImageAvailable;
                 sink.FrameFilters.Add(_ic.FrameFilterCreate(container));
             }
+            if (oldSink != null)
+                oldSink.Dispose();
         }
 
         private void InitPorperties()
         {
             var customProperties = ICPropertyFactory.CreateProperties(this);
+            // The binning and skipping property is placed first. It is created after the others
+            // are set as the properties, because its first update reads the video format, and
+            // before the loop below, so its interfaces get the same event handlers.
+            _properties = customProperties;
+            customProperties.Insert(0, new ICBinningSkippingProperty(this));
 
             foreach (var prop in customProperties)
             {
@@ -225,10 +233,6 @@ namespace ImageSource
                     }
                 }
             }
-            // The binning and skipping property is placed first, but it was created after the loop
-            // above, so its interfaces have no event handlers attached.
-            _properties = customProperties;
-            customProperties.Insert(0, new ICBinningSkippingProperty(this));            
             _properties = customProperties;
         }
 

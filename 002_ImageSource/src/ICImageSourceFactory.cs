@@ -80,8 +80,9 @@ namespace ImageSource
                         // When the serial is empty, a hash of the name stands in for it.
                         if (serialNumber == String.Empty)
                             serialNumber = SerialFromName(device.Name);
-                        _devices.Add(device.Name);
+                        // A second device of the same name throws here, before it is listed twice.
                         _serialDict.Add(device.Name, serialNumber);
+                        _devices.Add(device.Name);
                         }
                     }
                     catch (Exception ex)
@@ -99,12 +100,13 @@ namespace ImageSource
                 try
                 {
                     // Names may come in as "Name (serial)"; First throws when nothing matches, and
-                    // the catch then tries the plain device name.
+                    // the catch then tries the plain device name. A failure to open the device
+                    // itself is passed on.
                     var entry = _serialDict.First(
                         (kv) => kv.Key + " (" + kv.Value + ")" == name);
                     return new ICImageSource(entry.Key, context);
                 }
-                catch
+                catch (InvalidOperationException)
                 {
                     if (_devices.Contains(name))
                         return new ICImageSource(name, context);

@@ -15,7 +15,7 @@ namespace ImageSource
     {
         /// <summary>
         /// Virtual properties built by the second constructor have no Elements until AddElements is
-        /// called. Until then Elements is null, and FindElement or AddElements would throw.
+        /// called. Until then Elements is empty.
         /// </summary>
         public ImageSource Source { get; protected set; }
         public PropertyID ID { get; protected set; }
@@ -86,6 +86,7 @@ namespace ImageSource
             ID = id;
             Category = category;
             Name = PropertyIDExtensions.ToFriendlyString(ID);
+            Elements = new List<PropertyElement>();
         }
 
         public void Dispose()

@@ -440,7 +440,7 @@ namespace ImageSource
                 {
                     // A grey format with a known Bayer pattern counts as colour, because it can be
                     // demosaiced. This check runs before the plain grey rule below.
-                    if (videoFormat.Value.Contains("Y16") || videoFormat.Value.Contains("800"))
+                    if (videoFormat.Value.Contains("Y16") || videoFormat.Value.Contains("Y800"))
                         return ((ImageSource)s).BayerFormat != BayerFormat.MONO;
                 }
 

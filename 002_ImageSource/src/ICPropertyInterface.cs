@@ -229,10 +229,10 @@ namespace ImageSource
                 {
                     if (OnPropertyChange(value).Cancel) { return; }
 
-                    // The cache is updated before the device write. If the device rejects the
-                    // value, the cache no longer matches the device.
-                    _value = value;
+                    // The device write comes first, so a rejected value throws before the cache
+                    // changes.
                     VCDRangeInterface.Value = value;
+                    _value = value;
 
                     OnPropertyChanged();
                 }
@@ -307,11 +307,10 @@ namespace ImageSource
                     {
                         if (OnPropertyChange(value).Cancel) { return; }
 
-                        _value = value;
-                        // The device receives the value clamped to its current range, but the
-                        // cache keeps the unclamped value. For example, with a range of 0 to 10,
-                        // setting 12 writes 10 and caches 12.
-                        VCDRAbsInterface.Value = Math.Min(VCDRAbsInterface.RangeMax, Math.Max(VCDRAbsInterface.RangeMin, value));
+                        // The device and the cache receive the value clamped to its current range.
+                        // For example, with a range of 0 to 10, setting 12 writes and caches 10.
+                        _value = Math.Min(VCDRAbsInterface.RangeMax, Math.Max(VCDRAbsInterface.RangeMin, value));
+                        VCDRAbsInterface.Value = _value;
 
                         OnPropertyChanged();
                     }
@@ -353,7 +352,9 @@ namespace ImageSource
                 _updateCount = 0;
                 // After the push, PropertyChanged is raised again at 1 s and then every 0.5 s,
                 // nine more times. On the tenth tick every other interface of the property is
-                // refreshed. Pushing again replaces the timer reference.
+                // refreshed. Pushing again disposes the previous timer and starts over.
+                if (_updateTimer != null)
+                    _updateTimer.Dispose();
                 _updateTimer = new System.Threading.Timer(o =>
                 {
                     OnPropertyChanged();
@@ -408,9 +409,9 @@ namespace ImageSource
             try
             {
                 _values = VCDMapStringsProperty.Strings.ToList();
-                // Default is an index into Strings. If it is out of range, the catch sets the
-                // value to the previous default.
-                _default = VCDMapStringsProperty.Strings[VCDMapStringsProperty.Default];
+                // Default is an index into Strings. If it is out of range, the default is null and
+                // the current string is still read.
+                _default = VCDMapStringsProperty.Strings.ElementAtOrDefault(VCDMapStringsProperty.Default);
                 _value = VCDMapStringsProperty.String;
             }
             catch(Exception ex)
@@ -507,7 +508,9 @@ namespace ImageSource
                         _updateCount = 0;
                         // Polls nine times at 0.5 s intervals after a 1 s delay, then refreshes
                         // the sibling interfaces once. Unlike a button push, this timer raises no
-                        // events while polling.
+                        // events while polling. A new change disposes the previous timer.
+                        if (_updateTimer != null)
+                            _updateTimer.Dispose();
                         _updateTimer = new System.Threading.Timer(o =>
                         {
                             _updateCount++;

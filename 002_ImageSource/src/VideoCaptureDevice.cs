@@ -124,10 +124,9 @@ namespace ImageSource
         /// <returns>Serial number or an empty string</returns>
         public static string GetDeviceSerialNumber(string name)
         {
-            // Reads the field directly rather than the Factories property, so this throws if
-            // called before anything has triggered factory discovery. The first factory listing
-            // the name wins when two providers report the same device name.
-            foreach (var f in _factories)
+            // The first factory listing the name wins when two providers report the same device
+            // name.
+            foreach (var f in Factories)
             {
                 if (f.Sources.Contains(name))
                 {
@@ -199,9 +198,15 @@ namespace ImageSource
             try
             {
                 BRARERIX.Helper.InStackProfiler.StartSection("VideoCaptureDevice_OnImageReady");
-                if (ImageReady != null)
-                    ImageReady(this, e);
-                BRARERIX.Helper.InStackProfiler.EndSection();
+                try
+                {
+                    if (ImageReady != null)
+                        ImageReady(this, e);
+                }
+                finally
+                {
+                    BRARERIX.Helper.InStackProfiler.EndSection();
+                }
                 // A snapshot request is served by copying this frame. The flag is cleared before
                 // the copy so later frames do not overwrite the image while the waiting caller
                 // reads it.
@@ -741,6 +746,9 @@ namespace ImageSource
         {
             if (_snapImage == false)
             {
+                // A release left by a frame whose handler failed while no snapshot was requested
+                // is cleared first, so it can't return the previous snapshot at once.
+                _waitHandle.Reset();
                 _snapImage = true;
             }
             _waitHandle.Wait(1000);
@@ -870,9 +878,7 @@ namespace ImageSource
         private double doubleFromString ( string val)
         {
             // Commas are turned into dots so files written with a decimal comma still load.
-            // Parsing goes through float, so precision beyond single precision saved with G17 is
-            // lost on reload.
-            return ( double) float.Parse(val.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
+            return double.Parse(val.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
         }
         /// <summary>
         /// Parametersätze auf Defaultwerte setzen
@@ -965,11 +971,15 @@ namespace ImageSource
         /// </summary>
         public void Dispose()
         {
-            // Only the first call disposes the source. The snapshot bitmap, the watchdog timer and
-            // the wait handle are not released here.
+            // Only the first call disposes the source, the watchdog timer and the snapshot bitmap.
+            // The wait handle stays, since a frame or snapshot on another thread may still use it.
             if (_diposed == false && _source != null)
             {
                 _source.Dispose();
+                if (_timer != null)
+                    _timer.Dispose();
+                if (_lastSnapedImage != null)
+                    _lastSnapedImage.Dispose();
                 _diposed = true;
             }
         }

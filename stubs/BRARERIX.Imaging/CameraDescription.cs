@@ -147,8 +147,6 @@ namespace BRARERIX.Imaging
             d.DeviceClass = ParseUInt((string)e.Attribute("class") ?? "0");
             d.DeviceSubClass = ParseUInt((string)e.Attribute("subclass") ?? "0");
             d.ColorEnhance = Int((string)e.Attribute("colorenhance") ?? "-2");
-            if (d.ColorEnhance < -2 || d.ColorEnhance > 3)
-                throw new FormatException("colorenhance must be -2..3");
             string sensor = (string)e.Attribute("sensor");
             if (sensor != null)
                 d.SensorType = (CameraInfo.SensorType)Enum.Parse(typeof(CameraInfo.SensorType), sensor);
