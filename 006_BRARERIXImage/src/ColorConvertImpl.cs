@@ -43,7 +43,7 @@ namespace BRARERIX.Image
                 {
                     var rgb = ColorRGB.FromRGB32(ptr3 + j * 4);
                     Algorithm.conv_to_yuv(rgb);
-                    ptr4[j] = (ushort)(Algorithm.conv_to_yuv(rgb).Y * 255);
+                    ptr4[j] = (ushort)(Algorithm.conv_to_yuv(rgb).Y * 256);
                 }
             }
         }
