@@ -58,8 +58,8 @@ namespace PluginAviCapture
             }
 
             _images.Enqueue(targetImg);
-            // Wakes the writer; several frames may queue per wake, and each wake writes only one
-            // of them.
+            // Wakes the writer; several frames may queue per wake, and each wake writes all of
+            // them.
             _waitHandle.Set();
         }
 
@@ -82,8 +82,8 @@ namespace PluginAviCapture
             _running = false;
             _waitHandle.Set();
 
-            // Waits for the worker to finish its current frame before the caller disposes the AVI
-            // file.
+            // Waits for the worker to write the frames still queued before the caller disposes
+            // the AVI file.
             _thread.Join();
 
             // dispose all images
@@ -102,12 +102,12 @@ namespace PluginAviCapture
             {
                 while (_running)
                 {
-                    // Wait then Reset: a Set that lands between the two is cleared, so a frame may
-                    // stay queued until the next AddFrame.
+                    // Wait then Reset: a Set that lands between the two is cleared, but its frame
+                    // is still written, since each wake empties the queue.
                     _waitHandle.Wait();
                     _waitHandle.Reset();
 
-                    TrySaveFrame();
+                    while (TrySaveFrame()) { }
                 }
             }
             catch (Exception e)
@@ -119,7 +119,7 @@ namespace PluginAviCapture
                 // Runs on the worker thread as it exits, after the loop or after a logged
                 // exception.
                 Bitmap item = null;
-                if (_images.TryDequeue(out item))
+                while (_images.TryDequeue(out item))
                 {
                     item.Dispose();
                 }
@@ -183,7 +183,7 @@ namespace PluginAviCapture
 
             // Strides are passed separately because the source and destination rows may be padded
             // differently.
-            NativeMethods.fillBuffer(pSrc, pDest, src.Width,src.Height, bufferSrc.Stride, bufferDest.Stride);
+            NativeMethods.fillBuffer(pSrc, pDest, width, height, bufferSrc.Stride, bufferDest.Stride);
 
             dst.UnlockBits(bufferDest);
             src.UnlockBits(bufferSrc);

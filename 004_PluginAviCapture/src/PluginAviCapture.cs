@@ -549,6 +549,7 @@ namespace PluginAviCapture
             {
                 filename = saveVidFile.FileName;
             }
+            saveVidFile.Dispose();
 
             return result;
         }
