@@ -134,16 +134,16 @@ namespace GraphicsGui
             _textSize.Width = w;
             _textSize.Height = h;
             
-            // The width includes left and right padding but the height has no padding, so top
-            // padding pushes top-aligned text past the bottom edge.
+            // The width includes left and right padding and the height top and bottom padding, so
+            // the padded text fits the box.
             if (AutoSize 
                 && (Size.Width != (int)_textSize.Width + Padding.Left + Padding.Right
-                || Size.Height != (int)_textSize.Height))
+                || Size.Height != (int)_textSize.Height + Padding.Top + Padding.Bottom))
             {
                 // Resizing only when the size differs avoids assigning Size on every frame.
                 Size = new Size(
                     (int)_textSize.Width + Padding.Left + Padding.Right,
-                    (int)_textSize.Height);
+                    (int)_textSize.Height + Padding.Top + Padding.Bottom);
             }
 
             DrawGadgetBackground(this, renderer);
@@ -329,8 +329,8 @@ namespace GraphicsGui
 
             if (AutoSize)
             {
-                // Unlike the label, this size excludes padding in both directions.
-                Size = new Size((int)_textSize.Width, (int)_textSize.Height);
+                // Like the label, this size includes the padding on each side.
+                Size = new Size((int)_textSize.Width + Padding.Left + Padding.Right, (int)_textSize.Height + Padding.Top + Padding.Bottom);
             }
 
             // The focus colour is applied only for the background draw and then restored, so the
