@@ -101,6 +101,27 @@ namespace Tests
         }
 
         [Fact]
+        public void ARunWithoutRunTimeAfterOneEndedByItsRunTimeGoesOnToItsFrameLimit()
+        {
+            using (var program = new Program())
+            {
+                var settings = program.Model.SequenceSettings;
+                settings.EndAfterIntervallEnabled = true;
+                settings.EndAfterMinutes = 0;
+                settings.EndAfterSeconds = 2;
+                var first = program.StartRun();
+                Assert.True(ImageSourceTests.WaitFor(() => first.IsDisposed, 8000));
+                settings.EndAfterIntervallEnabled = false;
+                settings.EndAfterFramesEnabled = true;
+                settings.EndAfterFrames = 3;
+                settings.FilenamePrefix = "next";
+                var second = program.StartRun();
+                Assert.True(ImageSourceTests.WaitFor(() => second.IsDisposed, 8000));
+                Assert.True(ImageSourceTests.WaitFor(() => program.Files.Count(f => f.StartsWith("next")) == 3));
+            }
+        }
+
+        [Fact]
         public void TheButtonAndTheHotKeyEachAddTheNextFile()
         {
             using (var program = new Program())

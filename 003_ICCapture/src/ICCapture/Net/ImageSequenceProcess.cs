@@ -135,6 +135,7 @@ namespace ICCapture.Net
             Interlocked.Exchange(ref _timeToNextImageTimer, this.Millisecs);
 
             _isRunning = true;
+            _timeOutCancel = false;
 
             if (_settings.EndAfterIntervallEnabled)
             {
@@ -142,7 +143,6 @@ namespace ICCapture.Net
                 // This lets a snap already under way finish and the loop exit on the flag.
                 Timer timer = new Timer((o) => { _timeoutCancel.CancelAfter(30); _timeOutCancel = true; });
                 _runtimeTimer = timer;
-                _timeOutCancel = false;
                 timer.Change(Runtime, -1);
             }
 
@@ -154,7 +154,9 @@ namespace ICCapture.Net
             _timer = new System.Threading.Timer((o) =>
             {
                 _snapEvent.Set();
-                _timer.Change(SnapMillisecs, -1);
+                // Stop may have disposed and cleared the timer meanwhile; it does so under the same lock.
+                lock (_snapEvent)
+                    if (_timer != null) _timer.Change(SnapMillisecs, -1);
                 return;
             });
 
@@ -214,6 +216,7 @@ namespace ICCapture.Net
         {
             try
             {
+                lock (_snapEvent)
                 if (_timer != null)
                 {
                     _timer.Change(-1, -1);
