@@ -347,6 +347,41 @@ namespace Tests
                 program.Answer(MainViewModel.ApplicationName, DialogResult.OK);
                 Assert.True(ImageSourceTests.WaitFor(() => !program.Item("ribbonTabCapture").Enabled));
                 Assert.True(ImageSourceTests.WaitFor(() => (((LiveViewControl)program.Form.LiveView).Message ?? "").StartsWith(Localization.String_DeviceLost)));
+
+                // A frame still on its way when the camera went: the next camera's format switch goes on.
+                using (var bmp = new System.Drawing.Bitmap(2, 2))
+                using (var frame = new BRARERIX.Image.ImageDescriptor(bmp))
+                    program.Ui(() => program.Model.Device.OnImageReady(new ImageSource.ImageReadyEventArgs(frame)));
+                program.Open(Color);
+                program.Choose("VideoFormat", "640x480");
+                Assert.True(ImageSourceTests.WaitFor(() => program.Model.Device.VideoFormat.EndsWith("(640x480)") && program.HasFrame));
+            }
+        }
+
+        [Fact]
+        public void AnUnsupportedPropertyAnsweredYesFallsBackToTheLastOfFewerThanFiveFormats()
+        {
+            using (var cameras = new TestCameras())
+            {
+                // Subclass 33879 is a Sony 13 MP camera, whose formats wider than 2000 pixels bar other properties.
+                var doc = System.Xml.Linq.XDocument.Load(cameras.Path);
+                doc.Root.Add(System.Xml.Linq.XElement.Parse("<camera name='DFK Wide Simulated' serial='45000001'>" +
+                    "<driver subclass='33879' colorenhance='-2' devicetype='Color' /><format fourcc='RGB32' width='2048' height='16' />" +
+                    "<format fourcc='RGB32' width='320' height='240' /><framerates>15</framerates><item id='VCDID_Brightness' name='Brightness' category='Image'>" +
+                    "<element id='VCDElement_Value' name='Value'><Range min='0' max='10' default='0' /></element></item></camera>"));
+                doc.Save(cameras.Path);
+                Assert.True(ImageSourceTests.WaitFor(() => ImageSource.VideoCaptureDevice.Devices.Contains("DFK Wide Simulated")));
+                using (var program = new RunningProgram())
+                {
+                    program.Open("DFK Wide Simulated (45000001)");
+                    program.Choose("VideoFormat", "2048x16");
+                    Assert.True(ImageSourceTests.WaitFor(() => program.Model.Device.VideoFormat == "RGB32 (2048x16)" && program.HasFrame));
+                    var brightness = program.Model.Device.FindInterface<ImageSource.RangeInterface>(ImageSource.PropertyID.Brightness, ImageSource.PropertyElementID.Value);
+                    var change = System.Threading.Tasks.Task.Run(() => brightness.Value = 5);
+                    program.Answer(Localization.String_Error, DialogResult.Yes);
+                    change.Wait();
+                    Assert.True(ImageSourceTests.WaitFor(() => program.Model.Device.VideoFormat == "RGB32 (320x240)" && program.HasFrame));
+                }
             }
         }
 

@@ -28,6 +28,7 @@ namespace ICCapture.Net
         private IMenuListButton _cmdFramerates;
         private DevComponents.DotNetBar.ButtonItem _focusButton;
         ManualResetEventSlim _waitHandle = new ManualResetEventSlim();
+        System.Threading.Timer _craSwitchTimer;
         Color _lastPixelColor = Color.Red;
         Point _lastMousePoint = new Point(0, 0);
         string[] _colorFormats = new string[] {
@@ -548,11 +549,13 @@ namespace ICCapture.Net
                 {
                     Model.Device.FindInterface<ButtonInterface>(PropertyID.CRACorrection, PropertyElementID.CRACalibration).Push();
                     // Re-enables the correction switch once, 1000 ms after the calibration push; a
-                    // period of 0 means the timer never repeats.
+                    // period of 0 means the timer never repeats. The field keeps the timer from
+                    // being collected before it fires.
                     var timer = new System.Threading.Timer(o =>
                     {
                         itf.Switch = true;
                     });
+                    _craSwitchTimer = timer;
                     timer.Change(1000, 0);
                 }
             }));
@@ -562,9 +565,9 @@ namespace ICCapture.Net
         {
             if (View.ShowErrorMessage(Localization.String_PropertyNotSupported, Localization.String_Error, MessageBoxButtons.YesNo) == DialogResult.Yes)
             {
-                // Falls back to the fifth entry in the device format list, which requires at least
-                // five formats.
-                Model.Device.VideoFormat = Model.Device.VideoFormats.ToArray()[4];
+                // Falls back to the fifth entry in the device format list, or to the last entry
+                // when there are fewer than five formats.
+                Model.Device.VideoFormat = Model.Device.VideoFormats.ToArray()[Math.Min(4, Model.Device.VideoFormats.Count() - 1)];
                 UpdateVideoformatMenu();
             }
         }
@@ -601,12 +604,13 @@ namespace ICCapture.Net
         {
             if (this._liveVideoIsRunning)
             {
-                // Reset before the device check so a waiting caller blocks from this point on. The
-                // early return below leaves the handle reset, and a later Wait on it then blocks
-                // until a frame that passes the check sets it again.
+                // Reset before the checks so a waiting caller blocks from this point on. The flag
+                // is read again after the reset, since a caller may have cleared it in between and
+                // passed its Wait. The early return sets the handle again.
                 this._waitHandle.Reset();
-                if (Model.Device == null || !Model.Device.DeviceValid)
+                if (!this._liveVideoIsRunning || Model.Device == null || !Model.Device.DeviceValid)
                 {
+                    this._waitHandle.Set();
                     return;
                 }
                 var parameters = new ImageTransformParameters(Model.Device.Source);
