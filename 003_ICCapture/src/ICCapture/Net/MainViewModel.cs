@@ -117,13 +117,18 @@ namespace ICCapture.Net
 
 		/// <summary>
 		/// Configuration is saved before the device is closed, because SaveConfiguration reads
-		/// Device.UniqueName.
+		/// Device.UniqueName. The device is closed even when saving throws.
 		/// </summary>
 		public void Close()
 		{
-            SaveConfiguration();
-
-			CloseDevice();
+            try
+            {
+                SaveConfiguration();
+            }
+            finally
+            {
+                CloseDevice();
+            }
 		}
 
         public void ShowHelp()
@@ -712,13 +717,11 @@ namespace ICCapture.Net
 					Device.LoadDevieState(filename);
 					return true;
 				}
-				PrepareDevice();
-				return false;
 			}
 			catch
 			{ // file not available, try our best...
-				PrepareDevice();
 			}
+			PrepareDevice();
 			return false;
 		}
 
