@@ -99,6 +99,7 @@ namespace ICCapture.Net
             gp.AddPolygon(points.ToArray());
 
             g.FillPath(b, gp);
+            gp.Dispose();
         }
 
         /// <summary>
@@ -174,9 +175,9 @@ namespace ICCapture.Net
 
         }
 
-        private volatile int _mean = 0;
+        private long _mean = 0;
         private volatile int _centralValue = 0;
-        private volatile int _deriviation = 0;
+        private long _deriviation = 0;
 
         public unsafe void UpdateData(ImageDescriptor img)
         {
@@ -190,18 +191,12 @@ namespace ICCapture.Net
                 GetHistogram(ptr, img.Width, img.Height, imageData.Stride, r, g, b);
             }
 
-            // Fresh arrays are swapped in whole, so a paint never sees a half-filled histogram,
-            // only the old one or the new one.
-            _histogramR = r;
-            _histogramG = g;
-            _histogramB = b;
-
             // Index 4 is the grayscale mode: each bin weights red, green and blue by 0.299, 0.587
             // and 0.114, so with 100, 200 and 50 counts the bin holds 29.9 + 117.4 + 5.7 = 153.
             if (_selectedIndex == 4)
             {
-                var vals = _histogramB.Select((value, index) =>
-                    (int)(_histogramR[index] * 0.299f + _histogramG[index] * 0.587f + _histogramB[index] * 0.114f))
+                var vals = b.Select((value, index) =>
+                    (int)(r[index] * 0.299f + g[index] * 0.587f + b[index] * 0.114f))
                     .ToArray();
                 // The axis label is the tallest bin times 256, taken before any log scaling, so it
                 // always reflects raw counts.
@@ -209,31 +204,37 @@ namespace ICCapture.Net
             }
             else
             {
-                _viewMax = Math.Max(Math.Max(_histogramG.Max(), _histogramR.Max()), _histogramB.Max()) * 256;
+                _viewMax = Math.Max(Math.Max(g.Max(), r.Max()), b.Max()) * 256;
             }
             
             // Log mode replaces each nonzero count with its base-1.1 logarithm, truncated; empty
             // bins stay 0. A count of 1 also becomes 0, and 1000 becomes 72.
             if (_useLog)
             {
-                for (int i = 0; i < _histogramR.Length; i++)
+                for (int i = 0; i < r.Length; i++)
                 {
-                    if (_histogramR[i] > 0)
+                    if (r[i] > 0)
                     {
-                        _histogramR[i] = LogX(_histogramR[i], 1.1);
+                        r[i] = LogX(r[i], 1.1);
                     }
 
-                    if (_histogramG[i] > 0)
+                    if (g[i] > 0)
                     {
-                        _histogramG[i] = LogX(_histogramG[i], 1.1);
+                        g[i] = LogX(g[i], 1.1);
                     }
 
-                    if (_histogramB[i] > 0)
+                    if (b[i] > 0)
                     {
-                        _histogramB[i] = LogX(_histogramB[i], 1.1);
+                        b[i] = LogX(b[i], 1.1);
                     }
                 }
             }
+
+            // Fresh arrays are swapped in whole, once scaled, so a paint never sees a half-filled
+            // or half-scaled histogram, only the old one or the new one.
+            _histogramR = r;
+            _histogramG = g;
+            _histogramB = b;
             Invalidate();
         }
 
@@ -275,6 +276,7 @@ namespace ICCapture.Net
             g.DrawLine(Pens.Black, x + width / 2, y + height, x + width / 2, y + height + 5);
             DrawString(g, ft, "255", x + width, y + height);
             g.DrawLine(Pens.Black, x + width, y + height, x + width, y + height + 5);
+            ft.Dispose();
         }
 
         private void DrawString(Graphics g, Font f, string text, float x, float y)
