@@ -224,7 +224,7 @@ namespace ICCapture.Net
                     _timer = null;
                 }
 
-                // Mended: the run-time timer was left running, so a run stopped early ended the next run early.
+                // The run-time timer is disposed too, so a run stopped early can't end the next run early.
                 if (_runtimeTimer != null)
                     _runtimeTimer.Dispose();
                 _timeoutCancel.Cancel();
