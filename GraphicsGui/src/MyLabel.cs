@@ -275,7 +275,7 @@ namespace GraphicsGui
             int code = e.KeyValue;
             // Key codes 65 to 90 are the letters A to Z; adding 32 gives lower case when Shift is
             // not held, and other keys are returned unchanged.
-            if (!e.Shift && code >= 65 && code <= 90)
+            if (!e.Shift && code >= (int)System.Windows.Forms.Keys.A && code <= (int)System.Windows.Forms.Keys.Z)
             {
                 return (char)(code + 32);
             }
