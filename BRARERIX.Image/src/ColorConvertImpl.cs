@@ -30,20 +30,20 @@ namespace BRARERIX.Image
         {
             // A pointer to the start of the source buffer. Rows are reached by adding multiples of
             // Stride.
-            byte* ptr = (byte*)(void*)src_data.BytePtr;
-            byte* ptr2 = (byte*)(void*)dest_data.BytePtr;
+            byte* srcPtr = (byte*)(void*)src_data.BytePtr;
+            byte* dstPtr = (byte*)(void*)dest_data.BytePtr;
             for (int i = 0; i < src_data.Height; i++)
             {
                 // The source is read bottom-up: destination row i comes from source row
                 // Height-1-i, so the image is flipped vertically. Source and destination must
                 // therefore have the same height.
-                byte* ptr3 = ptr + src_data.Stride * (src_data.Height - 1 - i);
-                ushort* ptr4 = (ushort*)(ptr2 + dest_data.Stride * i);
+                byte* srcLine = srcPtr + src_data.Stride * (src_data.Height - 1 - i);
+                ushort* dstLine = (ushort*)(dstPtr + dest_data.Stride * i);
                 for (int j = 0; j < src_data.Width; j++)
                 {
-                    var rgb = ColorRGB.FromRGB32(ptr3 + j * 4);
+                    var rgb = ColorRGB.FromRGB32(srcLine + j * 4);
                     Algorithm.conv_to_yuv(rgb);
-                    ptr4[j] = (ushort)(Algorithm.conv_to_yuv(rgb).Y * 256);
+                    dstLine[j] = (ushort)(Algorithm.conv_to_yuv(rgb).Y * 256);
                 }
             }
         }
@@ -54,20 +54,20 @@ namespace BRARERIX.Image
         [ColorConvertFunction(ImageType.RGB64, ImageType.Y16, Algorithm.OptimizationLevel.CSharp)]
         internal unsafe static void Convert_RGB64_to_Y16_csharp(ImageData dest_data, ImageData src_data)
         {
-            byte* ptr = (byte*)(void*)src_data.BytePtr;
-            byte* ptr2 = (byte*)(void*)dest_data.BytePtr;
+            byte* srcPtr = (byte*)(void*)src_data.BytePtr;
+            byte* dstPtr = (byte*)(void*)dest_data.BytePtr;
             for (int i = 0; i < src_data.Height; i++)
             {
                 // The row is located in bytes using Stride first and cast afterwards, because
                 // Stride is a byte count.
-                ushort* ptr3 = (ushort*)(ptr + src_data.Stride * (src_data.Height - 1 - i));
-                ushort* ptr4 = (ushort*)(ptr2 + dest_data.Stride * i);
+                ushort* srcLine = (ushort*)(srcPtr + src_data.Stride * (src_data.Height - 1 - i));
+                ushort* dstLine = (ushort*)(dstPtr + dest_data.Stride * i);
                 for (int j = 0; j < src_data.Width; j++)
                 {
-                    var rgb = ColorRGB.FromRGB64(ptr3 + j * 4);
+                    var rgb = ColorRGB.FromRGB64(srcLine + j * 4);
                     // The 64-bit path already yields 16-bit components, so Y is stored without
                     // scaling.
-                    ptr4[j] = (ushort)Algorithm.conv_rgb64_to_yuv64(rgb).Y;
+                    dstLine[j] = (ushort)Algorithm.conv_rgb64_to_yuv64(rgb).Y;
                 }
             }
         }
@@ -75,21 +75,21 @@ namespace BRARERIX.Image
         [ColorConvertFunction(ImageType.RGB32, ImageType.RGB24, Algorithm.OptimizationLevel.CSharp)]
         internal unsafe static void Convert_RGB32_to_RGB24_csharp(ImageData dest_data, ImageData src_data)
         {
-            byte* ptr = (byte*)(void*)src_data.BytePtr;
-            byte* ptr2 = (byte*)(void*)dest_data.BytePtr;
+            byte* srcPtr = (byte*)(void*)src_data.BytePtr;
+            byte* dstPtr = (byte*)(void*)dest_data.BytePtr;
             for (int i = 0; i < src_data.Height; i++)
             {
-                byte* ptr3 = ptr + src_data.Stride * (src_data.Height - 1 - i);
-                byte* ptr4 = ptr2 + dest_data.Stride * i;
+                byte* srcLine = srcPtr + src_data.Stride * (src_data.Height - 1 - i);
+                byte* dstLine = dstPtr + dest_data.Stride * i;
                 for (int j = 0; j < src_data.Width; j++)
                 {
-                    var rgb = ColorRGB.FromRGB32(ptr3 + j * 4);
+                    var rgb = ColorRGB.FromRGB32(srcLine + j * 4);
                     // Packed 24-bit output is 3 bytes per pixel with no gap between pixels. Blue
                     // is written first in memory, then green, then red.
                     int index = j * 3;
-                    ptr4[index] = (byte)rgb.B;
-                    ptr4[index + 1] = (byte)rgb.G;
-                    ptr4[index + 2] = (byte)rgb.R;
+                    dstLine[index] = (byte)rgb.B;
+                    dstLine[index + 1] = (byte)rgb.G;
+                    dstLine[index + 2] = (byte)rgb.R;
                 }
             }
         }
@@ -97,16 +97,16 @@ namespace BRARERIX.Image
         [ColorConvertFunction(ImageType.RGB24, ImageType.RGB32, Algorithm.OptimizationLevel.CSharp)]
         internal unsafe static void Convert_RGB24_to_RGB32_csharp(ImageData dest_data, ImageData src_data)
         {
-            byte* ptr = (byte*)(void*)src_data.BytePtr;
-            byte* ptr2 = (byte*)(void*)dest_data.BytePtr;
+            byte* srcPtr = (byte*)(void*)src_data.BytePtr;
+            byte* dstPtr = (byte*)(void*)dest_data.BytePtr;
             for (int i = 0; i < src_data.Height; i++)
             {
-                byte* ptr3 = ptr + src_data.Stride * (src_data.Height - 1 - i);
-                byte* ptr4 = ptr2 + dest_data.Stride * i;
+                byte* srcLine = srcPtr + src_data.Stride * (src_data.Height - 1 - i);
+                byte* dstLine = dstPtr + dest_data.Stride * i;
                 for (int j = 0; j < src_data.Width; j++)
                 {
-                    var rgb = ColorRGB.FromRGB32(ptr3 + j * 3);
-                    rgb.Store(ptr4 + j * 4);
+                    var rgb = ColorRGB.FromRGB32(srcLine + j * 3);
+                    rgb.Store(dstLine + j * 4);
                 }
             }
         }
@@ -117,19 +117,19 @@ namespace BRARERIX.Image
         [ColorConvertFunction(ImageType.RGB32, ImageType.YUV32, Algorithm.OptimizationLevel.CSharp)]
         internal unsafe static void Convert_RGB32_to_YUV_csharp(ImageData dest_data, ImageData src_data)
         {
-            byte* ptr = (byte*)(void*)src_data.BytePtr;
-            byte* ptr2 = (byte*)(void*)dest_data.BytePtr;
+            byte* srcPtr = (byte*)(void*)src_data.BytePtr;
+            byte* dstPtr = (byte*)(void*)dest_data.BytePtr;
             for (int i = 0; i < src_data.Height; i++)
             {
                 // In this method the flip is done on the destination side: the source is read
                 // top-down and written bottom-up.
-                byte* ptr3 = ptr + src_data.Stride * i;
-                byte* ptr4 = ptr2 + dest_data.Stride * (dest_data.Height - i - 1);
+                byte* srcLine = srcPtr + src_data.Stride * i;
+                byte* dstLine = dstPtr + dest_data.Stride * (dest_data.Height - i - 1);
                 for (int j = 0; j < src_data.Width; j++)
                 {
-                    ColorRGB rgb = ColorRGB.FromRGB32(ptr3 + j * 4);
+                    ColorRGB rgb = ColorRGB.FromRGB32(srcLine + j * 4);
                     ColorYUV yuv = Algorithm.conv_to_yuv(rgb);
-                    yuv.Store(ptr4 + j * 4);
+                    yuv.Store(dstLine + j * 4);
                 }
             }
         }
@@ -150,7 +150,7 @@ namespace BRARERIX.Image
             byte* vPtr = uPtr + planarSize;
             for (int y = 0; y < src_data.Height; y++)
             {
-                byte* ptr = srcPtr + src_data.Stride * (src_data.Height - y - 1);
+                byte* srcLine = srcPtr + src_data.Stride * (src_data.Height - y - 1);
                 // Planar rows advance by Width rather than Stride, which keeps the plane offsets
                 // above valid.
                 byte* yLine = yPtr + dest_data.Width * y;
@@ -158,7 +158,7 @@ namespace BRARERIX.Image
                 byte* vLine = vPtr + dest_data.Width * y;
                 for (int x = 0; x < src_data.Width; x++)
                 {
-                    ColorRGB rgb = ColorRGB.FromRGB32(ptr + x * 4);
+                    ColorRGB rgb = ColorRGB.FromRGB32(srcLine + x * 4);
                     ColorYUV yuv = Algorithm.conv_to_yuv(rgb);
                     yLine[x] = (byte)yuv.Y;
                     uLine[x] = (byte)yuv.U;
@@ -182,13 +182,13 @@ namespace BRARERIX.Image
             for (int y = 0; y < src_data.Height; y++)
             {
                 // Unlike the RGB32 sources, YUV32 rows are copied in order with no vertical flip.
-                byte* ptr = srcPtr + src_data.Stride * y;
+                byte* srcLine = srcPtr + src_data.Stride * y;
                 byte* yLine = yPtr + dest_data.Width * y;
                 byte* uLine = uPtr + dest_data.Width * y;
                 byte* vLine = vPtr + dest_data.Width * y;
                 for (int x = 0; x < src_data.Width; x++)
                 {
-                    var yuv = ColorYUV.FromYUV(ptr + x * 4);
+                    var yuv = ColorYUV.FromYUV(srcLine + x * 4);
                     yLine[x] = (byte)yuv.Y;
                     uLine[x] = (byte)yuv.U;
                     vLine[x] = (byte)yuv.V;
@@ -240,17 +240,17 @@ namespace BRARERIX.Image
         [ColorConvertFunction(ImageType.RGB32, ImageType.Y800, Algorithm.OptimizationLevel.CSharp)]
         internal unsafe static void Convert_RGB32_to_Y800_csharp(ImageData dest_data, ImageData src_data)
         {
-            byte* ptr = (byte*)(void*)src_data.BytePtr;
-            byte* ptr2 = (byte*)(void*)dest_data.BytePtr;
+            byte* srcPtr = (byte*)(void*)src_data.BytePtr;
+            byte* dstPtr = (byte*)(void*)dest_data.BytePtr;
 
             for (int i = 0; i < src_data.Height; i++)
             {
-                byte* ptr3 = ptr + src_data.Stride * (src_data.Height - 1 - i);
-                byte* ptr4 = ptr2 + dest_data.Stride * i;
+                byte* srcLine = srcPtr + src_data.Stride * (src_data.Height - 1 - i);
+                byte* dstLine = dstPtr + dest_data.Stride * i;
                 for (int j = 0; j < src_data.Width; j++)
                 {
-                    var rgb = ColorRGB.FromRGB32(ptr3 + j * 4);
-                    ptr4[j] = (byte)Algorithm.conv_to_yuv(rgb).Y;
+                    var rgb = ColorRGB.FromRGB32(srcLine + j * 4);
+                    dstLine[j] = (byte)Algorithm.conv_to_yuv(rgb).Y;
                 }
             }
         }
@@ -270,7 +270,7 @@ namespace BRARERIX.Image
 
             for (int y = 0; y < src_data.Height; y++)
             {
-                byte* ptr = srcPtr + src_data.Stride * (src_data.Height - y - 1);
+                byte* srcLine = srcPtr + src_data.Stride * (src_data.Height - y - 1);
                 // yPtr is a ushort*, so Width * y counts samples rather than bytes. Rows are
                 // packed with no padding, and dest_data.Stride is not used for the planes.
                 ushort* yLine = yPtr + dest_data.Width * y;
@@ -278,7 +278,7 @@ namespace BRARERIX.Image
                 ushort* vLine = vPtr + dest_data.Width * y;
                 for (int x = 0; x < src_data.Width; x++)
                 {
-                    ColorRGB rgb = ColorRGB.FromRGB32(ptr + x * 4);
+                    ColorRGB rgb = ColorRGB.FromRGB32(srcLine + x * 4);
                     ColorYUV yuv = Algorithm.conv_to_yuv(rgb);
                     // Multiplying by 256 widens an 8-bit component to 16 bits. For example, 200
                     // becomes 51200, and the largest value, 255, becomes 65280, so 65535 is never
@@ -303,13 +303,13 @@ namespace BRARERIX.Image
 
             for (int y = 0; y < src_data.Height; y++)
             {
-                ushort* ptr = (ushort*)(srcPtr + src_data.Stride * (src_data.Height - y - 1));
+                ushort* srcLine = (ushort*)(srcPtr + src_data.Stride * (src_data.Height - y - 1));
                 ushort* yLine = yPtr + dest_data.Width * y;
                 ushort* uLine = uPtr + dest_data.Width * y;
                 ushort* vLine = vPtr + dest_data.Width * y;
                 for (int x = 0; x < src_data.Width; x++)
                 {
-                    ColorRGB rgb = ColorRGB.FromRGB64(ptr + x * 4);
+                    ColorRGB rgb = ColorRGB.FromRGB64(srcLine + x * 4);
                     ColorYUV yuv = Algorithm.conv_rgb64_to_yuv64(rgb);
                     yLine[x] = (ushort)yuv.Y;
                     uLine[x] = (ushort)yuv.U;
@@ -335,13 +335,13 @@ namespace BRARERIX.Image
                 ushort* uLine = uPtr + src_data.Width * y;
                 ushort* vLine = vPtr + src_data.Width * y;
                 // The destination is written bottom-up while the planes are read top-down.
-                byte* ptr = dstPtr + dest_data.Stride * (dest_data.Height - y - 1);
+                byte* dstLine = dstPtr + dest_data.Stride * (dest_data.Height - y - 1);
                 for (int x = 0; x < src_data.Width; x++)
                 {
                     // Dividing by 256 reverses the widening. For example, 51200 becomes 200, and
                     // any sample from 51200 to 51455 also becomes 200.
                     ColorYUV yuv = new ColorYUV { Y = (byte)(yLine[x] / 256), U = (byte)(uLine[x] / 256), V = (byte)(vLine[x] / 256) };
-                    Algorithm.conv_to_rgb(yuv).Store(ptr + x * 4);
+                    Algorithm.conv_to_rgb(yuv).Store(dstLine + x * 4);
                 }
             }
         }
@@ -360,12 +360,12 @@ namespace BRARERIX.Image
                 ushort* yLine = yPtr + src_data.Width * y;
                 ushort* uLine = uPtr + src_data.Width * y;
                 ushort* vLine = vPtr + src_data.Width * y;
-                ushort* ptr = (ushort*)(dstPtr + dest_data.Stride * (dest_data.Height - y - 1));
+                ushort* dstLine = (ushort*)(dstPtr + dest_data.Stride * (dest_data.Height - y - 1));
                 for (int x = 0; x < src_data.Width; x++)
                 {
                     // The 16-bit samples are used whole, as conv_to_rgb64 expects 16-bit values.
                     ColorYUV yuv = new ColorYUV { Y = yLine[x], U = uLine[x], V = vLine[x] };
-                    Algorithm.conv_to_rgb64(yuv).Store(ptr + x * 4);
+                    Algorithm.conv_to_rgb64(yuv).Store(dstLine + x * 4);
                 }
             }
         }
@@ -376,16 +376,16 @@ namespace BRARERIX.Image
         [ColorConvertFunction(ImageType.YUV32, ImageType.RGB32, Algorithm.OptimizationLevel.CSharp)]
         unsafe static void Convert_YUV32_to_RGB32_csharp(ImageData dest_data, ImageData src_data)
         {
-            byte* ptr = (byte*)(void*)src_data.BytePtr;
-            byte* ptr2 = (byte*)(void*)dest_data.BytePtr;
+            byte* srcPtr = (byte*)(void*)src_data.BytePtr;
+            byte* dstPtr = (byte*)(void*)dest_data.BytePtr;
             for (int i = 0; i < src_data.Height; i++)
             {
-                byte* ptr3 = ptr + src_data.Stride * i;
-                byte* ptr4 = ptr2 + dest_data.Stride * (dest_data.Height - 1 - i);
+                byte* srcLine = srcPtr + src_data.Stride * i;
+                byte* dstLine = dstPtr + dest_data.Stride * (dest_data.Height - 1 - i);
                 for (int j = 0; j < src_data.Width; j++)
                 {
-                    var yuv = ColorYUV.FromYUV(ptr3 + j * 4);
-                    Algorithm.conv_to_rgb(yuv).Store(ptr4 + j * 4);
+                    var yuv = ColorYUV.FromYUV(srcLine + j * 4);
+                    Algorithm.conv_to_rgb(yuv).Store(dstLine + j * 4);
                 }
             }
         }
@@ -409,11 +409,11 @@ namespace BRARERIX.Image
                 byte* yLine = yPtr + src_data.Width * y;
                 byte* uLine = uPtr + src_data.Width * y;
                 byte* vLine = vPtr + src_data.Width * y;
-                byte* ptr = dstPtr + dest_data.Stride * (dest_data.Height - y - 1);
+                byte* dstLine = dstPtr + dest_data.Stride * (dest_data.Height - y - 1);
                 for (int x = 0; x < src_data.Width; x++)
                 {
                     var yuv = new ColorYUV((int)yLine[x], (int)uLine[x], (int)vLine[x]);
-                    Algorithm.conv_to_rgb(yuv).Store(ptr + x * 4);
+                    Algorithm.conv_to_rgb(yuv).Store(dstLine + x * 4);
                 }
             }
         }
@@ -436,11 +436,11 @@ namespace BRARERIX.Image
                 byte* yLine = yPtr + src_data.Width * y;
                 byte* uLine = uPtr + src_data.Width * y;
                 byte* vLine = vPtr + src_data.Width * y;
-                byte* ptr = dstPtr + dest_data.Stride * y;
+                byte* dstLine = dstPtr + dest_data.Stride * y;
                 for (int x = 0; x < src_data.Width; x++)
                 {
                     ColorYUV yuv = new ColorYUV((int)yLine[x], (int)uLine[x], (int)vLine[x]);
-                    yuv.Store(ptr + x * 4);
+                    yuv.Store(dstLine + x * 4);
                 }
             }
         }
@@ -451,17 +451,17 @@ namespace BRARERIX.Image
         [ColorConvertFunction(ImageType.Y800, ImageType.RGB32, Algorithm.OptimizationLevel.CSharp)]
         unsafe static void Convert_Y800_to_RGB32_csharp(ImageData dest_data, ImageData src_data)
         {
-            byte* ptr = (byte*)(void*)src_data.BytePtr;
-            byte* ptr2 = (byte*)(void*)dest_data.BytePtr;
+            byte* srcPtr = (byte*)(void*)src_data.BytePtr;
+            byte* dstPtr = (byte*)(void*)dest_data.BytePtr;
             for (int i = 0; i < src_data.Height; i++)
             {
-                byte* ptr3 = ptr + src_data.Stride * (src_data.Height - 1 - i);
-                byte* ptr4 = ptr2 + dest_data.Stride * i;
+                byte* srcLine = srcPtr + src_data.Stride * (src_data.Height - 1 - i);
+                byte* dstLine = dstPtr + dest_data.Stride * i;
                 for (int j = 0; j < src_data.Width; j++)
                 {
                     // Grey is replicated into the first three bytes of each 4-byte pixel. The
                     // fourth byte is left as it was in the destination.
-                    ptr4[j * 4 + 0] = ptr4[j * 4 + 1] = ptr4[j * 4 + 2] = ptr3[j];
+                    dstLine[j * 4 + 0] = dstLine[j * 4 + 1] = dstLine[j * 4 + 2] = srcLine[j];
                 }
             }
         }
@@ -469,17 +469,17 @@ namespace BRARERIX.Image
         [ColorConvertFunction(ImageType.Y800, ImageType.Y16, Algorithm.OptimizationLevel.CSharp)]
         unsafe static void Convert_Y800_to_Y16_csharp(ImageData dest_data, ImageData src_data)
         {
-            byte* ptr = (byte*)(void*)src_data.BytePtr;
-            byte* ptr2 = (byte*)(void*)dest_data.BytePtr;
+            byte* srcPtr = (byte*)(void*)src_data.BytePtr;
+            byte* dstPtr = (byte*)(void*)dest_data.BytePtr;
             for (int i = 0; i < src_data.Height; i++)
             {
-                byte* ptr3 = ptr + src_data.Stride * i;
-                ushort* ptr4 = (ushort*)(ptr2 + dest_data.Stride * i);
+                byte* srcLine = srcPtr + src_data.Stride * i;
+                ushort* dstLine = (ushort*)(dstPtr + dest_data.Stride * i);
                 for (int j = 0; j < src_data.Width; j++)
                 {
                     // Shifting left by 8 maps 8 bits onto 16 bits. For example, 255 becomes 65280
                     // and 1 becomes 256.
-                    ptr4[j] = (ushort)(ptr3[j] << 8);
+                    dstLine[j] = (ushort)(srcLine[j] << 8);
                 }
             }
         }
@@ -487,16 +487,16 @@ namespace BRARERIX.Image
         [ColorConvertFunction(ImageType.RGB64, ImageType.RGB32, Algorithm.OptimizationLevel.CSharp)]
         unsafe static void Convert_RGB64_to_RGB32_csharp(ImageData dest_data, ImageData src_data)
         {
-            byte* ptr = (byte*)(void*)src_data.BytePtr;
-            byte* ptr2 = (byte*)(void*)dest_data.BytePtr;
+            byte* srcPtr = (byte*)(void*)src_data.BytePtr;
+            byte* dstPtr = (byte*)(void*)dest_data.BytePtr;
             for (int i = 0; i < src_data.Height; i++)
             {
-                ushort* ptr3 = (ushort*)(ptr + src_data.Stride * i);
-                byte* ptr4 = ptr2 + dest_data.Stride * i;
+                ushort* srcLine = (ushort*)(srcPtr + src_data.Stride * i);
+                byte* dstLine = dstPtr + dest_data.Stride * i;
                 for (int j = 0; j < src_data.Width; j++)
                 {
-                    ushort* src = ptr3 + j * 4;
-                    byte* dst = ptr4 + j * 4;
+                    ushort* src = srcLine + j * 4;
+                    byte* dst = dstLine + j * 4;
                     // Only the high byte of each 16-bit component is kept. For example, 0x12AB
                     // becomes 0x12. The fourth component is not written.
                     dst[0] = (byte)(src[0] >> 8);
@@ -509,16 +509,16 @@ namespace BRARERIX.Image
         [ColorConvertFunction(ImageType.RGB64, ImageType.RGB128, Algorithm.OptimizationLevel.CSharp)]
         unsafe static void Convert_RGB64_to_RGB128_csharp(ImageData dest_data, ImageData src_data)
         {
-            byte* ptr = (byte*)(void*)src_data.BytePtr;
-            byte* ptr2 = (byte*)(void*)dest_data.BytePtr;
+            byte* srcPtr = (byte*)(void*)src_data.BytePtr;
+            byte* dstPtr = (byte*)(void*)dest_data.BytePtr;
             for (int i = 0; i < src_data.Height; i++)
             {
-                ushort* ptr3 = (ushort*)(ptr + src_data.Stride * i);
-                float* ptr4 = (float*)(ptr2 + dest_data.Stride * i);
+                ushort* srcLine = (ushort*)(srcPtr + src_data.Stride * i);
+                float* dstLine = (float*)(dstPtr + dest_data.Stride * i);
                 for (int j = 0; j < src_data.Width; j++)
                 {
-                    ushort* src = ptr3 + j * 4;
-                    float* dst = ptr4 + j * 4;
+                    ushort* src = srcLine + j * 4;
+                    float* dst = dstLine + j * 4;
                     // Components are scaled into the range 0 to 1, so 65535 maps to 1.0 and 32768
                     // maps to about 0.50001. The fourth float is not written.
                     dst[0] = src[0] / (float)65535;
@@ -535,19 +535,19 @@ namespace BRARERIX.Image
         [ColorConvertFunction(ImageType.Y16, ImageType.RGB32, Algorithm.OptimizationLevel.CSharp)]
         unsafe static void Convert_Y16_to_RGB32_csharp(ImageData dest_data, ImageData src_data)
         {
-            byte* ptr = (byte*)src_data.Ptr;
-            byte* ptr2 = (byte*)dest_data.Ptr;
+            byte* srcPtr = (byte*)src_data.Ptr;
+            byte* dstPtr = (byte*)dest_data.Ptr;
             for (int i = 0; i < src_data.Height; i++)
             {
-                ushort* ptr3 = (ushort*)(ptr + src_data.Stride * (src_data.Height - 1 - i));
-                byte* ptr4 = ptr2 + dest_data.Stride * i;
+                ushort* srcLine = (ushort*)(srcPtr + src_data.Stride * (src_data.Height - 1 - i));
+                byte* dstLine = dstPtr + dest_data.Stride * i;
                 for (int j = 0; j < src_data.Width; j++)
                 {
                     // The source pointer is advanced once per pixel, so j indexes only the
                     // destination. Only the high byte of each sample is kept.
-                    byte value = (byte)(*ptr3++ >> 8);
-                    byte* ptr5 = ptr4 + j * 4;
-                    ptr5[0] = ptr5[1] = ptr5[2] = value;
+                    byte value = (byte)(*srcLine++ >> 8);
+                    byte* dstPixel = dstLine + j * 4;
+                    dstPixel[0] = dstPixel[1] = dstPixel[2] = value;
                 }
             }
         }
@@ -555,18 +555,18 @@ namespace BRARERIX.Image
         [ColorConvertFunction(ImageType.Y16, ImageType.Y16F, Algorithm.OptimizationLevel.CSharp)]
         unsafe static void Convert_Y16_to_Y16F_csharp(ImageData dest_data, ImageData src_data)
         {
-            byte* ptr = (byte*)src_data.Ptr;
-            byte* ptr2 = (byte*)dest_data.Ptr;
+            byte* srcPtr = (byte*)src_data.Ptr;
+            byte* dstPtr = (byte*)dest_data.Ptr;
             for (int i = 0; i < src_data.Height; i++)
             {
-                ushort* ptr3 = (ushort*)(ptr + src_data.Stride * i);
-                float* ptr4 = (float*)(ptr2 + dest_data.Stride * i);
+                ushort* srcLine = (ushort*)(srcPtr + src_data.Stride * i);
+                float* dstLine = (float*)(dstPtr + dest_data.Stride * i);
                 for (int j = 0; j < src_data.Width; j++)
                 {
                     // Source rows use the source stride, while the float rows use the destination
                     // stride. The two strides differ because a float is twice as wide as a ushort.
-                    ushort pixelValue = *ptr3++;
-                    *ptr4++ = pixelValue * scaleToFloat;
+                    ushort pixelValue = *srcLine++;
+                    *dstLine++ = pixelValue * scaleToFloat;
                 }
             }
         }
@@ -574,18 +574,18 @@ namespace BRARERIX.Image
         [ColorConvertFunction(ImageType.Y16F, ImageType.Y16, Algorithm.OptimizationLevel.CSharp)]
         unsafe static void Convert_Y16F_to_Y16_csharp(ImageData dest_data, ImageData src_data)
         {
-            byte* ptr = (byte*)src_data.Ptr;
-            byte* ptr2 = (byte*)dest_data.Ptr;
+            byte* srcPtr = (byte*)src_data.Ptr;
+            byte* dstPtr = (byte*)dest_data.Ptr;
             for (int i = 0; i < src_data.Height; i++)
             {
-                float* ptr3 = (float*)(ptr + src_data.Stride * i);
-                ushort* ptr4 = (ushort*)(ptr2 + dest_data.Stride * i);
+                float* srcLine = (float*)(srcPtr + src_data.Stride * i);
+                ushort* dstLine = (ushort*)(dstPtr + dest_data.Stride * i);
                 for (int j = 0; j < src_data.Width; j++)
                 {
                     // The cast truncates toward zero, so 0.5 becomes 32767 (from 32767.5). Values
                     // are not clamped, so the input is expected to lie within 0..1.
-                    float pixelValue = *ptr3++;
-                    *ptr4++ = (ushort)(pixelValue * 65535);
+                    float pixelValue = *srcLine++;
+                    *dstLine++ = (ushort)(pixelValue * 65535);
                 }
             }
         }
@@ -593,12 +593,12 @@ namespace BRARERIX.Image
         [ColorConvertFunction(ImageType.Y16, ImageType.Y800, Algorithm.OptimizationLevel.CSharp)]
         unsafe static void Convert_Y16_to_Y800_csharp(ImageData dest_data, ImageData src_data)
         {
-            byte* ptr = (byte*)src_data.Ptr;
-            byte* ptr2 = (byte*)dest_data.Ptr;
+            byte* srcPtr = (byte*)src_data.Ptr;
+            byte* dstPtr = (byte*)dest_data.Ptr;
             for (int i = 0; i < src_data.Height; i++)
             {
-                ushort* src = (ushort*)(ptr + src_data.Stride * i);
-                byte* dest = ptr2 + dest_data.Stride * i;
+                ushort* src = (ushort*)(srcPtr + src_data.Stride * i);
+                byte* dest = dstPtr + dest_data.Stride * i;
                 for (int j = 0; j < src_data.Width; j++)
                 {
                     // Keeping only the high byte turns 0xFFFF into 255 and 0x00FF into 0.
