@@ -30,8 +30,8 @@ namespace BRARERIX.Image
         {
             // A pointer to the start of the source buffer. Rows are reached by adding multiples of
             // Stride.
-            byte* srcPtr = (byte*)(void*)src_data.BytePtr;
-            byte* dstPtr = (byte*)(void*)dest_data.BytePtr;
+            byte* srcPtr = src_data.BytePtr;
+            byte* dstPtr = dest_data.BytePtr;
             for (int i = 0; i < src_data.Height; i++)
             {
                 // The source is read bottom-up: destination row i comes from source row
@@ -54,8 +54,8 @@ namespace BRARERIX.Image
         [ColorConvertFunction(ImageType.RGB64, ImageType.Y16, Algorithm.OptimizationLevel.CSharp)]
         internal unsafe static void Convert_RGB64_to_Y16_csharp(ImageData dest_data, ImageData src_data)
         {
-            byte* srcPtr = (byte*)(void*)src_data.BytePtr;
-            byte* dstPtr = (byte*)(void*)dest_data.BytePtr;
+            byte* srcPtr = src_data.BytePtr;
+            byte* dstPtr = dest_data.BytePtr;
             for (int i = 0; i < src_data.Height; i++)
             {
                 // The row is located in bytes using Stride first and cast afterwards, because
@@ -75,8 +75,8 @@ namespace BRARERIX.Image
         [ColorConvertFunction(ImageType.RGB32, ImageType.RGB24, Algorithm.OptimizationLevel.CSharp)]
         internal unsafe static void Convert_RGB32_to_RGB24_csharp(ImageData dest_data, ImageData src_data)
         {
-            byte* srcPtr = (byte*)(void*)src_data.BytePtr;
-            byte* dstPtr = (byte*)(void*)dest_data.BytePtr;
+            byte* srcPtr = src_data.BytePtr;
+            byte* dstPtr = dest_data.BytePtr;
             for (int i = 0; i < src_data.Height; i++)
             {
                 byte* srcLine = srcPtr + src_data.Stride * (src_data.Height - 1 - i);
@@ -97,8 +97,8 @@ namespace BRARERIX.Image
         [ColorConvertFunction(ImageType.RGB24, ImageType.RGB32, Algorithm.OptimizationLevel.CSharp)]
         internal unsafe static void Convert_RGB24_to_RGB32_csharp(ImageData dest_data, ImageData src_data)
         {
-            byte* srcPtr = (byte*)(void*)src_data.BytePtr;
-            byte* dstPtr = (byte*)(void*)dest_data.BytePtr;
+            byte* srcPtr = src_data.BytePtr;
+            byte* dstPtr = dest_data.BytePtr;
             for (int i = 0; i < src_data.Height; i++)
             {
                 byte* srcLine = srcPtr + src_data.Stride * (src_data.Height - 1 - i);
@@ -117,8 +117,8 @@ namespace BRARERIX.Image
         [ColorConvertFunction(ImageType.RGB32, ImageType.YUV32, Algorithm.OptimizationLevel.CSharp)]
         internal unsafe static void Convert_RGB32_to_YUV_csharp(ImageData dest_data, ImageData src_data)
         {
-            byte* srcPtr = (byte*)(void*)src_data.BytePtr;
-            byte* dstPtr = (byte*)(void*)dest_data.BytePtr;
+            byte* srcPtr = src_data.BytePtr;
+            byte* dstPtr = dest_data.BytePtr;
             for (int i = 0; i < src_data.Height; i++)
             {
                 // In this method the flip is done on the destination side: the source is read
@@ -144,8 +144,8 @@ namespace BRARERIX.Image
             // 640x480, U starts at byte 307200 and V at byte 614400, so the buffer must hold 3 *
             // Width * Height bytes. The destination stride is not used.
             var planarSize = dest_data.Width * dest_data.Height;
-            byte* srcPtr = (byte*)src_data.BytePtr;
-            byte* yPtr = (byte*)dest_data.BytePtr;
+            byte* srcPtr = src_data.BytePtr;
+            byte* yPtr = dest_data.BytePtr;
             byte* uPtr = yPtr + planarSize;
             byte* vPtr = uPtr + planarSize;
             for (int y = 0; y < src_data.Height; y++)
@@ -175,8 +175,8 @@ namespace BRARERIX.Image
         internal unsafe static void Convert_YUV32_to_YUV8planar_csharp(ImageData dest_data, ImageData src_data)
         {
             var planarSize = dest_data.Width * dest_data.Height;
-            byte* srcPtr = (byte*)src_data.BytePtr;
-            byte* yPtr = (byte*)dest_data.BytePtr;
+            byte* srcPtr = src_data.BytePtr;
+            byte* yPtr = dest_data.BytePtr;
             byte* uPtr = yPtr + planarSize;
             byte* vPtr = uPtr + planarSize;
             for (int y = 0; y < src_data.Height; y++)
@@ -203,8 +203,8 @@ namespace BRARERIX.Image
         internal unsafe static void Convert_Y800_to_YUV8planar_csharp(ImageData dest_data, ImageData src_data)
         {
             var planarSize = dest_data.Width * dest_data.Height;
-            byte* srcPtr = (byte*)src_data.BytePtr;
-            byte* yPtr = (byte*)dest_data.BytePtr;
+            byte* srcPtr = src_data.BytePtr;
+            byte* yPtr = dest_data.BytePtr;
             byte* uPtr = yPtr + planarSize;
             byte* vPtr = uPtr + planarSize;
             for (int y = 0; y < src_data.Height; y++)
@@ -240,8 +240,8 @@ namespace BRARERIX.Image
         [ColorConvertFunction(ImageType.RGB32, ImageType.Y800, Algorithm.OptimizationLevel.CSharp)]
         internal unsafe static void Convert_RGB32_to_Y800_csharp(ImageData dest_data, ImageData src_data)
         {
-            byte* srcPtr = (byte*)(void*)src_data.BytePtr;
-            byte* dstPtr = (byte*)(void*)dest_data.BytePtr;
+            byte* srcPtr = src_data.BytePtr;
+            byte* dstPtr = dest_data.BytePtr;
 
             for (int i = 0; i < src_data.Height; i++)
             {
@@ -263,7 +263,7 @@ namespace BRARERIX.Image
             // BytePtr before the cast to ushort*, because adding them to a ushort* would double
             // them.
             var planarSize = dest_data.Width * dest_data.Height * 2;
-            byte* srcPtr = (byte*)src_data.BytePtr;
+            byte* srcPtr = src_data.BytePtr;
             ushort* yPtr = (ushort*)dest_data.Ptr;
             ushort* uPtr = (ushort*)(dest_data.BytePtr + planarSize);
             ushort* vPtr = (ushort*)(dest_data.BytePtr + planarSize + planarSize);
@@ -296,7 +296,7 @@ namespace BRARERIX.Image
             // Same byte-based plane layout as the RGB32 version: 2 * Width * Height bytes per
             // plane, with the offsets taken from the byte pointer.
             var planarSize = dest_data.Width * dest_data.Height * 2;
-            byte* srcPtr = (byte*)src_data.BytePtr;
+            byte* srcPtr = src_data.BytePtr;
             ushort* yPtr = (ushort*)dest_data.Ptr;
             ushort* uPtr = (ushort*)(dest_data.BytePtr + planarSize);
             ushort* vPtr = (ushort*)(dest_data.BytePtr + planarSize + planarSize);
@@ -324,8 +324,8 @@ namespace BRARERIX.Image
             // The source planes are assumed to be tightly packed, with each plane exactly 2 *
             // Width * Height bytes. src_data.Stride plays no part in locating planes or rows.
             var planarSize = src_data.Width * src_data.Height * 2;
-            var srcPtr = (byte*)src_data.BytePtr;
-            var dstPtr = (byte*)dest_data.BytePtr;
+            var srcPtr = src_data.BytePtr;
+            var dstPtr = dest_data.BytePtr;
             ushort* yPtr = (ushort*)src_data.Ptr;
             ushort* uPtr = (ushort*)(src_data.BytePtr + planarSize);
             ushort* vPtr = (ushort*)(src_data.BytePtr + (planarSize * 2));
@@ -350,8 +350,8 @@ namespace BRARERIX.Image
         unsafe static void Convert_YUV16planar_to_RGB64_csharp(ImageData dest_data, ImageData src_data)
         {
             var planarSize = src_data.Width * src_data.Height * 2;
-            var srcPtr = (byte*)src_data.BytePtr;
-            var dstPtr = (byte*)dest_data.BytePtr;
+            var srcPtr = src_data.BytePtr;
+            var dstPtr = dest_data.BytePtr;
             ushort* yPtr = (ushort*)src_data.Ptr;
             ushort* uPtr = (ushort*)(src_data.BytePtr + planarSize);
             ushort* vPtr = (ushort*)(src_data.BytePtr + (planarSize * 2));
@@ -376,8 +376,8 @@ namespace BRARERIX.Image
         [ColorConvertFunction(ImageType.YUV32, ImageType.RGB32, Algorithm.OptimizationLevel.CSharp)]
         unsafe static void Convert_YUV32_to_RGB32_csharp(ImageData dest_data, ImageData src_data)
         {
-            byte* srcPtr = (byte*)(void*)src_data.BytePtr;
-            byte* dstPtr = (byte*)(void*)dest_data.BytePtr;
+            byte* srcPtr = src_data.BytePtr;
+            byte* dstPtr = dest_data.BytePtr;
             for (int i = 0; i < src_data.Height; i++)
             {
                 byte* srcLine = srcPtr + src_data.Stride * i;
@@ -398,11 +398,11 @@ namespace BRARERIX.Image
         unsafe static void Convert_YUV8planar_to_RGB32_csharp(ImageData dest_data, ImageData src_data)
         {
             var planarSize = src_data.Width * src_data.Height;
-            var srcPtr = (byte*)src_data.BytePtr;
+            var srcPtr = src_data.BytePtr;
             var yPtr = srcPtr;
             var uPtr = srcPtr + planarSize;
             var vPtr = srcPtr + planarSize * 2;
-            var dstPtr = (byte*)dest_data.BytePtr;
+            var dstPtr = dest_data.BytePtr;
 
             for (int y = 0; y < src_data.Height; y++)
             {
@@ -412,7 +412,7 @@ namespace BRARERIX.Image
                 byte* dstLine = dstPtr + dest_data.Stride * (dest_data.Height - y - 1);
                 for (int x = 0; x < src_data.Width; x++)
                 {
-                    var yuv = new ColorYUV((int)yLine[x], (int)uLine[x], (int)vLine[x]);
+                    var yuv = new ColorYUV(yLine[x], uLine[x], vLine[x]);
                     Algorithm.conv_to_rgb(yuv).Store(dstLine + x * 4);
                 }
             }
@@ -425,11 +425,11 @@ namespace BRARERIX.Image
         internal unsafe static void Convert_YUV8planar_to_YUV32_csharp(ImageData dest_data, ImageData src_data)
         {
             var planarSize = src_data.Width * src_data.Height;
-            byte* srcPtr = (byte*)src_data.BytePtr;
+            byte* srcPtr = src_data.BytePtr;
             byte* yPtr = srcPtr;
             byte* uPtr = yPtr + planarSize;
             byte* vPtr = uPtr + planarSize;
-            var dstPtr = (byte*)dest_data.BytePtr;
+            var dstPtr = dest_data.BytePtr;
 
             for (int y = 0; y < src_data.Height; y++)
             {
@@ -439,7 +439,7 @@ namespace BRARERIX.Image
                 byte* dstLine = dstPtr + dest_data.Stride * y;
                 for (int x = 0; x < src_data.Width; x++)
                 {
-                    ColorYUV yuv = new ColorYUV((int)yLine[x], (int)uLine[x], (int)vLine[x]);
+                    ColorYUV yuv = new ColorYUV(yLine[x], uLine[x], vLine[x]);
                     yuv.Store(dstLine + x * 4);
                 }
             }
@@ -451,8 +451,8 @@ namespace BRARERIX.Image
         [ColorConvertFunction(ImageType.Y800, ImageType.RGB32, Algorithm.OptimizationLevel.CSharp)]
         unsafe static void Convert_Y800_to_RGB32_csharp(ImageData dest_data, ImageData src_data)
         {
-            byte* srcPtr = (byte*)(void*)src_data.BytePtr;
-            byte* dstPtr = (byte*)(void*)dest_data.BytePtr;
+            byte* srcPtr = src_data.BytePtr;
+            byte* dstPtr = dest_data.BytePtr;
             for (int i = 0; i < src_data.Height; i++)
             {
                 byte* srcLine = srcPtr + src_data.Stride * (src_data.Height - 1 - i);
@@ -469,8 +469,8 @@ namespace BRARERIX.Image
         [ColorConvertFunction(ImageType.Y800, ImageType.Y16, Algorithm.OptimizationLevel.CSharp)]
         unsafe static void Convert_Y800_to_Y16_csharp(ImageData dest_data, ImageData src_data)
         {
-            byte* srcPtr = (byte*)(void*)src_data.BytePtr;
-            byte* dstPtr = (byte*)(void*)dest_data.BytePtr;
+            byte* srcPtr = src_data.BytePtr;
+            byte* dstPtr = dest_data.BytePtr;
             for (int i = 0; i < src_data.Height; i++)
             {
                 byte* srcLine = srcPtr + src_data.Stride * i;
@@ -487,8 +487,8 @@ namespace BRARERIX.Image
         [ColorConvertFunction(ImageType.RGB64, ImageType.RGB32, Algorithm.OptimizationLevel.CSharp)]
         unsafe static void Convert_RGB64_to_RGB32_csharp(ImageData dest_data, ImageData src_data)
         {
-            byte* srcPtr = (byte*)(void*)src_data.BytePtr;
-            byte* dstPtr = (byte*)(void*)dest_data.BytePtr;
+            byte* srcPtr = src_data.BytePtr;
+            byte* dstPtr = dest_data.BytePtr;
             for (int i = 0; i < src_data.Height; i++)
             {
                 ushort* srcLine = (ushort*)(srcPtr + src_data.Stride * i);
@@ -509,8 +509,8 @@ namespace BRARERIX.Image
         [ColorConvertFunction(ImageType.RGB64, ImageType.RGB128, Algorithm.OptimizationLevel.CSharp)]
         unsafe static void Convert_RGB64_to_RGB128_csharp(ImageData dest_data, ImageData src_data)
         {
-            byte* srcPtr = (byte*)(void*)src_data.BytePtr;
-            byte* dstPtr = (byte*)(void*)dest_data.BytePtr;
+            byte* srcPtr = src_data.BytePtr;
+            byte* dstPtr = dest_data.BytePtr;
             for (int i = 0; i < src_data.Height; i++)
             {
                 ushort* srcLine = (ushort*)(srcPtr + src_data.Stride * i);
