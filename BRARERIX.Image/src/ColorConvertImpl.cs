@@ -42,7 +42,6 @@ namespace BRARERIX.Image
                 for (int j = 0; j < src_data.Width; j++)
                 {
                     var rgb = ColorRGB.FromRGB32(srcLine + j * 4);
-                    Algorithm.conv_to_yuv(rgb);
                     dstLine[j] = (ushort)(Algorithm.conv_to_yuv(rgb).Y * 256);
                 }
             }
@@ -324,7 +323,6 @@ namespace BRARERIX.Image
             // The source planes are assumed to be tightly packed, with each plane exactly 2 *
             // Width * Height bytes. src_data.Stride plays no part in locating planes or rows.
             var planarSize = src_data.Width * src_data.Height * 2;
-            var srcPtr = src_data.BytePtr;
             var dstPtr = dest_data.BytePtr;
             ushort* yPtr = (ushort*)src_data.Ptr;
             ushort* uPtr = (ushort*)(src_data.BytePtr + planarSize);
@@ -350,7 +348,6 @@ namespace BRARERIX.Image
         unsafe static void Convert_YUV16planar_to_RGB64_csharp(ImageData dest_data, ImageData src_data)
         {
             var planarSize = src_data.Width * src_data.Height * 2;
-            var srcPtr = src_data.BytePtr;
             var dstPtr = dest_data.BytePtr;
             ushort* yPtr = (ushort*)src_data.Ptr;
             ushort* uPtr = (ushort*)(src_data.BytePtr + planarSize);
