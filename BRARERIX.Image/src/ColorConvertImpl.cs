@@ -599,8 +599,8 @@ namespace BRARERIX.Image
                 for (int j = 0; j < src_data.Width; j++)
                 {
                     // Keeping only the high byte turns 0xFFFF into 255 and 0x00FF into 0.
-                    var tmpVal = *src++;
-                    *dest++ = (byte)(tmpVal >> 8);
+                    var pixelValue = *src++;
+                    *dest++ = (byte)(pixelValue >> 8);
                 }
             }
         }
