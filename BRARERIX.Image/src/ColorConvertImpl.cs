@@ -674,7 +674,7 @@ namespace BRARERIX.Image
         }
 
         [ColorConvertFunction(ImageType.YUV16planar, ImageType.RGB32, Algorithm.OptimizationLevel.C)]
-        internal static void Convert_YUV16planar_to_RGB32_0(ImageData dest_data, ImageData src_data)
+        internal static void Convert_YUV16planar_to_RGB32_c(ImageData dest_data, ImageData src_data)
         {
             // This uses the same native entry point as the SSE4_1 registration below. Only the
             // feature argument differs, and the native code chooses its path from that argument.
@@ -682,31 +682,31 @@ namespace BRARERIX.Image
         }
 
         [ColorConvertFunction(ImageType.YUV16planar, ImageType.RGB32, Algorithm.OptimizationLevel.SSE4_1)]
-        internal static void Convert_YUV16planar_to_RGB32_1(ImageData dest_data, ImageData src_data)
+        internal static void Convert_YUV16planar_to_RGB32_sse4_1(ImageData dest_data, ImageData src_data)
         {
             NativeMethods.transform_YUV16planar_to_RGB32(dest_data.GetImgDescriptor(), src_data.GetImgDescriptor(), 0x3f);
         }
 
         [ColorConvertFunction(ImageType.YUV16planar, ImageType.RGB24, Algorithm.OptimizationLevel.C)]
-        internal static void Convert_YUV16planar_to_RGB24_0(ImageData dest_data, ImageData src_data)
+        internal static void Convert_YUV16planar_to_RGB24_c(ImageData dest_data, ImageData src_data)
         {
             NativeMethods.transform_YUV16planar_to_RGB24(dest_data.GetImgDescriptor(), src_data.GetImgDescriptor(), 0);
         }
 
         [ColorConvertFunction(ImageType.YUV16planar, ImageType.RGB24, Algorithm.OptimizationLevel.SSE4_1)]
-        internal static void Convert_YUV16planar_to_RGB24_1(ImageData dest_data, ImageData src_data)
+        internal static void Convert_YUV16planar_to_RGB24_sse4_1(ImageData dest_data, ImageData src_data)
         {
             NativeMethods.transform_YUV16planar_to_RGB24(dest_data.GetImgDescriptor(), src_data.GetImgDescriptor(), 0x3f);
         }
 
         [ColorConvertFunction(ImageType.YUV16planar, ImageType.RGB64, Algorithm.OptimizationLevel.C)]
-        internal static void Convert_YUV16planar_to_RGB64_0(ImageData dest_data, ImageData src_data)
+        internal static void Convert_YUV16planar_to_RGB64_c(ImageData dest_data, ImageData src_data)
         {
             NativeMethods.transform_YUV16planar_to_RGB64(dest_data.GetImgDescriptor(), src_data.GetImgDescriptor(), 0);
         }
 
         [ColorConvertFunction(ImageType.YUV16planar, ImageType.RGB64, Algorithm.OptimizationLevel.SSE4_1)]
-        internal static void Convert_YUV16planar_to_RGB64_1(ImageData dest_data, ImageData src_data)
+        internal static void Convert_YUV16planar_to_RGB64_sse4_1(ImageData dest_data, ImageData src_data)
         {
             NativeMethods.transform_YUV16planar_to_RGB64(dest_data.GetImgDescriptor(), src_data.GetImgDescriptor(), 0x3f);
         }
