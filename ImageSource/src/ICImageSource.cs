@@ -29,7 +29,7 @@ namespace ImageSource
             _eventContext.OnDevicePrepare();
             SetInternalDevice(name);
 
-            InitPorperties();
+            InitProperties();
             _eventContext.OnDevicePrepared();
         }
 
@@ -211,7 +211,7 @@ namespace ImageSource
                 oldSink.Dispose();
         }
 
-        private void InitPorperties()
+        private void InitProperties()
         {
             var customProperties = ICPropertyFactory.CreateProperties(this);
             // The binning and skipping property is placed first. It is created after the others
@@ -226,7 +226,7 @@ namespace ImageSource
                 {
                     foreach (var itf in element.Interfaces)
                     {
-                        itf.PropertyBeforeChange += itf_PropertyChange;
+                        itf.PropertyBeforeChange += itf_PropertyBeforeChange;
                         itf.PropertyChanged += itf_PropertyChanged;
                         itf.PropertyChanging += itf_PropertyChanging;
                         itf.PropertyInvalid += itf_PropertyInvalid;                        
@@ -254,7 +254,7 @@ namespace ImageSource
             _eventContext.OnPropertyChanged(e);
         }
 
-        private void itf_PropertyChange(object sender, PropertyUpdateEventArgs e)
+        private void itf_PropertyBeforeChange(object sender, PropertyUpdateEventArgs e)
         {
             _eventContext.OnPropertyBeforeChange(e);
         }
