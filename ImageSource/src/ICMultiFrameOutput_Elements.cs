@@ -21,24 +21,24 @@ namespace ImageSource
         /// The property must already hold an element with ID Value that has a Switch interface.
         /// Each interface constructor looks that switch up with First and throws if it is absent.
         /// </summary>
-        public static void Init(Property multiFrameOutputPtroperty)
+        public static void Init(Property multiFrameOutputProperty)
         {
             var autoInterfaces = new List<PropertyInterface>();
-            var autoEle = new ICPropertyElement(multiFrameOutputPtroperty, PropertyElementID.Auto, autoInterfaces, ICMultiFrameOutputAutoElement);
+            var autoEle = new ICPropertyElement(multiFrameOutputProperty, PropertyElementID.Auto, autoInterfaces, ICMultiFrameOutputAutoElement);
 
             var stackingInterfaces = new List<PropertyInterface>();
             // This element gets the stacking interface Guid rather than the stacking element Guid,
             // so the element and its interface share one Guid. The stacking element Guid field is
             // left unused.
-            var stackingEle = new ICPropertyElement(multiFrameOutputPtroperty, PropertyElementID.Stacking, stackingInterfaces, ICMultiFrameOutputStackingInterface);
+            var stackingEle = new ICPropertyElement(multiFrameOutputProperty, PropertyElementID.Stacking, stackingInterfaces, ICMultiFrameOutputStackingInterface);
 
             // The interface lists are filled only after both elements exist, because each
             // interface constructor takes its element. The elements keep a reference to these same
             // lists, so interfaces added here become visible through them.
-            autoInterfaces.Add(new ICMultiFrameOutputAutoItf(multiFrameOutputPtroperty, autoEle, ICMultiFrameOutputAutoInterface) );
-            stackingInterfaces.Add(new ICMultiFrameOutputStackingItf(multiFrameOutputPtroperty, stackingEle, ICMultiFrameOutputStackingInterface) );
+            autoInterfaces.Add(new ICMultiFrameOutputAutoItf(multiFrameOutputProperty, autoEle, ICMultiFrameOutputAutoInterface) );
+            stackingInterfaces.Add(new ICMultiFrameOutputStackingItf(multiFrameOutputProperty, stackingEle, ICMultiFrameOutputStackingInterface) );
 
-            (multiFrameOutputPtroperty as ICProperty).AddElements(new List<PropertyElement> { autoEle, stackingEle });
+            (multiFrameOutputProperty as ICProperty).AddElements(new List<PropertyElement> { autoEle, stackingEle });
 
         }
 
@@ -61,13 +61,13 @@ namespace ImageSource
             /// </summary>
             private SwitchInterface _multiFrameOutputModeSwitch;
 
-            public ICMultiFrameOutputAutoItf(Property multiFrameOutputPtroperty, ICPropertyElement element, Guid guid) : base(element, PropertyInterfaceID.Switch)
+            public ICMultiFrameOutputAutoItf(Property multiFrameOutputProperty, ICPropertyElement element, Guid guid) : base(element, PropertyInterfaceID.Switch)
             {
                 Guid = guid;
                 // Overwrites the name the element constructor set from the ID string.
                 element.Name = "Auto";
                 _source = (element.Property as ICProperty).Source as ICImageSource;
-                _multiFrameOutputModeSwitch = multiFrameOutputPtroperty.Elements.First(e => e.ID == PropertyElementID.Value).Interfaces.First(i => i.ID == PropertyInterfaceID.Switch) as SwitchInterface;
+                _multiFrameOutputModeSwitch = multiFrameOutputProperty.Elements.First(e => e.ID == PropertyElementID.Value).Interfaces.First(i => i.ID == PropertyInterfaceID.Switch) as SwitchInterface;
                 Update();
             }
 
@@ -119,12 +119,12 @@ namespace ImageSource
 
             private SwitchInterface _multiFrameOutputModeSwitch;
 
-            public ICMultiFrameOutputStackingItf(Property multiFrameOutputPtroperty, ICPropertyElement element, Guid guid) : base(element, PropertyInterfaceID.Switch)
+            public ICMultiFrameOutputStackingItf(Property multiFrameOutputProperty, ICPropertyElement element, Guid guid) : base(element, PropertyInterfaceID.Switch)
             {
                 Guid = guid;
                 element.Name = "Stacking";
                 _source = (element.Property as ICProperty).Source as ICImageSource;
-                _multiFrameOutputModeSwitch = multiFrameOutputPtroperty.Elements.First(e => e.ID == PropertyElementID.Value).Interfaces.First(i => i.ID == PropertyInterfaceID.Switch) as SwitchInterface;
+                _multiFrameOutputModeSwitch = multiFrameOutputProperty.Elements.First(e => e.ID == PropertyElementID.Value).Interfaces.First(i => i.ID == PropertyInterfaceID.Switch) as SwitchInterface;
                 Update();
             }
 
