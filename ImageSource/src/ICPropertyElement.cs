@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using BRARERIX.Imaging;
 using Util;
-using SourceConstraintDelegate = ImageSource.ICVCDPropertyInterface.AvailabilityConstraintDelegate;
 
 namespace ImageSource
 {

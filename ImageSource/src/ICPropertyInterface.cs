@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using BRARERIX.Imaging;
-using SourceConstraintDelegate = ImageSource.ICVCDPropertyInterface.AvailabilityConstraintDelegate;
 using Util;
 
 namespace ImageSource
@@ -130,7 +129,7 @@ namespace ImageSource
         /// An optional extra rule taken from the factory. Its key is the property ID, element ID
         /// and interface ID joined as text.
         /// </summary>
-        private SourceConstraintDelegate AvailabilityConstraint = null;
+        private AvailabilityConstraintDelegate AvailabilityConstraint = null;
 
         public VCDPropertyInterface VCDInterface { get; private set; }
 
