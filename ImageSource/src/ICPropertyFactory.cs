@@ -311,13 +311,13 @@ namespace ImageSource
                 ICMultiFrameOutput_Elements.Init(multiFrameOutputMode);
             }
             
-            Property toneMappingTMG = properties.FirstOrDefault(p => { return p.ID == PropertyID.ToneMapping; });
-            if (toneMappingTMG != null)
+            Property toneMapping = properties.FirstOrDefault(p => { return p.ID == PropertyID.ToneMapping; });
+            if (toneMapping != null)
             {
                 // This lookup finds the ToneMapping property added before the loop, since the loop
                 // excludes the same GUID. The cast to ICProperty inside Init depends on that
                 // property being an ICProperty.
-                ICPropertyFactory.TonemappingExtension.Init(source, toneMappingTMG);
+                ICPropertyFactory.TonemappingExtension.Init(source, toneMapping);
             }
                 
             // Sorting has to come after the multi-frame and tone-mapping Init calls. Those calls
@@ -363,10 +363,10 @@ namespace ImageSource
         /// </summary>
         static void DisableSwitch(ICImagingControl ic, string item)
         {
-            var _toneMapping = (VCDSwitchProperty)ic.VCDPropertyItems.FindInterface(item, VCDIDs.VCDElement_Value, VCDIDs.VCDInterface_Switch);
-            if (_toneMapping != null)
+            var valueSwitch = (VCDSwitchProperty)ic.VCDPropertyItems.FindInterface(item, VCDIDs.VCDElement_Value, VCDIDs.VCDInterface_Switch);
+            if (valueSwitch != null)
             {
-                _toneMapping.Switch = false;
+                valueSwitch.Switch = false;
             }
         }
 
@@ -441,7 +441,7 @@ namespace ImageSource
                     // A grey format with a known Bayer pattern counts as colour, because it can be
                     // demosaiced. This check runs before the plain grey rule below.
                     if (videoFormat.Value.Contains("Y16") || videoFormat.Value.Contains("Y800"))
-                        return ((ImageSource)s).BayerFormat != BayerFormat.MONO;
+                        return s.BayerFormat != BayerFormat.MONO;
                 }
 
                 if (videoFormat != null)
@@ -509,10 +509,10 @@ namespace ImageSource
                     var multiFrameOutputMode_Property = s.Properties.FirstOrDefault(property => { return property.ID == PropertyID.MultiFrameOutputMode; });
                     if(multiFrameOutputMode_Property != null)
                     {
-                        var multiFrameOutputMode_Elemnt = multiFrameOutputMode_Property.Elements.FirstOrDefault(element => { return element.ID == PropertyElementID.Value; });
-                        if(multiFrameOutputMode_Elemnt != null)
+                        var multiFrameOutputMode_Element = multiFrameOutputMode_Property.Elements.FirstOrDefault(element => { return element.ID == PropertyElementID.Value; });
+                        if(multiFrameOutputMode_Element != null)
                         {
-                            var multiFrameOutputMode = (SwitchInterface)multiFrameOutputMode_Elemnt.Interfaces.FirstOrDefault(itf => { return itf.ID == PropertyInterfaceID.Switch; });
+                            var multiFrameOutputMode = (SwitchInterface)multiFrameOutputMode_Element.Interfaces.FirstOrDefault(itf => { return itf.ID == PropertyInterfaceID.Switch; });
                             if (multiFrameOutputMode != null)
                                 return (multiFrameOutputMode.Available && !multiFrameOutputMode.Switch);
                         }
@@ -526,17 +526,17 @@ namespace ImageSource
             /// True when the tone-mapping switch is available and off, or when it can't be found.
             /// Gamma is tied to this, so Gamma is offered whenever tone mapping is off.
             /// </summary>
-            public static bool TonemappingDiabled(ImageSource s, Property p, PropertyElement e, PropertyInterface i)
+            public static bool TonemappingDisabled(ImageSource s, Property p, PropertyElement e, PropertyInterface i)
             {
                 try
                 {
                     var toneMapping_Property = s.Properties.FirstOrDefault(property => { return property.ID == PropertyID.ToneMapping; });
                     if (toneMapping_Property != null)
                     {
-                        var toneMapping_Elemnt = toneMapping_Property.Elements.FirstOrDefault(element => { return element.ID == PropertyElementID.Value; });
-                        if (toneMapping_Elemnt != null)
+                        var toneMapping_Element = toneMapping_Property.Elements.FirstOrDefault(element => { return element.ID == PropertyElementID.Value; });
+                        if (toneMapping_Element != null)
                         {
-                            var toneMapping = (SwitchInterface)toneMapping_Elemnt.Interfaces.FirstOrDefault(itf => { return itf.ID == PropertyInterfaceID.Switch; });
+                            var toneMapping = (SwitchInterface)toneMapping_Element.Interfaces.FirstOrDefault(itf => { return itf.ID == PropertyInterfaceID.Switch; });
                             if (toneMapping != null)
                                 return (toneMapping.Available && !toneMapping.Switch);
                         }
@@ -546,12 +546,12 @@ namespace ImageSource
                 return true;
             }
             /// <summary>
-            /// The exact inverse of TonemappingDiabled. As a result, the tone-mapping sub-controls
+            /// The exact inverse of TonemappingDisabled. As a result, the tone-mapping sub-controls
             /// are hidden whenever the switch can't be found.
             /// </summary>
             public static bool TonemappingEnabled(ImageSource s, Property p, PropertyElement e, PropertyInterface i)
             {
-                return !TonemappingDiabled(s, p, e, i);
+                return !TonemappingDisabled(s, p, e, i);
             }
 
 
@@ -604,7 +604,7 @@ namespace ImageSource
             { PropertyID.Hue.ToString() + PropertyElementID.Value.ToString() + PropertyInterfaceID.Range.ToString(), AvailablilityConstraints.VideoIsColor},
             { PropertyID.Saturation.ToString() + PropertyElementID.Value.ToString() + PropertyInterfaceID.Range.ToString(), AvailablilityConstraints.VideoIsColor},
             
-            { PropertyID.Gamma.ToString() + PropertyElementID.Value.ToString() + PropertyInterfaceID.Range.ToString(), AvailablilityConstraints.TonemappingDiabled},
+            { PropertyID.Gamma.ToString() + PropertyElementID.Value.ToString() + PropertyInterfaceID.Range.ToString(), AvailablilityConstraints.TonemappingDisabled},
             
             { PropertyID.ToneMapping.ToString() + PropertyElementID.ToneMappingIntensity.ToString() + PropertyInterfaceID.AbsoluteValue.ToString(), AvailablilityConstraints.TonemappingEnabled},
             { PropertyID.ToneMapping.ToString() + PropertyElementID.ToneMappingContrast.ToString() + PropertyInterfaceID.Range.ToString(), AvailablilityConstraints.TonemappingEnabled},
@@ -621,21 +621,21 @@ namespace ImageSource
             public static void Init(ICImageSource source, Property p)
             {
                 #region ToneMapping16Bit
-                List<PropertyInterface> tonemapping_16_value = new List<PropertyInterface>();
+                List<PropertyInterface> toneMapping16BitInterfaces = new List<PropertyInterface>();
                 // The element is created before its interface list is filled. The interface needs
                 // the element as its parent, and the element holds the same list object, so items
                 // added to the list afterwards still reach it.
-                ICPropertyElement _tonemapping_16_value = new ICPropertyElement(p, PropertyElementID.ToneMapping16Bit, tonemapping_16_value, ICPropertyFactory.ElementGuid(PropertyElementID.ToneMapping16Bit));
-                tonemapping_16_value.Add(new ICFilterProperty.CustomSwitchInterface(_tonemapping_16_value, true));
+                ICPropertyElement toneMapping16BitElement = new ICPropertyElement(p, PropertyElementID.ToneMapping16Bit, toneMapping16BitInterfaces, ICPropertyFactory.ElementGuid(PropertyElementID.ToneMapping16Bit));
+                toneMapping16BitInterfaces.Add(new ICFilterProperty.CustomSwitchInterface(toneMapping16BitElement, true));
                 #endregion
                 #region ToneMappingContrast
-                List<PropertyInterface> toneMappingContrast_value = new List<PropertyInterface>();
-                ICPropertyElement _toneMappingContrast_value = new ICPropertyElement(p, PropertyElementID.ToneMappingContrast, toneMappingContrast_value, ICPropertyFactory.ElementGuid(PropertyElementID.ToneMappingContrast));
+                List<PropertyInterface> toneMappingContrastInterfaces = new List<PropertyInterface>();
+                ICPropertyElement toneMappingContrastElement = new ICPropertyElement(p, PropertyElementID.ToneMappingContrast, toneMappingContrastInterfaces, ICPropertyFactory.ElementGuid(PropertyElementID.ToneMappingContrast));
                 // Contrast range from 100 to 200, with the last argument 120.
-                toneMappingContrast_value.Add(new ICFilterProperty.CustomRangeInterface(_toneMappingContrast_value, 100, 200, 120));
+                toneMappingContrastInterfaces.Add(new ICFilterProperty.CustomRangeInterface(toneMappingContrastElement, 100, 200, 120));
                 #endregion
                 
-                ((ICProperty)p).AddElements(new List<PropertyElement>() { _toneMappingContrast_value, _tonemapping_16_value });
+                ((ICProperty)p).AddElements(new List<PropertyElement>() { toneMappingContrastElement, toneMapping16BitElement });
             }
         }
     }
