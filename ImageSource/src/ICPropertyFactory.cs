@@ -244,9 +244,7 @@ namespace ImageSource
             // start-up always begins from the device defaults and not from a previously stored
             // value.
             properties.Add(new ICBrightnessProperty(source));
-            // Despite its name, SetRangeMinimum writes the range's Default value, the same as
-            // SetRangeDefault.
-            SetRangeMinimum(source.IC, VCDIDs.VCDID_Brightness);
+            SetRangeDefault(source.IC, VCDIDs.VCDID_Brightness);
             
             properties.Add(new ICContrastProperty(source));
             SetRangeDefault(source.IC, VCDIDs.VCDID_Contrast);
@@ -345,15 +343,6 @@ namespace ImageSource
             {
                 range.Value = range.Default;
 
-            }
-        }
-
-        static void SetRangeMinimum(ICImagingControl ic, string item)
-        {
-            var range = (VCDRangeProperty)ic.VCDPropertyItems.FindInterface(item, VCDIDs.VCDElement_Value, VCDIDs.VCDInterface_Range);
-            if (range != null)
-            {
-                range.Value = range.Default;
             }
         }
 
