@@ -81,7 +81,7 @@ namespace ImageSource
             // cast requires every IDMap type to derive from ICPropertyInterface.
             this.Interfaces = ICPropertyFactory.InterfaceIDs.Where(keyValue => element.FindInterface(keyValue.Key) != null)
                                                             .Select(keyValue => (ICPropertyInterface)Activator.CreateInstance(IDMap[keyValue.Value], this, keyValue.Value, element.FindInterface(keyValue.Key))).ToList();
-            (this.Interfaces as List<ICPropertyInterface>).Sort((a, b) => (int)Convert.ChangeType(a.ID, a.ID.GetTypeCode()) - (int)Convert.ChangeType(b.ID, b.ID.GetTypeCode()));
+            (this.Interfaces as List<ICPropertyInterface>).Sort((a, b) => (int)a.ID - (int)b.ID);
         }
 
         /// <summary>

@@ -327,7 +327,7 @@ namespace ImageSource
                 // back in enum order whatever order they were added in. The subtraction works as
                 // long as the enum values stay small enough that the difference can't overflow an
                 // int.
-                return (int)Convert.ChangeType(a.ID, a.ID.GetTypeCode()) - (int)Convert.ChangeType(b.ID, b.ID.GetTypeCode());
+                return (int)a.ID - (int)b.ID;
             });
             return properties;
         }
