@@ -318,7 +318,7 @@ namespace Tests
                 // The device gets an absolute value clamped to its range.
                 var exposure = (ICAbsoluteValueInterface)Find<AbsoluetValueInterface>(device, PropertyID.Exposure, PropertyElementID.Value);
                 exposure.Value = 5;
-                Assert.Equal(2, exposure.VCDRAbsInterface.Value, 6);
+                Assert.Equal(2, exposure.VCDAbsInterface.Value, 6);
 
                 var auto = (ICSwitchInterface)Find<SwitchInterface>(device, PropertyID.Gain, PropertyElementID.Auto);
                 auto.Switch = true;

@@ -187,9 +187,9 @@ namespace ImageSource
 
         public VCDRangeProperty VCDRangeInterface { get; private set; }
 
-        public ICRangeInterface(PropertyElement element, PropertyInterfaceID id, VCDRangeProperty vccdRangeItf) : base(element, id, vccdRangeItf)
+        public ICRangeInterface(PropertyElement element, PropertyInterfaceID id, VCDRangeProperty vcdRangeItf) : base(element, id, vcdRangeItf)
         {
-            VCDRangeInterface = vccdRangeItf;
+            VCDRangeInterface = vcdRangeItf;
             Update();
         }
 
@@ -249,11 +249,11 @@ namespace ImageSource
     {
         private double _value, _min, _max, _default;
 
-        public VCDAbsoluteValueProperty VCDRAbsInterface { get; private set; }
+        public VCDAbsoluteValueProperty VCDAbsInterface { get; private set; }
 
         public ICAbsoluteValueInterface(PropertyElement element, PropertyInterfaceID id, VCDAbsoluteValueProperty vcdAbsValItf) : base(element, id, vcdAbsValItf)
         {
-            VCDRAbsInterface = vcdAbsValItf;
+            VCDAbsInterface = vcdAbsValItf;
             Update();
         }
 
@@ -264,10 +264,10 @@ namespace ImageSource
 
             try
             {
-                _value = VCDRAbsInterface.Value;
-                _min = VCDRAbsInterface.RangeMin;
-                _max = VCDRAbsInterface.RangeMax;
-                _default = VCDRAbsInterface.Default;
+                _value = VCDAbsInterface.Value;
+                _min = VCDAbsInterface.RangeMin;
+                _max = VCDAbsInterface.RangeMax;
+                _default = VCDAbsInterface.Default;
             }
             catch { }
         }
@@ -277,13 +277,13 @@ namespace ImageSource
             Value = this.Default;
         }
 
-        public string Unit { get { return VCDRAbsInterface.DimType; } }
+        public string Unit { get { return VCDAbsInterface.DimType; } }
 
         public AbsoluteValueDimFunction DimFunction
         {
             get
             {
-                switch (VCDRAbsInterface.DimFunction)
+                switch (VCDAbsInterface.DimFunction)
                 {
                     case AbsDimFunction.DIMF_LINEAR:    return AbsoluteValueDimFunction.Linear;
                     case AbsDimFunction.DIMF_LOG:       return AbsoluteValueDimFunction.Log;
@@ -308,8 +308,8 @@ namespace ImageSource
 
                         // The device and the cache receive the value clamped to its current range.
                         // For example, with a range of 0 to 10, setting 12 writes and caches 10.
-                        _value = Math.Min(VCDRAbsInterface.RangeMax, Math.Max(VCDRAbsInterface.RangeMin, value));
-                        VCDRAbsInterface.Value = _value;
+                        _value = Math.Min(VCDAbsInterface.RangeMax, Math.Max(VCDAbsInterface.RangeMin, value));
+                        VCDAbsInterface.Value = _value;
 
                         OnPropertyChanged();
                     }
