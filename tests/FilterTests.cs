@@ -94,7 +94,7 @@ namespace Tests
                 if (itf is RangeInterface range)
                     range.Value = value;
                 else
-                    ((AbsoluetValueInterface)itf).Value = value;
+                    ((AbsoluteValueInterface)itf).Value = value;
                 if (sw != null)
                     sw.Switch = true;
                 using (var frame = Picture())

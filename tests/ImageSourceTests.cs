@@ -316,7 +316,7 @@ namespace Tests
                 Assert.Equal(new[] { "before WhiteBalance WhiteBalanceRed 10" }, take());
 
                 // The device gets an absolute value clamped to its range.
-                var exposure = (ICAbsoluteValueInterface)Find<AbsoluetValueInterface>(device, PropertyID.Exposure, PropertyElementID.Value);
+                var exposure = (ICAbsoluteValueInterface)Find<AbsoluteValueInterface>(device, PropertyID.Exposure, PropertyElementID.Value);
                 exposure.Value = 5;
                 Assert.Equal(2, exposure.VCDAbsInterface.Value, 6);
 
@@ -383,7 +383,7 @@ namespace Tests
             {
                 device.VideoFormat = "Y800 (640x480)";
                 device.VideoNorm = "PAL_N";
-                Find<AbsoluetValueInterface>(device, PropertyID.Exposure, PropertyElementID.Value).Value = 0.25;
+                Find<AbsoluteValueInterface>(device, PropertyID.Exposure, PropertyElementID.Value).Value = 0.25;
                 Find<SwitchInterface>(device, PropertyID.Gain, PropertyElementID.Auto).Switch = true;
                 Find<RangeInterface>(device, PropertyID.Brightness, PropertyElementID.Value).Value = 10;
                 device.SaveDeviceState(file);
@@ -391,7 +391,7 @@ namespace Tests
                 // The camera keeps its values between openings, so they are changed back.
                 device.VideoFormat = "Y16 (1024x768)";
                 device.VideoNorm = "NTSC_M";
-                Find<AbsoluetValueInterface>(device, PropertyID.Exposure, PropertyElementID.Value).Value = 0.02;
+                Find<AbsoluteValueInterface>(device, PropertyID.Exposure, PropertyElementID.Value).Value = 0.02;
                 Find<SwitchInterface>(device, PropertyID.Gain, PropertyElementID.Auto).Switch = false;
             }
             using (var device = new VideoCaptureDevice(Mono))
@@ -400,7 +400,7 @@ namespace Tests
                 Assert.Equal("Y800 (640x480)", device.VideoFormat);
                 Assert.Equal(new Size(640, 480), device.VideoFormatCurrrent);
                 Assert.Equal("PAL_N", device.VideoNorm);
-                Assert.Equal(0.25, Find<AbsoluetValueInterface>(device, PropertyID.Exposure, PropertyElementID.Value).Value, 6);
+                Assert.Equal(0.25, Find<AbsoluteValueInterface>(device, PropertyID.Exposure, PropertyElementID.Value).Value, 6);
                 Assert.True(Find<SwitchInterface>(device, PropertyID.Gain, PropertyElementID.Auto).Switch);
                 Assert.Equal(10, Find<RangeInterface>(device, PropertyID.Brightness, PropertyElementID.Value).Value);
                 Find<SwitchInterface>(device, PropertyID.Gain, PropertyElementID.Auto).Switch = false;
@@ -424,11 +424,11 @@ namespace Tests
                     entry(norm.Guid, normItf.Element.Guid, normItf.Guid, "PAL_N"),
                     entry(Guid.NewGuid(), normItf.Element.Guid, normItf.Guid, "PAL_B"),
                     entry(exposure.Property.Guid, exposure.Guid, exposureItf.Guid, "fast"))).Save(file);
-                double before = ((AbsoluetValueInterface)exposureItf).Value;
+                double before = ((AbsoluteValueInterface)exposureItf).Value;
 
                 device.LoadDevieState(file);
                 Assert.Equal("PAL_N", device.VideoNorm);
-                Assert.Equal(before, ((AbsoluetValueInterface)exposureItf).Value);
+                Assert.Equal(before, ((AbsoluteValueInterface)exposureItf).Value);
             }
             File.Delete(file);
         }
@@ -441,7 +441,7 @@ namespace Tests
                 device.VideoFormat = "Y800 (640x480)";
                 device.Framerate = "15";
                 device.VideoNorm = "PAL_B";
-                var exposure = Find<AbsoluetValueInterface>(device, PropertyID.Exposure, PropertyElementID.Value);
+                var exposure = Find<AbsoluteValueInterface>(device, PropertyID.Exposure, PropertyElementID.Value);
                 exposure.Value = 0.3;
                 var auto = Find<SwitchInterface>(device, PropertyID.Exposure, PropertyElementID.Auto);
                 auto.Switch = false;

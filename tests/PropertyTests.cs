@@ -76,7 +76,7 @@ namespace Tests
 
                 // The exposure's range row; its absolute value row shows the same value.
                 var range = Itf<RangeInterface>(program, PropertyID.Exposure, PropertyElementID.Value);
-                var abs = Itf<AbsoluetValueInterface>(program, PropertyID.Exposure, PropertyElementID.Value);
+                var abs = Itf<AbsoluteValueInterface>(program, PropertyID.Exposure, PropertyElementID.Value);
                 var absRow = dialog.AllElements.Single(r => r.Interface == abs);
                 program.Ui(() => dialog.AllElements.Single(r => r.Interface == range).Controls.OfType<NumericUpDown>().Single().Value = 1000);
                 Assert.Equal(1000, range.Value);
@@ -127,7 +127,7 @@ namespace Tests
                 Assert.True(ImageSourceTests.WaitFor(() => Math.Abs(snap() - on) < 10));
                 program.Click("DeviceProperties");
                 Assert.True(ImageSourceTests.WaitFor(() => program.Window("Properties") != null));
-                var itf = Itf<AbsoluetValueInterface>(program, PropertyID.ToneMapping, PropertyElementID.ToneMappingIntensity);
+                var itf = Itf<AbsoluteValueInterface>(program, PropertyID.ToneMapping, PropertyElementID.ToneMappingIntensity);
                 var intensity = ((PropertyDialog)program.Window("Properties")).AllElements.Single(r => r.Interface == itf);
                 program.Ui(() => intensity.Controls.OfType<NumericUpDown>().Single().Value = 4);
                 Assert.True(ImageSourceTests.WaitFor(() => snap() > on + 20));

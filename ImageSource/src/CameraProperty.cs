@@ -70,7 +70,7 @@ namespace ImageSource
     /// Absolute value interface.
     /// Use interface to read and\or write absolute property values
     /// </summary>
-	public interface AbsoluetValueInterface : global::ImageSource.PropertyInterface
+	public interface AbsoluteValueInterface : global::ImageSource.PropertyInterface
 	{
 
         /// <summary>

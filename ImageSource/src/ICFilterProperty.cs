@@ -262,7 +262,7 @@ namespace ImageSource
 
         }
 
-        public class CustomAbsInterface : ICGenericCustomIntf<double>, AbsoluetValueInterface
+        public class CustomAbsInterface : ICGenericCustomIntf<double>, AbsoluteValueInterface
         {
             public CustomAbsInterface(ICPropertyElement element, double min, double max, double defaultVal)
                 : base(element, min, max, defaultVal)

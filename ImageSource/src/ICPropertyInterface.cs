@@ -245,7 +245,7 @@ namespace ImageSource
         public int Default { get { return _default; } }
     }
 
-    public class ICAbsoluteValueInterface : ICVCDPropertyInterface, AbsoluetValueInterface
+    public class ICAbsoluteValueInterface : ICVCDPropertyInterface, AbsoluteValueInterface
     {
         private double _value, _min, _max, _default;
 

@@ -682,7 +682,7 @@ namespace ImageSource
                         Type ot = typeof(T);
                         // Each requested wrapper type maps to one fixed interface ID. Any other T,
                         // or no matching interface, yields null.
-                        if (ot == typeof(AbsoluetValueInterface))
+                        if (ot == typeof(AbsoluteValueInterface))
                             return (T)pe.Interfaces.FirstOrDefault(itf => itf.ID == PropertyInterfaceID.AbsoluteValue);
                         else
                             if (ot == typeof(RangeInterface))
@@ -808,7 +808,7 @@ namespace ImageSource
                                     new System.Xml.Linq.XElement(i.Element.ID.ToString(),
                                         new System.Xml.Linq.XAttribute("Element", i.Element.Guid.ToString()),
                                         new System.Xml.Linq.XAttribute("Interface", i.Guid.ToString()),
-                                        i is AbsoluetValueInterface ? ((AbsoluetValueInterface)i).Value.ToString("G17", System.Globalization.CultureInfo.InvariantCulture) :
+                                        i is AbsoluteValueInterface ? ((AbsoluteValueInterface)i).Value.ToString("G17", System.Globalization.CultureInfo.InvariantCulture) :
                                         i is RangeInterface ? ((RangeInterface)i).Value.ToString() :
                                         i is SwitchInterface ? ((SwitchInterface)i).Switch.ToString() :
                                         i is ListValueInterface ? ((ListValueInterface)i).Value.ToString() : ""
@@ -852,7 +852,7 @@ namespace ImageSource
                                             switch (i.ID)
                                             {
                                                 case PropertyInterfaceID.AbsoluteValue:
-                                                    ((AbsoluetValueInterface)i).Value = doubleFromString(element.Value);
+                                                    ((AbsoluteValueInterface)i).Value = doubleFromString(element.Value);
                                                     break;
                                                 case PropertyInterfaceID.Range:
                                                     ((RangeInterface)i).Value = System.Convert.ToInt32(element.Value);
@@ -911,9 +911,9 @@ namespace ImageSource
                                     catch { }
                                     continue;
                                 }
-                                if (itf is AbsoluetValueInterface)
+                                if (itf is AbsoluteValueInterface)
                                 {
-                                    AbsoluetValueInterface avInterface = (AbsoluetValueInterface)itf;
+                                    AbsoluteValueInterface avInterface = (AbsoluteValueInterface)itf;
                                     try
                                     {
                                         avInterface.Value = avInterface.Default;

@@ -71,7 +71,7 @@ namespace PropertyDialogDesign
 
         private void AddCtrl(string category, string page, string name, PropertyInterface itf)
         {
-            var abs = itf as AbsoluetValueInterface;
+            var abs = itf as AbsoluteValueInterface;
             var range = itf as RangeInterface;
             var sw = itf as SwitchInterface;
             var list = itf as ListValueInterface;
@@ -102,7 +102,7 @@ namespace PropertyDialogDesign
         /// </summary>
         internal static void Write(PropertyInterface itf, object value, IEnumerable<PropertyElementRow> rows)
         {
-            var abs = itf as AbsoluetValueInterface;
+            var abs = itf as AbsoluteValueInterface;
             var range = itf as RangeInterface;
             var sw = itf as SwitchInterface;
             var list = itf as ListValueInterface;

@@ -39,7 +39,7 @@ namespace PropertyDialogDesign
         /// Each Add call places a control in a category and page; available and visible are set
         /// separately, so a control can be shown but disabled.
         /// </summary>
-        void AddAbsValueCtrl(string category, string page, string name, ImageSource.AbsoluetValueInterface itf, bool available, bool visible);
+        void AddAbsValueCtrl(string category, string page, string name, ImageSource.AbsoluteValueInterface itf, bool available, bool visible);
         void AddRangeCtrl(string category, string page, string name, ImageSource.RangeInterface itf, bool available, bool visible);
         void AddSwitchCtrl(string category, string page, string name, ImageSource.SwitchInterface itf, bool available, bool visible);
         void AddMapStringCtrl(string category, string page, string name, ImageSource.ListValueInterface itf, bool available, bool visible);

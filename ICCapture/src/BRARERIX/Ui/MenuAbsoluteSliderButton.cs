@@ -3,7 +3,7 @@ using System.Windows.Forms;
 namespace BRARERIX.Ui
 {
     /// <summary>
-    /// A ribbon item with a slider, for the value of an AbsoluetValueInterface.
+    /// A ribbon item with a slider, for the value of an AbsoluteValueInterface.
     /// </summary>
     public class MenuAbsoluteSliderButton : MenuCaptionItem
     {

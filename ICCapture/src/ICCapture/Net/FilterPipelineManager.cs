@@ -88,7 +88,7 @@ namespace ICCapture.Net
 
             object value = null;
             var range = itf as RangeInterface;
-            var abs = itf as AbsoluetValueInterface;
+            var abs = itf as AbsoluteValueInterface;
             var sw = itf as SwitchInterface;
             var list = itf as ListValueInterface;
             if (range != null)

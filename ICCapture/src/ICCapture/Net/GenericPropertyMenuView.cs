@@ -121,7 +121,7 @@ namespace ICCapture.Net
         public void BeginPageUpdate() { }
         public void EndPageUpdate() { }
         public void RemoveCategory(string name) { }
-        public void AddAbsValueCtrl(string category, string page, string name, AbsoluetValueInterface itf, bool available, bool visible) { }
+        public void AddAbsValueCtrl(string category, string page, string name, AbsoluteValueInterface itf, bool available, bool visible) { }
         public void AddRangeCtrl(string category, string page, string name, RangeInterface itf, bool available, bool visible) { }
         public void AddSwitchCtrl(string category, string page, string name, SwitchInterface itf, bool available, bool visible) { }
         public void AddMapStringCtrl(string category, string page, string name, ListValueInterface itf, bool available, bool visible) { }

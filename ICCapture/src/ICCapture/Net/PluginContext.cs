@@ -78,7 +78,7 @@ namespace ICCapture.Net
             var property = device.Properties.FirstOrDefault(p => p.Name == name);
             var element = property == null ? null : property.FindElement(PropertyElementID.Value);
             var itf = element == null ? null : element.Interfaces.FirstOrDefault();
-            var absolute = itf as AbsoluetValueInterface;
+            var absolute = itf as AbsoluteValueInterface;
             if (absolute != null)
                 return absolute.Value;
             var range = itf as RangeInterface;

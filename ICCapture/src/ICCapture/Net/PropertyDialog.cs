@@ -119,7 +119,7 @@ namespace ICCapture.Net
             _rows.RemoveAll(r => r.Category == name);
         }
 
-        public void AddAbsValueCtrl(string category, string page, string name, AbsoluetValueInterface itf, bool available, bool visible) { AddRow(category, page, name, itf, available, visible); }
+        public void AddAbsValueCtrl(string category, string page, string name, AbsoluteValueInterface itf, bool available, bool visible) { AddRow(category, page, name, itf, available, visible); }
         public void AddRangeCtrl(string category, string page, string name, RangeInterface itf, bool available, bool visible) { AddRow(category, page, name, itf, available, visible); }
         public void AddSwitchCtrl(string category, string page, string name, SwitchInterface itf, bool available, bool visible) { AddRow(category, page, name, itf, available, visible); }
         public void AddMapStringCtrl(string category, string page, string name, ListValueInterface itf, bool available, bool visible) { AddRow(category, page, name, itf, available, visible); }

@@ -28,7 +28,7 @@ namespace BRARERIX.Ui.Controls
 
             var list = itf as ListValueInterface;
             var range = itf as RangeInterface;
-            var abs = itf as AbsoluetValueInterface;
+            var abs = itf as AbsoluteValueInterface;
             if (itf is ButtonInterface)
             {
                 var button = new Button { Text = name };
@@ -114,7 +114,7 @@ namespace BRARERIX.Ui.Controls
                 else if (number != null)
                 {
                     var range = Interface as RangeInterface;
-                    decimal value = range != null ? range.Value : (decimal)((AbsoluetValueInterface)Interface).Value;
+                    decimal value = range != null ? range.Value : (decimal)((AbsoluteValueInterface)Interface).Value;
                     number.Value = Math.Min(number.Maximum, Math.Max(number.Minimum, value));
                 }
             }
