@@ -16,7 +16,7 @@ namespace ImageSource
     {
         string _deviceName = string.Empty;
 
-        public event EventHandler<DeviceListChangedEventArgs> DeviceListChnaged;
+        public event EventHandler<DeviceListChangedEventArgs> DeviceListChanged;
 
         public BitmapImageSourceFactory()
         {
@@ -31,9 +31,9 @@ namespace ImageSource
 
         protected void OnDeviceListChanged()
         {
-            if (DeviceListChnaged != null)
+            if (DeviceListChanged != null)
             {
-                DeviceListChnaged(this, new DeviceListChangedEventArgs());
+                DeviceListChanged(this, new DeviceListChangedEventArgs());
             }
         }
 

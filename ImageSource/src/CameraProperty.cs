@@ -330,7 +330,7 @@ namespace ImageSource
         /// <summary>
         /// Notify of device list change
         /// </summary>
-        event EventHandler<DeviceListChangedEventArgs> DeviceListChnaged;
+        event EventHandler<DeviceListChangedEventArgs> DeviceListChanged;
         /// <summary>
         /// Create a snap image source.
         /// </summary>

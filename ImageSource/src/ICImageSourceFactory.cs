@@ -24,11 +24,11 @@ namespace ImageSource
         private List<string> _devices;
         private object _deviceListLock = new object();
 
-        public event System.EventHandler<DeviceListChangedEventArgs> DeviceListChnaged;
+        public event System.EventHandler<DeviceListChangedEventArgs> DeviceListChanged;
         protected void OnDeviceListChanged()
         {
-            if (DeviceListChnaged != null)
-                DeviceListChnaged(this, new DeviceListChangedEventArgs() { DeviceList = _devices.ToList() });
+            if (DeviceListChanged != null)
+                DeviceListChanged(this, new DeviceListChangedEventArgs() { DeviceList = _devices.ToList() });
         }
 
 

@@ -57,7 +57,7 @@ namespace ImageSource
                                 // Each factory's list-change event is forwarded to the static
                                 // DeviceListChanged with that factory as sender, so subscribers
                                 // can tell which provider changed.
-                                f.DeviceListChnaged += (s, e) => { OnDeviceListChanged(e, f); };
+                                f.DeviceListChanged += (s, e) => { OnDeviceListChanged(e, f); };
                             }
                         }
                     }
