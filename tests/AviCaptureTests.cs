@@ -231,7 +231,7 @@ namespace Tests
             int f3 = _ctx.Frames;
 
             var avi = Parse(file);
-            var size = _ctx.Device.VideoFormatCurrrent;
+            var size = _ctx.Device.VideoFormatCurrent;
             Assert.Equal((size.Width, size.Height), (avi.Width, avi.Height));
             Assert.Equal(_ctx.Device.Framerate, (avi.Rate / (double)avi.Scale).ToString(System.Globalization.CultureInfo.InvariantCulture));
             Assert.Equal("MJPG", avi.Handler);

@@ -141,7 +141,7 @@ namespace Tests
             int frames = 0;
             var device = new VideoCaptureDevice(png);
             device.ImageReady += (s, e) => Interlocked.Increment(ref frames);
-            Assert.Equal(new Size(40, 30), device.VideoFormatCurrrent);
+            Assert.Equal(new Size(40, 30), device.VideoFormatCurrent);
 
             Thread.Sleep(1000);
             Assert.InRange(frames, 5, 11);
@@ -251,7 +251,7 @@ namespace Tests
                 var ic = ((ICImageSource)device.Source).IC;
                 device.Start();
                 device.VideoFormat = "Y800 (640x480)";
-                Assert.Equal(new Size(640, 480), device.VideoFormatCurrrent);
+                Assert.Equal(new Size(640, 480), device.VideoFormatCurrent);
                 Assert.True(device.LiveVideoRunning);
 
                 device.Framerate = "15";
@@ -260,12 +260,12 @@ namespace Tests
                 Assert.Equal(new[] { "Binning Disabled", "Binning 2x", "Skipping 4x" }, device.BinningSkippingModes);
                 device.BinningSkipping = "Binning 2x";
                 Assert.Equal("Y800 (320x240)", device.VideoFormat);
-                Assert.Equal(new Size(320, 240), device.VideoFormatCurrrent);
+                Assert.Equal(new Size(320, 240), device.VideoFormatCurrent);
                 Assert.Equal(new Size(320, 240), NextFrame(device).Size);
                 device.BinningSkipping = "Skipping 4x";
-                Assert.Equal(new Size(160, 120), device.VideoFormatCurrrent);
+                Assert.Equal(new Size(160, 120), device.VideoFormatCurrent);
                 device.BinningSkipping = "Binning Disabled";
-                Assert.Equal(new Size(640, 480), device.VideoFormatCurrrent);
+                Assert.Equal(new Size(640, 480), device.VideoFormatCurrent);
 
                 Assert.Equal(new[] { "NTSC_M", "PAL_B", "PAL_N" }, device.VideoNorms);
                 device.VideoNorm = "PAL_B";
@@ -396,9 +396,9 @@ namespace Tests
             }
             using (var device = new VideoCaptureDevice(Mono))
             {
-                device.LoadDevieState(file);
+                device.LoadDeviceState(file);
                 Assert.Equal("Y800 (640x480)", device.VideoFormat);
-                Assert.Equal(new Size(640, 480), device.VideoFormatCurrrent);
+                Assert.Equal(new Size(640, 480), device.VideoFormatCurrent);
                 Assert.Equal("PAL_N", device.VideoNorm);
                 Assert.Equal(0.25, Find<AbsoluteValueInterface>(device, PropertyID.Exposure, PropertyElementID.Value).Value, 6);
                 Assert.True(Find<SwitchInterface>(device, PropertyID.Gain, PropertyElementID.Auto).Switch);
@@ -426,7 +426,7 @@ namespace Tests
                     entry(exposure.Property.Guid, exposure.Guid, exposureItf.Guid, "fast"))).Save(file);
                 double before = ((AbsoluteValueInterface)exposureItf).Value;
 
-                device.LoadDevieState(file);
+                device.LoadDeviceState(file);
                 Assert.Equal("PAL_N", device.VideoNorm);
                 Assert.Equal(before, ((AbsoluteValueInterface)exposureItf).Value);
             }

@@ -398,7 +398,7 @@ namespace ImageSource
         private ListValueInterface _pBinningSkippingMode;
         private volatile int _frameCount;
         private System.Threading.Timer _timer;
-        public Size VideoFormatCurrrent { get; private set; }
+        public Size VideoFormatCurrent { get; private set; }
         /// <summary>
         /// Factory that created this instance
         /// </summary>
@@ -469,7 +469,7 @@ namespace ImageSource
                 {
                     // Expects a format string such as "Y800 (640x480)": the second space-separated
                     // token with its parentheses stripped gives "640x480" and so a size of 640 by
-                    // 480. Strings of any other shape leave VideoFormatCurrrent unchanged.
+                    // 480. Strings of any other shape leave VideoFormatCurrent unchanged.
                     var format = VideoFormat.Split(' ');
                     if (format.Length > 1)
                     {
@@ -477,7 +477,7 @@ namespace ImageSource
                         format = format[1].Split('x');
                         if (format.Length > 1)
                         {
-                            VideoFormatCurrrent = new System.Drawing.Size(Convert.ToInt32(format[0]), Convert.ToInt32(format[1]));
+                            VideoFormatCurrent = new System.Drawing.Size(Convert.ToInt32(format[0]), Convert.ToInt32(format[1]));
                         }
                     }
                 }
@@ -488,7 +488,7 @@ namespace ImageSource
                     if (_source is BitmapImageSource)
                     {
                         var sf = (BitmapImageSource)_source;
-                        VideoFormatCurrrent = new System.Drawing.Size(sf.Size.Width, sf.Size.Height);
+                        VideoFormatCurrent = new System.Drawing.Size(sf.Size.Width, sf.Size.Height);
                     }
                 }
             }
@@ -821,7 +821,7 @@ namespace ImageSource
         /// a value that fails to parse or is rejected by the device is ignored per entry. A missing
         /// GUID attribute throws.
         /// </summary>
-        public void LoadDevieState ( string filename)
+        public void LoadDeviceState ( string filename)
         {
             System.Xml.Linq.XDocument xDoc = System.Xml.Linq.XDocument.Load(filename);
             foreach (var properties in xDoc.Elements())

@@ -464,8 +464,8 @@ namespace PluginAviCapture
 
             try
             {
-                int w = Context.Device.VideoFormatCurrrent.Width;
-                int h = Context.Device.VideoFormatCurrrent.Height;
+                int w = Context.Device.VideoFormatCurrent.Width;
+                int h = Context.Device.VideoFormatCurrent.Height;
                 var fps = Convert.ToSingle(Context.Device.Framerate);
                 var ci = CultureInfo.InvariantCulture;
                 // Some cultures format the frame rate with a comma, so it is normalized and parsed

@@ -230,7 +230,7 @@ namespace PluginDrawing
             // test for it.
             try
             {
-                var size = UnsafeContext.Device.VideoFormatCurrrent;
+                var size = UnsafeContext.Device.VideoFormatCurrent;
                 return size.Width;
             }
             catch 
@@ -285,7 +285,7 @@ namespace PluginDrawing
         {
             try
             {
-                var size = UnsafeContext.Device.VideoFormatCurrrent;
+                var size = UnsafeContext.Device.VideoFormatCurrent;
                 return size.Height;
             }
             catch

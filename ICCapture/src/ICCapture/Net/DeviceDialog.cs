@@ -35,7 +35,7 @@ namespace ICCapture.Net
 
             _table.Controls.Add(new Label { Text = "Device", AutoSize = true, Anchor = AnchorStyles.Left });
             _table.Controls.Add(new Label { Text = device == null ? string.Empty : device.ToString(), AutoSize = true, Anchor = AnchorStyles.Left });
-            _size = AddList("Video format", Read(() => Sizes(device.VideoFormats).ToList()), size, Read(() => device.VideoFormatCurrrent.Width + "x" + device.VideoFormatCurrrent.Height));
+            _size = AddList("Video format", Read(() => Sizes(device.VideoFormats).ToList()), size, Read(() => device.VideoFormatCurrent.Width + "x" + device.VideoFormatCurrent.Height));
             _framerate = AddList("Frame rate", Read(() => device.Framerates.ToList()), framerate, Read(() => device.Framerate));
             _videoNorm = AddList("Video norm", Read(() => device.VideoNorms.ToList()), videoNorm, Read(() => device.VideoNorm));
             _inputChannel = AddList("Input channel", Read(() => device.InputChannels.ToList()), inputChannel, Read(() => device.InputChannel));

@@ -780,7 +780,7 @@ namespace ICCapture.Net
                     UpdateUi();
                     if (Model.Device.Source is BitmapImageSource)
                     {
-                        SetVideoformatFromSize(Model.Device.VideoFormatCurrrent.ToString());
+                        SetVideoformatFromSize(Model.Device.VideoFormatCurrent.ToString());
                     }
                     Model.Device.Start();
                     Model.ResetImageSequence();
@@ -1146,7 +1146,7 @@ namespace ICCapture.Net
                 {
                     menuControl.Image = MainViewUtil.TryGetImage((Control)View, PropertyID.VideoFormat.ToString());
                     menuControl.Items.AddRange(VideoformatSizeStrings.ToArray());
-                    menuControl.SelectedItem = Model.Device.VideoFormatCurrrent.Width + "x" + Model.Device.VideoFormatCurrrent.Height;
+                    menuControl.SelectedItem = Model.Device.VideoFormatCurrent.Width + "x" + Model.Device.VideoFormatCurrent.Height;
                     SetVideoformatFromSize(menuControl.SelectedItem.ToString());
                     menuControl.SelectedIndexChanged += new System.EventHandler((s, e) =>
                     {
@@ -1390,8 +1390,8 @@ namespace ICCapture.Net
                         var pf = View.DataPointFromWindowPoint(new PointF(p.X, p.Y));
                         itf_roix.Value = (int)Math.Max(0, pf.X - 32);
                         itf_roiy.Value = (int)Math.Max(0, pf.Y - 32);
-                        itf_roiw.Value = (int)Math.Min(Model.Device.VideoFormatCurrrent.Width - 1, pf.X + 32);
-                        itf_roih.Value = (int)Math.Min(Model.Device.VideoFormatCurrrent.Height - 1, pf.Y + 32);
+                        itf_roiw.Value = (int)Math.Min(Model.Device.VideoFormatCurrent.Width - 1, pf.X + 32);
+                        itf_roih.Value = (int)Math.Min(Model.Device.VideoFormatCurrent.Height - 1, pf.Y + 32);
                         // Commas are turned into dots so device framerate strings parse with the
                         // invariant culture.
                         float fps = float.Parse(Model.Device.Framerate.Replace(",", "."), NumberFormatInfo.InvariantInfo);

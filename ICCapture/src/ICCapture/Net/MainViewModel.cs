@@ -530,7 +530,7 @@ namespace ICCapture.Net
                 // format can be found.
                 if (!Device.VideoFormat.Contains("Y16"))
                 {
-                    Size s = Device.VideoFormatCurrrent;
+                    Size s = Device.VideoFormatCurrent;
 
                     string fmtStr = s.Width + "x" + s.Height;
                     
@@ -714,7 +714,7 @@ namespace ICCapture.Net
 				string filename = Path.Combine(ProgramPath, Device.ToString() + "_" + Device.SerialNumber + ".xml");
 				if (File.Exists(filename))
 				{
-					Device.LoadDevieState(filename);
+					Device.LoadDeviceState(filename);
 					return true;
 				}
 			}
