@@ -215,14 +215,14 @@ namespace ImageSource
                     _snapImage = false;
                     // The previous snapshot is disposed and a full collection forced so large
                     // bitmap memory is released before the next one is allocated.
-                    if (_lastSnapedImage != null)
+                    if (_lastSnappedImage != null)
                     {
-                        _lastSnapedImage.Dispose();
+                        _lastSnappedImage.Dispose();
                         GC.Collect();
                         GC.WaitForPendingFinalizers();
                     }
 
-                    _lastSnapedImage = e.ImageDescriptor.CreateRGB32Bitmap();
+                    _lastSnappedImage = e.ImageDescriptor.CreateRGB32Bitmap();
                     _waitHandle.Set();
                 }
             }
@@ -335,11 +335,10 @@ namespace ImageSource
                     _timer.Dispose();
                     _timer = null;
                 }
-                var pLiveMode = (SwitchInterface)this.FindInterface(PropertyID.TriggerMode, PropertyElementID.Value, PropertyInterfaceID.Switch);
-                if ((pLiveMode != null) && pLiveMode.Available)
+                var triggerMode = (SwitchInterface)this.FindInterface(PropertyID.TriggerMode, PropertyElementID.Value, PropertyInterfaceID.Switch);
+                if ((triggerMode != null) && triggerMode.Available)
                 {
-                    var ile = pLiveMode.Switch;
-                    if (ile == true)
+                    if (triggerMode.Switch)
                     {
                         return;
                     }
@@ -390,7 +389,7 @@ namespace ImageSource
         private ImageSource _source;
         private int _scanErrorCnt;
         volatile bool _snapImage = false;
-        Bitmap _lastSnapedImage = null;
+        Bitmap _lastSnappedImage = null;
         private ListValueInterface _pVideoformat;
         private ListValueInterface _pFramerates;
         private ListValueInterface _pVideonorm;
@@ -487,8 +486,8 @@ namespace ImageSource
                     // image itself.
                     if (_source is BitmapImageSource)
                     {
-                        var sf = (BitmapImageSource)_source;
-                        VideoFormatCurrent = new System.Drawing.Size(sf.Size.Width, sf.Size.Height);
+                        var bitmapSource = (BitmapImageSource)_source;
+                        VideoFormatCurrent = new System.Drawing.Size(bitmapSource.Size.Width, bitmapSource.Size.Height);
                     }
                 }
             }
@@ -679,22 +678,22 @@ namespace ImageSource
                     if (pe != null)
                     {
 
-                        Type ot = typeof(T);
+                        Type requestedType = typeof(T);
                         // Each requested wrapper type maps to one fixed interface ID. Any other T,
                         // or no matching interface, yields null.
-                        if (ot == typeof(AbsoluteValueInterface))
+                        if (requestedType == typeof(AbsoluteValueInterface))
                             return (T)pe.Interfaces.FirstOrDefault(itf => itf.ID == PropertyInterfaceID.AbsoluteValue);
                         else
-                            if (ot == typeof(RangeInterface))
+                            if (requestedType == typeof(RangeInterface))
                             return (T)pe.Interfaces.FirstOrDefault(itf => itf.ID == PropertyInterfaceID.Range);
                         else
-                            if (ot == typeof(ListValueInterface))
+                            if (requestedType == typeof(ListValueInterface))
                             return (T)pe.Interfaces.FirstOrDefault(itf => itf.ID == PropertyInterfaceID.MapStrings);
                         else
-                            if (ot == typeof(SwitchInterface))
+                            if (requestedType == typeof(SwitchInterface))
                             return (T)pe.Interfaces.FirstOrDefault(itf => itf.ID == PropertyInterfaceID.Switch);
                         else
-                            if (ot == typeof(ButtonInterface))
+                            if (requestedType == typeof(ButtonInterface))
                             return (T)pe.Interfaces.FirstOrDefault(itf => itf.ID == PropertyInterfaceID.Button);
                     }
                 }
@@ -756,11 +755,11 @@ namespace ImageSource
             Bitmap Result = null;
             try 
             {
-                if (_lastSnapedImage != null)
+                if (_lastSnappedImage != null)
                 {
                     // Returns a copy, so callers own and may dispose the result without affecting
                     // the cached snapshot.
-                    Result = new Bitmap(_lastSnapedImage);
+                    Result = new Bitmap(_lastSnappedImage);
                 }
             }
             catch 
@@ -826,14 +825,12 @@ namespace ImageSource
             System.Xml.Linq.XDocument xDoc = System.Xml.Linq.XDocument.Load(filename);
             foreach (var properties in xDoc.Elements())
             {
-                foreach (var posof in properties.Elements())
+                foreach (var propertyNode in properties.Elements())
                 {
                     Guid itemGuid;
-                    var member = posof.Name.ToString();
-                    itemGuid = Guid.Parse(posof.Attribute("Item").Value);
-                    foreach (var element in posof.Elements())
+                    itemGuid = Guid.Parse(propertyNode.Attribute("Item").Value);
+                    foreach (var element in propertyNode.Elements())
                     {
-                        var name = element.Name.ToString();
                         var elementGuid = Guid.Parse(element.Attribute("Element").Value);
                         var interfaceGuid = Guid.Parse(element.Attribute("Interface").Value);
                         var property = Properties.FirstOrDefault(p => p.Guid == itemGuid);
@@ -896,7 +893,7 @@ namespace ImageSource
                         var itfs = e.Interfaces.ToList();
                         for (int i = 0; i < itfs.Count; ++i)
                         {
-                            var itf = itfs[i] as PropertyInterface;
+                            var itf = itfs[i];
                             if (itf.Available && !itf.ReadOnly)
                             {
                                 if (itf is ListValueInterface)
@@ -965,7 +962,7 @@ namespace ImageSource
 
         #endregion
         #region IDisposable Member
-        private volatile bool _diposed = false;
+        private volatile bool _disposed = false;
         /// <summary>
         /// Release resources
         /// </summary>
@@ -973,14 +970,14 @@ namespace ImageSource
         {
             // Only the first call disposes the source, the watchdog timer and the snapshot bitmap.
             // The wait handle stays, since a frame or snapshot on another thread may still use it.
-            if (_diposed == false && _source != null)
+            if (_disposed == false && _source != null)
             {
                 _source.Dispose();
                 if (_timer != null)
                     _timer.Dispose();
-                if (_lastSnapedImage != null)
-                    _lastSnapedImage.Dispose();
-                _diposed = true;
+                if (_lastSnappedImage != null)
+                    _lastSnappedImage.Dispose();
+                _disposed = true;
             }
         }
         #endregion
