@@ -10,18 +10,18 @@ namespace ImageSource
     /// </summary>
     class ICBinningSkippingProperty : ICProperty, BinningSkippingProperty
     {
-        static Guid BinningKippingItemGuid = Guid.Parse("{9a5e4faa-f8ff-478e-a9cd-4a1448c9eba5}");
-        static Guid BinningKippingtElementGuid = Guid.Parse("{e14ccbc9-bb2f-40ff-b781-54445f0fbf62}");
-        static Guid BinningKippingItfGuid = Guid.Parse("{f88fe9f7-f3d7-4104-8f96-d63179f4f237}");
+        static Guid BinningSkippingItemGuid = Guid.Parse("{9a5e4faa-f8ff-478e-a9cd-4a1448c9eba5}");
+        static Guid BinningSkippingElementGuid = Guid.Parse("{e14ccbc9-bb2f-40ff-b781-54445f0fbf62}");
+        static Guid BinningSkippingItfGuid = Guid.Parse("{f88fe9f7-f3d7-4104-8f96-d63179f4f237}");
 
         public ICBinningSkippingProperty(ICImageSource source)
-            : base(source, PropertyID.BinningSkipping, BinningKippingItemGuid, "Virtual")
+            : base(source, PropertyID.BinningSkipping, BinningSkippingItemGuid, "Virtual")
         {
             List<PropertyInterface> interfaces = new List<PropertyInterface>();
 
             Elements = new List<ICPropertyElement>()
             {
-                new ICPropertyElement(this, PropertyElementID.Value, interfaces, BinningKippingtElementGuid)
+                new ICPropertyElement(this, PropertyElementID.Value, interfaces, BinningSkippingElementGuid)
             };
 
             interfaces.Add(new BinningSkippingListInterface(Elements.First() as ICPropertyElement));
@@ -34,7 +34,7 @@ namespace ImageSource
             string _value;
             string _default;
             List<string> _values;
-            List<BinningSkippingDesc> _binningSkippingDsecs;
+            List<BinningSkippingDesc> _binningSkippingDescs;
 
             volatile bool _binningSkippingAvailable = false;
             public override bool Available { get { return _binningSkippingAvailable; } }
@@ -46,7 +46,7 @@ namespace ImageSource
             public BinningSkippingListInterface(ICPropertyElement element)
                 : base(element, PropertyInterfaceID.MapStrings)
             {
-                Guid = BinningKippingItfGuid;
+                Guid = BinningSkippingItfGuid;
                 element.Name = "Binning";
 
                 _source = (Element.Property as ICProperty).Source as ICImageSource;
@@ -92,18 +92,18 @@ namespace ImageSource
                             VideoFormat curFmt = videoFormatProp.FormatFromString(varFormatProp.Value);
 
                             int oldHorFactor = 1;
-                            int oldVerFacter = 1;
+                            int oldVerFactor = 1;
                             var oldBinSkippingDesc = (Element.Property as ICBinningSkippingProperty).Formats.FirstOrDefault((fmt) => fmt.ToString() == oldBinningVal);
                             if (oldBinSkippingDesc != null)
                             {
                                 oldHorFactor = oldBinSkippingDesc.Horizontal;
-                                oldVerFacter = oldBinSkippingDesc.Vertical;
+                                oldVerFactor = oldBinSkippingDesc.Vertical;
                             }
 
                             // Multiplies by the old factors to recover the unbinned size, e.g.
                             // 640x480 at 2x2 gives 1280x960.
                             int curWidth = curFmt.Width * oldHorFactor;
-                            int curHeight = curFmt.Height * oldVerFacter;
+                            int curHeight = curFmt.Height * oldVerFactor;
 
                             // Try to find the selected binning mode
                             var curBinSkippingDesc = (Element.Property as ICBinningSkippingProperty).Formats.FirstOrDefault(fmt => fmt.ToString() == value);
@@ -153,14 +153,14 @@ namespace ImageSource
                 {
                     // Binning descriptors come first, then skipping ones, each de-duplicated;
                     // Distinct depends on BinningSkippingDesc equality.
-                    _binningSkippingDsecs = _source.IC.VideoFormatDescs.Where(fmt => fmt.BinningFactorHorizontal > 1 || fmt.BinningFactorVertical > 1).Select(fmt => new BinningSkippingDesc(fmt.BinningFactorHorizontal, fmt.BinningFactorVertical, true)).Distinct().ToList().
+                    _binningSkippingDescs = _source.IC.VideoFormatDescs.Where(fmt => fmt.BinningFactorHorizontal > 1 || fmt.BinningFactorVertical > 1).Select(fmt => new BinningSkippingDesc(fmt.BinningFactorHorizontal, fmt.BinningFactorVertical, true)).Distinct().ToList().
                                   Concat(
                                       _source.IC.VideoFormatDescs.Where(fmt => fmt.SkippingFactorHorizontal > 1 || fmt.SkippingFactorVertical > 1).Select(fmt => new BinningSkippingDesc(fmt.SkippingFactorHorizontal, fmt.SkippingFactorVertical, false)).Distinct().ToList()).ToList();
 
 
-                    (Element.Property as ICBinningSkippingProperty).Formats = _binningSkippingDsecs.Select(v => v);
+                    (Element.Property as ICBinningSkippingProperty).Formats = _binningSkippingDescs.Select(v => v);
 
-                    _values = _binningSkippingDsecs.Select(desc => desc.ToString()).ToList();
+                    _values = _binningSkippingDescs.Select(desc => desc.ToString()).ToList();
 
                     Util.LocalizationManager.Resource = Localization.ResourceManager;
                     var text = Util.LocalizationManager.GetString("String_BinningDisabled");
@@ -171,7 +171,7 @@ namespace ImageSource
                     _values.Insert(0, text);
 
                     // The property is hidden when the device offers no factor above 1.
-                    _binningSkippingAvailable = _binningSkippingDsecs.Any(i => i.Vertical > 1 || i.Horizontal > 1);
+                    _binningSkippingAvailable = _binningSkippingDescs.Any(i => i.Vertical > 1 || i.Horizontal > 1);
 
                     _default = _values.First();
 
