@@ -35,7 +35,7 @@ namespace ImageSource
         /// <summary>
         /// Devices whose name contains any entry, compared without case, are left out of the list.
         /// </summary>
-        private List<string> IngonreList = new List<string>()
+        private List<string> IgnoreList = new List<string>()
         {
             "mc4",
         };
@@ -64,7 +64,7 @@ namespace ImageSource
                     try
                     {
 
-                        if (IngonreList
+                        if (IgnoreList
                             .Any(s => device.Name.ToUpper().Contains(s.ToUpper())))
                             continue;
 
