@@ -34,11 +34,11 @@ namespace ImageSource.COM
             // The same boxed object serves as both the instance and the property data buffer, and
             // its marshalled size is passed for both lengths. The unboxed result is copied back
             // into the caller's buffer.
-            var type = Marshal.SizeOf(buffer);
+            var size = Marshal.SizeOf(buffer);
 
             object instance = buffer;
             int returned;
-            ps.Get(ref guid, id, instance, type, instance, type, out returned);
+            ps.Get(ref guid, id, instance, size, instance, size, out returned);
             buffer = (TStruct)instance;
             return returned;
         }
@@ -55,8 +55,8 @@ namespace ImageSource.COM
             ps.Get(ref guid, id, instance, size, instance, size, out returned);
             // A second read goes into a char buffer of the same byte size, with its result
             // discarded. Only the boxed value from the first read is returned.
-            char[] size2 = new char[size/2];
-            ps.Get(ref guid, id, size2, size, size2, size, out returned);
+            char[] chars = new char[size/2];
+            ps.Get(ref guid, id, chars, size, chars, size, out returned);
             return (TStruct)instance;
         }
 
