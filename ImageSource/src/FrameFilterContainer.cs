@@ -79,23 +79,23 @@ namespace ImageSource
                 // from sensor 0.
                 if (MediaSampleInfo.TryQueryRaw(src, 0x13370005u, out param))
                 {
-                    uint temp = BitConverter.ToUInt32(param, 0);
+                    uint sampleInfo = BitConverter.ToUInt32(param, 0);
                         // The sensor index is a two-bit field, so id is always 0–3. X250 and X252
-                        // read bits 22–23; every other type reads bits 20–21. For temp =
+                        // read bits 22–23; every other type reads bits 20–21. For sampleInfo =
                         // 0x00D00000 this gives 3 on X250 and 1 on x264.
-                        uint index = (temp >> 20) & 0x3;
+                        uint index = (sampleInfo >> 20) & 0x3;
                         if (Type == SensorType.X250)
                         {
-                            index = (temp >> 22) & 0x3;
+                            index = (sampleInfo >> 22) & 0x3;
                         }
                         else if (Type == SensorType.X252)
                         {
-                            index = (temp >> 22) & 0x3;
+                            index = (sampleInfo >> 22) & 0x3;
                         }
                         else if (Type == SensorType.x264)
                         {
-                            index = (temp >> 20) & 0x3;
-                            System.Console.WriteLine(index + "/" + Convert.ToString(temp, 2));
+                            index = (sampleInfo >> 20) & 0x3;
+                            System.Console.WriteLine(index + "/" + Convert.ToString(sampleInfo, 2));
                         }
                         id = index;
                 }
