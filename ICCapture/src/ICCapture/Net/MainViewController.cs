@@ -883,9 +883,9 @@ namespace ICCapture.Net
             {
                 if (Model.Device.Source is BitmapImageSource)
                 {
-                    BitmapImageSource ranrandDeviceSource = Model.Device.Source as BitmapImageSource;
-                    name = ranrandDeviceSource.ToString();
-                    resolution = $"{ranrandDeviceSource.Size.Width}x{ranrandDeviceSource.Size.Height}";
+                    BitmapImageSource bitmapSource = Model.Device.Source as BitmapImageSource;
+                    name = bitmapSource.ToString();
+                    resolution = $"{bitmapSource.Size.Width}x{bitmapSource.Size.Height}";
                 }
                 else
                 {
