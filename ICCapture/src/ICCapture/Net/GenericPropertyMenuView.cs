@@ -14,7 +14,7 @@ namespace ICCapture.Net
     /// button per category that holds any of the chosen properties, or one per chosen property
     /// that has a custom group (its value is the button's name and image key). A button's page
     /// shows only the chosen elements. The buttons are made by
-    /// MainViewController.AddGeneicPropertyButton, which places them in the Device tab's
+    /// MainViewController.AddGenericPropertyButton, which places them in the Device tab's
     /// Properties group; for another tab the button is made again in that tab and group.
     /// </summary>
     internal class GenericPropertyMenuView : PropertyDialogView
@@ -85,13 +85,13 @@ namespace ICCapture.Net
 
                 if (_customGroups == null)
                 {
-                    MoveToTab(_controller.AddGeneicPropertyButton(category.Name, ignore, ids), category.Name, category.Properties, ignore);
+                    MoveToTab(_controller.AddGenericPropertyButton(category.Name, ignore, ids), category.Name, category.Properties, ignore);
                 }
                 else
                 {
                     foreach (var id in ids.Where(id => _customGroups.ContainsKey(id)))
                     {
-                        MoveToTab(_controller.AddGeneicPropertyButton(_customGroups[id], ignore, id), _customGroups[id], category.Properties, ignore);
+                        MoveToTab(_controller.AddGenericPropertyButton(_customGroups[id], ignore, id), _customGroups[id], category.Properties, ignore);
                     }
                 }
             }

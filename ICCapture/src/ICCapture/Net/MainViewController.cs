@@ -1296,15 +1296,15 @@ namespace ICCapture.Net
         /// named menu control with every property in that category. Returns null when no category
         /// or control is found.
         /// </summary>
-        public MenuButton AddGeneicPropertyButton(string name, List<PropertyElementID> ignore, params PropertyID[] param)
+        public MenuButton AddGenericPropertyButton(string name, List<PropertyElementID> ignore, params PropertyID[] param)
         {
-            var posibilities = this.Model.Device.Properties
+            var propertiesByCategory = this.Model.Device.Properties
                 .Select(p => p.Category)
                 .Distinct()
                 .ToDictionary(k => k, k => this.Model.Device.Properties.Where(p => p.Category == k).ToList());
 
-            var validCategory = posibilities.Keys
-                 .FirstOrDefault(k => posibilities[k]
+            var validCategory = propertiesByCategory.Keys
+                 .FirstOrDefault(k => propertiesByCategory[k]
                  .Any(prop => param.ToList()
                      .Any(p => p == prop.ID)));
 
@@ -1314,7 +1314,7 @@ namespace ICCapture.Net
                 if (control != null)
                 {
                     control.Image = MainViewUtil.TryGetImage((Control)View, name);
-                    control.Update(View, posibilities[validCategory], ignore);
+                    control.Update(View, propertiesByCategory[validCategory], ignore);
                     control.Text = PropertyDialogDesign.PropertyDialogController.GetLocalized(validCategory) + " <expand/>";
                     return control;
                 }
