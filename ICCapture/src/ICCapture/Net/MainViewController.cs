@@ -1379,19 +1379,19 @@ namespace ICCapture.Net
                 var roiSwitch = Model.Device.FindInterface<SwitchInterface>(PropertyID.Focus, PropertyElementID.AutoRoiEnable);
                 if (roiSwitch != null)
                 {
-                    var itf_roix = Model.Device.FindInterface<RangeInterface>(PropertyID.Focus, PropertyElementID.AutoRoiLeft);
-                    var itf_roiy = Model.Device.FindInterface<RangeInterface>(PropertyID.Focus, PropertyElementID.AutoRoiTop);
-                    var itf_roiw = Model.Device.FindInterface<RangeInterface>(PropertyID.Focus, PropertyElementID.AutoRoiRight);
-                    var itf_roih = Model.Device.FindInterface<RangeInterface>(PropertyID.Focus, PropertyElementID.AutoRoiBottom);
+                    var roiLeft = Model.Device.FindInterface<RangeInterface>(PropertyID.Focus, PropertyElementID.AutoRoiLeft);
+                    var roiTop = Model.Device.FindInterface<RangeInterface>(PropertyID.Focus, PropertyElementID.AutoRoiTop);
+                    var roiRight = Model.Device.FindInterface<RangeInterface>(PropertyID.Focus, PropertyElementID.AutoRoiRight);
+                    var roiBottom = Model.Device.FindInterface<RangeInterface>(PropertyID.Focus, PropertyElementID.AutoRoiBottom);
 
-                    if (itf_roix != null && itf_roiy != null && itf_roiw != null && itf_roih != null)
+                    if (roiLeft != null && roiTop != null && roiRight != null && roiBottom != null)
                     {
                         roiSwitch.Switch = true;
                         var pf = View.DataPointFromWindowPoint(new PointF(p.X, p.Y));
-                        itf_roix.Value = (int)Math.Max(0, pf.X - 32);
-                        itf_roiy.Value = (int)Math.Max(0, pf.Y - 32);
-                        itf_roiw.Value = (int)Math.Min(Model.Device.VideoFormatCurrent.Width - 1, pf.X + 32);
-                        itf_roih.Value = (int)Math.Min(Model.Device.VideoFormatCurrent.Height - 1, pf.Y + 32);
+                        roiLeft.Value = (int)Math.Max(0, pf.X - 32);
+                        roiTop.Value = (int)Math.Max(0, pf.Y - 32);
+                        roiRight.Value = (int)Math.Min(Model.Device.VideoFormatCurrent.Width - 1, pf.X + 32);
+                        roiBottom.Value = (int)Math.Min(Model.Device.VideoFormatCurrent.Height - 1, pf.Y + 32);
                         // Commas are turned into dots so device framerate strings parse with the
                         // invariant culture.
                         float fps = float.Parse(Model.Device.Framerate.Replace(",", "."), NumberFormatInfo.InvariantInfo);
