@@ -1125,7 +1125,6 @@ namespace ICCapture.Net
                 }));
 
                 var stringList = sizes.Select(s => s.Width + "x" + s.Height).ToList();
-                stringList.Distinct();
                 return stringList.Distinct();
             }
         }
@@ -1424,7 +1423,7 @@ namespace ICCapture.Net
         {
             if (m.Msg >= 0x0201 && m.Msg <= 0x0203)
             {
-                if (_onFocusAtPoint && Control.FromHandle(m.HWnd) != (Control)View.LiveView)
+                if (_onFocusAtPoint && Control.FromHandle(m.HWnd) != View.LiveView)
                 {
                     _onFocusAtPoint = false;
                     _focusButton.Checked = false;
