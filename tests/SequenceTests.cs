@@ -25,7 +25,7 @@ namespace Tests
                 : base(device: "DFK Simulated Color (41000101)")
             {
                 Directory.CreateDirectory(Dir);
-                Assert.True(ImageSourceTests.WaitFor(() => Model.ImageSequenceProces != null, 10000));
+                Assert.True(ImageSourceTests.WaitFor(() => Model.ImageSequenceProcess != null, 10000));
                 var settings = Model.SequenceSettings;
                 settings.TargetDir = Dir;
                 settings.FilenamePrefix = "seq";

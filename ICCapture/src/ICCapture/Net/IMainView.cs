@@ -56,7 +56,7 @@ namespace ICCapture.Net
         void ClosePropertyDialog();
         //new sequencing API
         void CloseSequenceTimerDialog();
-        void ShowSequenceTimerDialog(ImageSequenceProces process);
+        void ShowSequenceTimerDialog(ImageSequenceProcess process);
         void ShowImageImageSequenceSettings(SequenceSettings settings);
         DialogResult ShowLangRestartDialog();
         /// <summary>

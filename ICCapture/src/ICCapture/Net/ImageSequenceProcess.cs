@@ -18,7 +18,7 @@ namespace ICCapture.Net
     /// Runs a timed capture series on its own thread. The series ends on Stop, after a set frame
     /// count, or after a set run time. Init must be called before any other member.
     /// </summary>
-    public class ImageSequenceProces
+    public class ImageSequenceProcess
     {
         public int FrameCount { get { return _frameCount; } }
         public long StartTime { get; private set; }
@@ -32,14 +32,14 @@ namespace ICCapture.Net
         System.Threading.Timer _timer;
         System.Threading.Timer _runtimeTimer;
 
-        public event EventHandler<ImageSequenceSnapEventArgs> ImageSnaped;
+        public event EventHandler<ImageSequenceSnapEventArgs> ImageSnapped;
         public event EventHandler Stopped;
 
-        protected void OnImageSnaped(string filename)
+        protected void OnImageSnapped(string filename)
         {
-            if (this.ImageSnaped != null)
+            if (this.ImageSnapped != null)
             {
-                this.ImageSnaped(this, new ImageSequenceSnapEventArgs() { Filename = filename });
+                this.ImageSnapped(this, new ImageSequenceSnapEventArgs() { Filename = filename });
             }
         }
 
@@ -66,12 +66,12 @@ namespace ICCapture.Net
         }
 
         /// <summary>
-        /// Raises ImageSnaped with the current name before the frame count is increased, so the
+        /// Raises ImageSnapped with the current name before the frame count is increased, so the
         /// first file gets frame number 0. It then restarts the countdown used by TimeToNextImage.
         /// </summary>
         public void Snap()
         {
-            this.OnImageSnaped(Filename);
+            this.OnImageSnapped(Filename);
 
             _frameCount++;
             Interlocked.Exchange(ref _timeToNextImageTimer, this.Millisecs);

@@ -642,7 +642,7 @@ namespace ICCapture.Net
             OnUi(() => { if (_sequenceTimerDialog != null) _sequenceTimerDialog.Close(); });
         }
 
-        public void ShowSequenceTimerDialog(ImageSequenceProces process)
+        public void ShowSequenceTimerDialog(ImageSequenceProcess process)
         {
             OnUi(() =>
             {

@@ -320,7 +320,7 @@ namespace ICCapture.Net
 
         public void ShowSequenceTimerDialog()
         {
-            View.ShowSequenceTimerDialog(this.Model.ImageSequenceProces);
+            View.ShowSequenceTimerDialog(this.Model.ImageSequenceProcess);
         }
 
         public void ShowSequenceSettingsDialog()

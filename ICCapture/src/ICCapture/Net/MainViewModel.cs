@@ -37,7 +37,7 @@ namespace ICCapture.Net
 			get { return _applicationName; }
 		}
 
-		public ImageSequenceProces ImageSequenceProces { get; private set; }
+		public ImageSequenceProcess ImageSequenceProcess { get; private set; }
 
 		/* Current device component  */
 		public string DeviceName { get; private set; }
@@ -159,25 +159,25 @@ namespace ICCapture.Net
 
 		public void StartImageSequence()
 		{
-			if (ImageSequenceProces != null)
+			if (ImageSequenceProcess != null)
 			{
-				ImageSequenceProces.Start(true);
+				ImageSequenceProcess.Start(true);
 			}
 		}
 
 		public void StopImageSequence()
 		{
-			if (ImageSequenceProces != null)
+			if (ImageSequenceProcess != null)
 			{
-				ImageSequenceProces.Stop();
+				ImageSequenceProcess.Stop();
 			}
 		}
 
 		public void SnapImageSequence()
 		{
-			if (ImageSequenceProces != null)
+			if (ImageSequenceProcess != null)
 			{
-				ImageSequenceProces.Snap();
+				ImageSequenceProcess.Snap();
 			}
 		}
 
@@ -189,25 +189,25 @@ namespace ICCapture.Net
 		public void ResetImageSequence()
 		{
 			bool running = false;
-			if (ImageSequenceProces != null)
+			if (ImageSequenceProcess != null)
 			{
-				running = ImageSequenceProces.IsRunning;
-				ImageSequenceProces.Stop();
+				running = ImageSequenceProcess.IsRunning;
+				ImageSequenceProcess.Stop();
 			}
 			else
 			{
-				ImageSequenceProces = new ImageSequenceProces();
+				ImageSequenceProcess = new ImageSequenceProcess();
 				// Each sequence frame goes through the filter pipeline manager's snap, is saved
 				// under the event's filename, and is then forwarded to ImageSequenceSnap
 				// listeners.
-				ImageSequenceProces.ImageSnaped += (s,e) => { this.SaveImageFromSnapTask(e.Filename, FilterPipelineManager.SnapImageAsync()); if(ImageSequenceSnap != null) ImageSequenceSnap(this,e); };
+				ImageSequenceProcess.ImageSnapped += (s,e) => { this.SaveImageFromSnapTask(e.Filename, FilterPipelineManager.SnapImageAsync()); if(ImageSequenceSnap != null) ImageSequenceSnap(this,e); };
 			}
 
-			ImageSequenceProces.Init(SequenceSettings, Device);
+			ImageSequenceProcess.Init(SequenceSettings, Device);
 
 			if (running)
 			{
-				ImageSequenceProces.Start(false);
+				ImageSequenceProcess.Start(false);
 			}
 		}
 

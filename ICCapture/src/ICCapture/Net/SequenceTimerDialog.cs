@@ -11,13 +11,13 @@ namespace ICCapture.Net
     /// </summary>
     public class SequenceTimerDialog : Form
     {
-        private readonly ImageSequenceProces _process;
+        private readonly ImageSequenceProcess _process;
         private readonly Label _status = new Label { Dock = DockStyle.Fill, Padding = new Padding(8) };
         private readonly Button _start = new Button { Text = "Start" };
         private readonly Button _stop = new Button { Text = "Stop" };
         private readonly Timer _timer = new Timer { Interval = 250 };
 
-        public SequenceTimerDialog(ImageSequenceProces process)
+        public SequenceTimerDialog(ImageSequenceProcess process)
         {
             _process = process;
             Text = "Sequence timer";
