@@ -267,9 +267,8 @@ namespace ICCapture.Net
         {
             get
             {
-                // DateTime ticks are 100 ns, so dividing by 10000 gives milliseconds of local
-                // wall-clock time.
-                return System.DateTime.Now.Ticks / 10000;
+                // Milliseconds of local wall-clock time.
+                return System.DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
             }
         }
 
