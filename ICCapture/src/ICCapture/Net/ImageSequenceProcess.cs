@@ -25,7 +25,7 @@ namespace ICCapture.Net
 
         ManualResetEventSlim _snapEvent = new ManualResetEventSlim(false);
         CancellationTokenSource _timeoutCancel = new CancellationTokenSource();
-        volatile bool _timeOutCancel = false;
+        volatile bool _runtimeElapsed = false;
 
         private VideoCaptureDevice _device;
         SequenceSettings _settings;
@@ -74,7 +74,7 @@ namespace ICCapture.Net
             this.OnImageSnapped(Filename);
 
             _frameCount++;
-            Interlocked.Exchange(ref _timeToNextImageTimer, this.Millisecs);
+            Interlocked.Exchange(ref _countdownStart, this.Millisecs);
 
             // Cancelling wakes the snap thread from its wait so the series ends as soon as the
             // frame limit is reached.
@@ -87,7 +87,7 @@ namespace ICCapture.Net
 
 
         volatile int _frameCount = 0;
-        long _timeToNextImageTimer = 0;
+        long _countdownStart = 0;
 
         public int TimeToNextImage
         {
@@ -100,7 +100,7 @@ namespace ICCapture.Net
 
                 // Milliseconds left until the next snap, computed from the time of the last snap
                 // or of Start. The value can be negative when a snap is late.
-                return (int)(SnapMillisecs - (Millisecs - Interlocked.Read(ref _timeToNextImageTimer)));
+                return (int)(SnapMillisecs - (Millisecs - Interlocked.Read(ref _countdownStart)));
             }
         }
 
@@ -132,16 +132,16 @@ namespace ICCapture.Net
 
             _snapEvent.Reset();
 
-            Interlocked.Exchange(ref _timeToNextImageTimer, this.Millisecs);
+            Interlocked.Exchange(ref _countdownStart, this.Millisecs);
 
             _isRunning = true;
-            _timeOutCancel = false;
+            _runtimeElapsed = false;
 
             if (_settings.EndAfterIntervallEnabled)
             {
                 // When the run time elapses, the flag is set and cancellation follows 30 ms later.
                 // This lets a snap already under way finish and the loop exit on the flag.
-                Timer timer = new Timer((o) => { _timeoutCancel.CancelAfter(30); _timeOutCancel = true; });
+                Timer timer = new Timer((o) => { _timeoutCancel.CancelAfter(30); _runtimeElapsed = true; });
                 _runtimeTimer = timer;
                 timer.Change(Runtime, -1);
             }
@@ -185,7 +185,7 @@ namespace ICCapture.Net
 
                     this.Snap();
 
-                    if (_timeOutCancel)
+                    if (_runtimeElapsed)
                     {
                         break;
                     }
