@@ -177,7 +177,7 @@ namespace ICCapture.Net
 
         private long _mean = 0;
         private volatile int _centralValue = 0;
-        private long _deriviation = 0;
+        private long _deviation = 0;
 
         public unsafe void UpdateData(ImageDescriptor img)
         {
@@ -343,20 +343,20 @@ namespace ICCapture.Net
                     }
                     _mean /= count;
 
-                    _deriviation = 0;
+                    _deviation = 0;
                     for (int i = 0; i < 256; i++)
                     {
-                        _deriviation += Math.Abs(_mean - i) * (_histogramR[i]);
-                        _deriviation += Math.Abs(_mean - i) * (_histogramG[i]);
-                        _deriviation += Math.Abs(_mean - i) * (_histogramB[i]);
+                        _deviation += Math.Abs(_mean - i) * (_histogramR[i]);
+                        _deviation += Math.Abs(_mean - i) * (_histogramG[i]);
+                        _deviation += Math.Abs(_mean - i) * (_histogramB[i]);
                     }
                     // Mean absolute distance from the mean, divided by the number of samples over
                     // all channels.
-                    _deriviation /= _imgSize * 3;
+                    _deviation /= _imgSize * 3;
 
                     lblMean.Text = _mean.ToString();
                     lblCentralValue.Text = _centralValue.ToString();
-                    lblDeviation.Text = _deriviation.ToString();
+                    lblDeviation.Text = _deviation.ToString();
                     break;
                 case 1:
                     DrawHistogram(e.Graphics, _histogramR, graphX, graphY + graphHeight, graphWidth, graphHeight, maximum, Brushes.Red);
