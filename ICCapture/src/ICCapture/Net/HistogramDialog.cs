@@ -320,7 +320,7 @@ namespace ICCapture.Net
                     DrawHistogram(e.Graphics, _histogramG, graphX, graphY + graphHeight*2, graphWidth, graphHeight, maximum, Brushes.Green);
                     DrawZeros(e.Graphics, _histogramG, graphX + 10, graphY + 10 + graphHeight, graphWidth, graphHeight);
                     DrawGraph(e.Graphics, graphX + 10, graphY + 10 + graphHeight, graphWidth, graphHeight, maximum);
-                    graphY = graphY + (int)(30 * DPI.ScalingFactor); ;
+                    graphY = graphY + (int)(30 * DPI.ScalingFactor);
                     DrawHistogram(e.Graphics, _histogramB, graphX, graphY + graphHeight*3, graphWidth, graphHeight, maximum, Brushes.Blue);
                     DrawZeros(e.Graphics, _histogramB, graphX + 10, graphY + 10 + 2*graphHeight, graphWidth, graphHeight);
                     DrawGraph(e.Graphics, graphX + 10, graphY + 10 + graphHeight*2, graphWidth, graphHeight, maximum);
