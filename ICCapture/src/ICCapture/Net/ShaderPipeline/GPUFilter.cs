@@ -75,10 +75,10 @@ namespace ICCapture.Net.ShaderPipeline
 		/// <param name="value">parameter value, example 0.3</param>
 		void SetParameter(String name, float value);
 		/// <summary>
-		/// returns true if the shader has a paramater name.
+		/// returns true if the shader has a parameter name.
 		/// </summary>
 		/// <param name="name">name of parameter defined in shader. Example: a float variable named "BRIGHTNESS" corresponds
 		/// to the SetParameter("brightness", float value)</param>
-		bool HasParamater(String name);
+		bool HasParameter(String name);
 	}
 }
