@@ -65,7 +65,7 @@ namespace PropertyDialogDesign
                     }
                 }
             }
-            _view.Updatelayout(categories);
+            _view.UpdateLayout(categories);
             _view.EndUpdate();
         }
 

@@ -25,7 +25,7 @@ namespace PropertyDialogDesign
         string SelectedCategory { get; set; }
         IEnumerable<PropertyElementRow> AllElements { get; }
         void UpdateTableLayout(BRARERIX.Ui.AccordionPage page);
-        void Updatelayout(List<PropertyCategory> Categories);
+        void UpdateLayout(List<PropertyCategory> Categories);
         /// <summary>
         /// Pair BeginUpdate with EndUpdate, and BeginPageUpdate with EndPageUpdate, to batch layout
         /// changes.

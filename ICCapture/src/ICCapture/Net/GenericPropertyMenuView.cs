@@ -72,7 +72,7 @@ namespace ICCapture.Net
         {
         }
 
-        public void Updatelayout(List<PropertyCategory> Categories)
+        public void UpdateLayout(List<PropertyCategory> Categories)
         {
             foreach (var category in Categories)
             {

@@ -84,7 +84,7 @@ namespace ICCapture.Net
         /// <summary>
         /// Makes a tab page per category holding its rows, grouped by page.
         /// </summary>
-        public void Updatelayout(List<PropertyCategory> Categories)
+        public void UpdateLayout(List<PropertyCategory> Categories)
         {
             _categories.TabPages.Clear();
             foreach (var category in Categories)
