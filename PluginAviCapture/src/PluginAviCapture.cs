@@ -284,7 +284,7 @@ namespace PluginAviCapture
             StartAvi();
         }
 
-        void c_SelectedIndexChanged(object sender, EventArgs e)
+        void _lstCodecs_SelectedIndexChanged(object sender, EventArgs e)
         {
             // The list holds the names from AvailableCodecs, so the text identifies the codec to
             // create.
@@ -628,7 +628,7 @@ namespace PluginAviCapture
                 var list = AviWriter.AviCodec.AvailableCodecs.Skip(3);
                 _lstCodecs.Items.AddRange(list.ToArray());
                 
-                _lstCodecs.SelectedIndexChanged += c_SelectedIndexChanged;
+                _lstCodecs.SelectedIndexChanged += _lstCodecs_SelectedIndexChanged;
                 if (_lstCodecs.Items.Count > 0)
                 {
                     _lstCodecs.SelectedIndex = 0;
