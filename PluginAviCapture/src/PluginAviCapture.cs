@@ -470,7 +470,7 @@ namespace PluginAviCapture
                 var ci = CultureInfo.InvariantCulture;
                 // Some cultures format the frame rate with a comma, so it is normalized and parsed
                 // with the invariant culture.
-                float f = float.Parse(Context.Device.Framerate.Replace(",", "."), ci.NumberFormat);
+                float frameRate = float.Parse(Context.Device.Framerate.Replace(",", "."), ci.NumberFormat);
 
                 // Releases a file left from an earlier run before a new one opens the target path.
                 if (_aviFile != null)
@@ -479,7 +479,7 @@ namespace PluginAviCapture
                     _aviFile = null;
                 }
 
-                _aviFile = new AviWriter.AviFile(_filename, _currentCodec, w, h, f);
+                _aviFile = new AviWriter.AviFile(_filename, _currentCodec, w, h, frameRate);
                 _thread = new AviThread();
                 _thread.Start(_aviFile);
                 // Set only after the writer thread runs, so the live view never queues frames to a
