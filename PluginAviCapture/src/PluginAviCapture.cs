@@ -368,8 +368,8 @@ namespace PluginAviCapture
                     case ImageSource.PropertyID.Framerate:
                     case ImageSource.PropertyID.VideoFormat:
 
-                        var p = Context.Device.Properties.FirstOrDefault(ee => ee.ID == e.PropertyID);
-                        var result = MessageBox.Show(Context.MainForm, string.Format(Localization.Strings_CaptureIsRunning2, p.Name), "IC Measure", MessageBoxButtons.YesNo);
+                        var property = Context.Device.Properties.FirstOrDefault(ee => ee.ID == e.PropertyID);
+                        var result = MessageBox.Show(Context.MainForm, string.Format(Localization.Strings_CaptureIsRunning2, property.Name), "IC Measure", MessageBoxButtons.YesNo);
                         if (result == DialogResult.Yes)
                         {
                             StopAvi();
