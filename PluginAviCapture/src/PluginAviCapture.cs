@@ -467,10 +467,9 @@ namespace PluginAviCapture
                 int w = Context.Device.VideoFormatCurrent.Width;
                 int h = Context.Device.VideoFormatCurrent.Height;
                 var fps = Convert.ToSingle(Context.Device.Framerate);
-                var ci = CultureInfo.InvariantCulture;
                 // Some cultures format the frame rate with a comma, so it is normalized and parsed
                 // with the invariant culture.
-                float frameRate = float.Parse(Context.Device.Framerate.Replace(",", "."), ci.NumberFormat);
+                float frameRate = float.Parse(Context.Device.Framerate.Replace(",", "."), CultureInfo.InvariantCulture.NumberFormat);
 
                 // Releases a file left from an earlier run before a new one opens the target path.
                 if (_aviFile != null)
