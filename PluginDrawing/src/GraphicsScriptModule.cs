@@ -374,24 +374,24 @@ namespace PluginDrawing
             if (IsGDI) return value;
             return this.Context.WindowPointFromDataPoint(new PointF(0, value)).Y;
         }
-        bool realiveEnabled = false;
+        bool relativeEnabled = false;
         [ScriptApiFunction()]
         [ScriptApiDescAttribute(Text = "Enables automatic coordinate transform from window points to data points.")]
         public override void EnabledRelativeCoordinates()
         {
-            realiveEnabled = true;
+            relativeEnabled = true;
         }
         [ScriptApiFunction()]
         [ScriptApiDescAttribute(Text = "Returns true if relative coordinate system is active.")]
         public override bool IsRelativeEnabled()
         {
-            return realiveEnabled;
+            return relativeEnabled;
         }
         [ScriptApiFunction()]
         [ScriptApiDescAttribute(Text = "Disables automatic coordinate transform from window points to data points.")]
         public override void DisableRelativeCoordinates()
         {
-            realiveEnabled = false;
+            relativeEnabled = false;
         }
 
         [ScriptApiFunction()]
@@ -523,7 +523,7 @@ namespace PluginDrawing
                 // mode. This mirrors TransformCoordinates, which handles only the second case.
                 if (Renderer is PluginInterface.GDIRenderer)
                 {
-                    if (!realiveEnabled)
+                    if (!relativeEnabled)
                     {
                         p0 = Context.DataPointFromWindowPoint(p0);
                         p1 = Context.DataPointFromWindowPoint(p1);
@@ -531,7 +531,7 @@ namespace PluginDrawing
                 }
                 else
                 {
-                    if (realiveEnabled)
+                    if (relativeEnabled)
                     {
                         p0 = Context.WindowPointFromDataPoint(p0);
                         p1 = Context.WindowPointFromDataPoint(p1);
@@ -548,7 +548,7 @@ namespace PluginDrawing
             // pass through as given.
             if (!(Renderer is PluginInterface.GDIRenderer))
             {
-                if (realiveEnabled)
+                if (relativeEnabled)
                 {
                     PointF p = this.Context.WindowPointFromDataPoint(new PointF(x, y));
                     x = p.X;
