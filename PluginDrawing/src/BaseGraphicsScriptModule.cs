@@ -24,14 +24,6 @@ namespace PluginDrawing
         public IPluginContext Context { get; set; }
 
         /// <summary>
-        /// The same program object, for reads the callers guard against failing.
-        /// </summary>
-        protected IPluginContext UnsafeContext
-        {
-            get { return Context; }
-        }
-
-        /// <summary>
         /// True while the pass draws onto a saved image; those are drawn in data coordinates.
         /// </summary>
         protected bool IsGDI

@@ -212,14 +212,14 @@ namespace PluginDrawing
         [ScriptApiDescAttribute(Text = "Get width of current live display view.")]
         public override int GraphicsWidth()
         {
-            return UnsafeContext.LiveViewSize.Width;
+            return Context.LiveViewSize.Width;
         }
 
         [ScriptApiFunction()]
         [ScriptApiDescAttribute(Text = "Get height of current live display view.")]
         public override int GraphicsHeight()
         {
-            return UnsafeContext.LiveViewSize.Height;
+            return Context.LiveViewSize.Height;
         }
 
         [ScriptApiFunction()]
@@ -230,7 +230,7 @@ namespace PluginDrawing
             // test for it.
             try
             {
-                var size = UnsafeContext.Device.VideoFormatCurrent;
+                var size = Context.Device.VideoFormatCurrent;
                 return size.Width;
             }
             catch 
@@ -245,7 +245,7 @@ namespace PluginDrawing
             // of raising into the script; the three getters differ only in this fallback.
             try
             {
-                return UnsafeContext.GetExternalValue(name).ToString();
+                return Context.GetExternalValue(name).ToString();
             }
             catch 
             {
@@ -258,7 +258,7 @@ namespace PluginDrawing
         {
             try
             {
-                return Convert.ToSingle(UnsafeContext.GetExternalValue(name));
+                return Convert.ToSingle(Context.GetExternalValue(name));
             }
             catch
             {
@@ -271,7 +271,7 @@ namespace PluginDrawing
         {
             try
             {
-                return Convert.ToBoolean(UnsafeContext.GetExternalValue(name));
+                return Convert.ToBoolean(Context.GetExternalValue(name));
             }
             catch
             {
@@ -285,7 +285,7 @@ namespace PluginDrawing
         {
             try
             {
-                var size = UnsafeContext.Device.VideoFormatCurrent;
+                var size = Context.Device.VideoFormatCurrent;
                 return size.Height;
             }
             catch
