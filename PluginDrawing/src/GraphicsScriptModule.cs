@@ -512,12 +512,12 @@ namespace PluginDrawing
             {
                 // 0.017453292 converts degrees to radians; the angles are negated so the points
                 // run the other way round.
-                float angle1 = -i * 360f / (steps) * 0.017453292f;
-                float angle0 = -(i + 1) * 360f / (steps) * 0.017453292f;
-                PointF p0 = new PointF(left + (float)Math.Cos(angle1) * dw,
-                                             top - (float)Math.Sin(angle1) * dh);
-                PointF p1 = new PointF(left + (float)Math.Cos(angle0) * dw,
+                float angle0 = -i * 360f / (steps) * 0.017453292f;
+                float angle1 = -(i + 1) * 360f / (steps) * 0.017453292f;
+                PointF p0 = new PointF(left + (float)Math.Cos(angle0) * dw,
                                              top - (float)Math.Sin(angle0) * dh);
+                PointF p1 = new PointF(left + (float)Math.Cos(angle1) * dw,
+                                             top - (float)Math.Sin(angle1) * dh);
                 // GDI draws in data space, so points are mapped only when the script uses window
                 // coordinates. Other renderers draw in window space, so they map only in relative
                 // mode. This mirrors TransformCoordinates, which handles only the second case.
