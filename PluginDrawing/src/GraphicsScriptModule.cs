@@ -483,14 +483,12 @@ namespace PluginDrawing
                 // do not render to saved output.
                 return;
             }
-            float width = w;
-            float height = h;
             // The circle's diameter is the diagonal of the w×h box, e.g. w=3, h=4 gives d=5; its
             // center is the center of the box.
-            float d = (float)Math.Sqrt((width * width + height * height));
+            float d = (float)Math.Sqrt((w * w + h * h));
 
-            PointF center = new PointF((float)x + width / 2,
-                      (float)y + height / 2);
+            PointF center = new PointF(x + w / 2,
+                      y + h / 2);
 
             float left = center.X - d / 2;
             float top = center.Y - d / 2;
