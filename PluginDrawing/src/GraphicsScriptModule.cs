@@ -447,10 +447,10 @@ namespace PluginDrawing
                         case ImageType.RGB64:
                             {
                                 ptr += stride * (height - y - 1) + 8 * x;
-                                ushort* a = (ushort*)ptr;
+                                ushort* samples = (ushort*)ptr;
                                 // 16-bit samples are divided by 256 to give the same 0..255 range
                                 // as the 8-bit formats, e.g. 65535 becomes 255.
-                                return a[component] / 256;
+                                return samples[component] / 256;
                             }
                         case ImageType.Y800:
                             ptr += stride * y + x;
@@ -458,8 +458,8 @@ namespace PluginDrawing
                         case ImageType.Y16:
                             {
                                 ptr += stride * (height - y - 1) + 2 * x;
-                                ushort* a = (ushort*)ptr;
-                                return (*a) / 256;
+                                ushort* sample = (ushort*)ptr;
+                                return (*sample) / 256;
                             }
                     }
                 }
