@@ -436,7 +436,7 @@ namespace PluginDrawing
                     switch (ImageData.Type)
                     {
                         case ImageType.RGB24:
-                            // Bgr24 and Y800 rows are read top-down. Bgra32, Rgb64 and Y16 are
+                            // RGB24 and Y800 rows are read top-down. RGB32, RGB64 and Y16 are
                             // indexed from the bottom row with height - y - 1, because those
                             // buffers are stored bottom-up.
                             ptr += stride * y + 3 * x;
